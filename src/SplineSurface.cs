@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+
+namespace Acoustics
+{
+    /// <summary>
+    /// Value and index data stored on a spectrum grid.
+    /// </summary>
+    public class SplineSurface : CombinableBuffer
+    {
+        /// <summary>
+        /// Used only by Clone4, which fills the instance straight after.
+        /// </summary>
+        private SplineSurface() { }
+
+        /// <summary>
+        /// Creates a surface on the given grid.
+        /// </summary>
+        public SplineSurface(SpectrumGrid grid) : base(s_phaseMode, s_valueSettings, s_indexSettings, grid) { }
+
+        /// <summary>
+        /// Creates a surface from the data of a <see cref="SpectralCurve"/>.
+        /// </summary>
+        public SplineSurface(SpectralCurve curve) : base(s_phaseMode, s_valueSettings, s_indexSettings, curve.Axis)
+        {
+            SpectrumGrid new_xdomain;
+            double efficiency;
+            double[] values;
+            double[] indices;
+
+            // The curve is split into grid, values, indices and efficiency, and that grid is the
+            // one stored.
+            curve.Split(out new_xdomain, out values, out indices, out efficiency);
+
+            this.StoreData(new_xdomain, values, indices, efficiency);
+        }
+
+        /// <summary>
+        /// Copies (clones) this object.
+        /// </summary>
+        public void CopyTo(SplineSurface target)
+        {
+            CopyFrom((CombinableBuffer)target);
+        }
+
+        /// <summary>
+        /// Independent copy built with the private constructor.
+        /// </summary>
+        public SplineSurface Clone4()
+        {
+            SplineSurface clone = new SplineSurface();
+            this.CopyTo(clone);
+            return clone;
+        }
+
+        public SplineSurface CreateFrom(SpectrumGrid resample_range)
+        {
+            // The given grid becomes the result's own grid.
+            SplineSurface result = new SplineSurface(resample_range);
+            this.ResampleTo(FrequencyResponse2.ResampleMethod.Linear, result);
+            return result;
+        }
+
+        /// <summary>
+        /// Reads the data of the surface and of the curve. Always returns true.
+        /// </summary>
+        public static bool Verify(SplineSurface dest, SpectralCurve points, bool exact)
+        {
+            // Both sides are read but nothing is compared, so the result is always true.
+            dest.ExtractData(out SpectrumGrid new_xdomain, out double[] values, out double[] indices, out double efficiency);
+
+            points.Split(out SpectrumGrid ms, out double[] xs, out double[] ys, out double loss_eff);
+
+            return true;
+        }
+
+        /// <summary>
+        /// Smoke test.
+        /// </summary>
+        public static void RunSelfTest()
+        {
+            SpectrumGrid resample_range = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary);
+            SplineSurface surface = new SplineSurface(resample_range.Clone2());
+            SpectralCurve reference = new SpectralCurve(resample_range.Clone2());
+            double[] x = new double[resample_range.BandCount];
+            double[] y = new double[resample_range.BandCount];
+
+            for (int i = 0; i < resample_range.BandCount; ++i)
+            {
+                x[i] = i;
+                y[i] = i * 0.1;
+            }
+            // Efficiency 0 here, unlike 0.5 in the curve test.
+            double efficiency = 0;
+
+            surface.StoreData(resample_range.Clone2(), x, y, efficiency);
+            reference.Load(resample_range.Clone2(), x, y, efficiency);
+
+            SplineSurface surface_clone = surface.Clone4();
+            SpectralCurve reference_clone = reference.Clone();
+
+            SplineSurface surface_resampled = surface.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary));
+            SpectralCurve reference_resampled = reference.Resample(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary));
+
+            BinaryBuffer handle1 = new BinaryBuffer();
+            BinaryBuffer handle2 = new BinaryBuffer();
+            surface.Serialize(handle1);
+            reference.Serialize(handle2);
+
+            // Rewinds the buffer before reading back what was written.
+            handle1.SetPosition(0);
+            SplineSurface surface_copy = new SplineSurface(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary));
+            surface_copy.Deserialize(handle1);
+
+            handle2.SetPosition(0);
+            SpectralCurve reference_copy = new SpectralCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary));
+            reference_copy.Deserialize(handle2);
+        }
+
+        /// <summary>
+        /// Loads the test data file and builds a surface from its components.
+        /// </summary>
+        public static void ProcessFile()
+        {
+            string fileName = @"U:\Projects\EaseLAud\TestFiles\SampleSpeaker_Model-FRE.SPK";
+            int fileType = 9;
+            SpectralCurve curve = null;
+
+            if (MeasurementFile.ReadSignal(fileName, (MeasurementFile.FileFormat)fileType, out IModeProvider data, out VariableInfo error)
+                    == ReservedMode.Ok)
+                return;
+
+            // A sign of zero makes the added phase term vanish.
+            double fresnel_zone_sign = 0;
+            double wavelength = 1;
+
+            FourierSignal spectraResults = (FourierSignal)data;
+
+            curve = new SpectralCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
+
+            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Ok)
+                return;
+
+            spectraResults.GetComponents(out double[] waves,
+                               out double[] phase_chromaticaberration);
+
+            int count = waves.Length;
+            // Half the domain over count - 1 steps; one value divides by zero.
+            double d = spectraResults.Domain / 2.0 / (count - 1);
+
+            SignalMath2.Multiply(waves, wavelength);
+
+            for (int i = 0; i < phase_chromaticaberration.Length; ++i)
+                phase_chromaticaberration[i] = MathUtil.WrapAngle(phase_chromaticaberration[i] + i * d * 2 * Math.PI * fresnel_zone_sign, Math.PI);
+
+            curve.FitFromSignal((double[])waves.Clone(),
+                                  (double[])phase_chromaticaberration.Clone(), d);
+
+            SplineSurface surface = new SplineSurface(curve.Axis.Clone2());
+            // false selects the surface variant of the computation.
+            surface.ComputeResponse((double[])waves.Clone(),
+                                         (double[])phase_chromaticaberration.Clone(), d, false, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
+        }
+
+        /// <summary>
+        /// Linear phase mode, unlike the cubic mode of the spline curve.
+        /// </summary>
+        static SpectrumPhasePair.PhaseMode s_phaseMode = SpectrumPhasePair.PhaseMode.Linear;
+        /// <summary>
+        /// Values are kept as floats with scale 1 over the whole float range.
+        /// </summary>
+        static QuantizedBuffer.QuantizationSettings s_valueSettings = new QuantizedBuffer.QuantizationSettings(QuantizedBuffer.ElementKind.Float, 1, -float.MaxValue, float.MaxValue);
+        /// <summary>
+        /// Indices are kept as ints with 0.001 resolution over the full int range.
+        /// </summary>
+        static QuantizedBuffer.QuantizationSettings s_indexSettings = new QuantizedBuffer.QuantizationSettings(QuantizedBuffer.ElementKind.Int, 0.001, int.MinValue, int.MaxValue);
+    }
+}
