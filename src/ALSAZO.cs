@@ -769,7 +769,7 @@ namespace Acoustics {
         /// </summary>
         public void RenderPlot(IPlotCanvas canvas, IPlotContext context) {
             // The two ends are drawn in the same X–Z projection as the other shapes.
-            canvas.DrawMarker(brush, EndpointCount[0][0], EndpointCount[0][2], EndpointCount[1][0], EndpointCount[1][2]);
+            canvas.DrawMarker(brush, Endpoints[0][0], Endpoints[0][2], Endpoints[1][0], Endpoints[1][2]);
         } // public void RenderPlot(IPlotCanvas canvas, IPlotContext context)
 
         #endregion
@@ -882,6 +882,12 @@ namespace Acoustics {
             }
         }
         ColorValue brush = new ColorValue(Color.Black);
+
+        Int32 PointCount => SegmentCount;
+        Point3[] Points => Vertices;
+        Boolean IsOpen => IsArc;
+        Int32 RayCount => MarkerCount;
+        Point3[] RayPoints => Markers;
 
         #endregion
 
@@ -1007,7 +1013,7 @@ namespace Acoustics {
                     for (Int32 h = 1; h < columns; h++) {
                         Int32 i = (columns + h - 1) % columns;
 
-                        canvas.DrawMarker(brush, Values[g, h][0], Values[g, h][2], Values[g, i][0], Values[g, i][2]);
+                        canvas.DrawMarker(brush, Points[g, h][0], Points[g, h][2], Points[g, i][0], Points[g, i][2]);
                         
                     }
                 }
@@ -1021,7 +1027,7 @@ namespace Acoustics {
                         // Example: with rows = 5 and j = 0, l = 4.
                         Int32 l = (rows + j - 1) % rows;
 
-                        canvas.DrawMarker(brush, Values[j, k][0], Values[j, k][2], Values[l, k][0], Values[l, k][2]);
+                        canvas.DrawMarker(brush, Points[j, k][0], Points[j, k][2], Points[l, k][0], Points[l, k][2]);
                     } // for (Int32 k = 0; k < columns; k++)
                 } // for (Int32 j = 0; j < rows; j++)
 
@@ -1078,31 +1084,31 @@ namespace Acoustics {
         /// </summary>
         public void RenderPlot(IPlotCanvas canvas, IPlotContext context) {
             // Верх
-            canvas.DrawMarker(brush, CornerCount[0][0], CornerCount[0][2], CornerCount[1][0], CornerCount[1][2]);
+            canvas.DrawMarker(brush, Corners[0][0], Corners[0][2], Corners[1][0], Corners[1][2]);
 
-            canvas.DrawMarker(brush, CornerCount[1][0], CornerCount[1][2], CornerCount[2][0], CornerCount[2][2]);
+            canvas.DrawMarker(brush, Corners[1][0], Corners[1][2], Corners[2][0], Corners[2][2]);
 
-            canvas.DrawMarker(brush, CornerCount[2][0], CornerCount[2][2], CornerCount[3][0], CornerCount[3][2]);
+            canvas.DrawMarker(brush, Corners[2][0], Corners[2][2], Corners[3][0], Corners[3][2]);
 
-            canvas.DrawMarker(brush, CornerCount[3][0], CornerCount[3][2], CornerCount[0][0], CornerCount[0][2]);
+            canvas.DrawMarker(brush, Corners[3][0], Corners[3][2], Corners[0][0], Corners[0][2]);
 
             // Низ
-            canvas.DrawMarker(brush, CornerCount[4][0], CornerCount[4][2], CornerCount[5][0], CornerCount[5][2]);
+            canvas.DrawMarker(brush, Corners[4][0], Corners[4][2], Corners[5][0], Corners[5][2]);
 
-            canvas.DrawMarker(brush, CornerCount[5][0], CornerCount[5][2], CornerCount[6][0], CornerCount[6][2]);
+            canvas.DrawMarker(brush, Corners[5][0], Corners[5][2], Corners[6][0], Corners[6][2]);
 
-            canvas.DrawMarker(brush, CornerCount[6][0], CornerCount[6][2], CornerCount[7][0], CornerCount[7][2]);
+            canvas.DrawMarker(brush, Corners[6][0], Corners[6][2], Corners[7][0], Corners[7][2]);
 
-            canvas.DrawMarker(brush, CornerCount[7][0], CornerCount[7][2], CornerCount[4][0], CornerCount[4][2]);
+            canvas.DrawMarker(brush, Corners[7][0], Corners[7][2], Corners[4][0], Corners[4][2]);
 
             // Бока
-            canvas.DrawMarker(brush, CornerCount[0][0], CornerCount[0][2], CornerCount[4][0], CornerCount[4][2]);
+            canvas.DrawMarker(brush, Corners[0][0], Corners[0][2], Corners[4][0], Corners[4][2]);
 
-            canvas.DrawMarker(brush, CornerCount[1][0], CornerCount[1][2], CornerCount[5][0], CornerCount[5][2]);
+            canvas.DrawMarker(brush, Corners[1][0], Corners[1][2], Corners[5][0], Corners[5][2]);
 
-            canvas.DrawMarker(brush, CornerCount[2][0], CornerCount[2][2], CornerCount[6][0], CornerCount[6][2]);
+            canvas.DrawMarker(brush, Corners[2][0], Corners[2][2], Corners[6][0], Corners[6][2]);
 
-            canvas.DrawMarker(brush, CornerCount[3][0], CornerCount[3][2], CornerCount[7][0], CornerCount[7][2]);
+            canvas.DrawMarker(brush, Corners[3][0], Corners[3][2], Corners[7][0], Corners[7][2]);
         } // public void RenderPlot(IPlotCanvas canvas, IPlotContext context)
         
         #endregion

@@ -31,7 +31,7 @@ namespace Acoustics
 
 		public void Refresh() 
 		{
-			Bands.ApplyPhase();
+			Data.ApplyPhase();
 		}
 
 		public void ApplyTo (MeterProcessor meter) 
@@ -67,7 +67,7 @@ namespace Acoustics
 
 		public void Subtract (CombinableBuffer other )
 		{
-			CombineWith(other, FrequencyResponse2.CombineOperation.Subtract);
+			CombineWith(other, FrequencyResponse2.CombineOperation.Multiply);
 		}
 
 		public void Multiply (CombinableBuffer other)

@@ -123,18 +123,18 @@ namespace Acoustics
             for (int j = 0; j < count; j++)
             {
                 double frequency = j * sampleRate / length;
-                // Subtracts a phase linear in frequency, scaled by curve.Bands, then wraps it into
+                // Subtracts a phase linear in frequency, scaled by curve.Delay, then wraps it into
                 // ±π.
-                double angle = MathUtil.WrapAngle(sampledPhase[j] - curve.Bands * frequency * 2.0 * Math.PI, Math.PI);
-                value.wxok(sampledMagnitude[j], MathUtil.WrapAngle(angle, Math.PI));
-                real[j] = value.mgnu;
-                imag[j] = value.mgnv;
+                double angle = MathUtil.WrapAngle(sampledPhase[j] - curve.Delay * frequency * 2.0 * Math.PI, Math.PI);
+                value.SetPolarDb(sampledMagnitude[j], MathUtil.WrapAngle(angle, Math.PI));
+                real[j] = value.Real2;
+                imag[j] = value.Imaginary;
             }
             // isEven is passed along so the bin count can be mapped back to the original length
             // parity.
             out_array = new FourierSignal(FourierSignal.SignalDomain.Time, true, real, imag, isEven);
             out_array.SampleRate = sampleRate;
-            if (inverse && ReadSettingsChecked(ref out_array, out info) == ReservedMode.Ok)
+            if (inverse && ReadSettingsChecked(ref out_array, out info) == ReservedMode.Second)
             {
                 return info.Kind;
             }
@@ -154,9 +154,9 @@ namespace Acoustics
         public static ReservedMode BuildPhaseCurve(FourierSignal signal, double gain, double delay, out SplineCurve out_array, out VariableInfo info)
         {
             // The output is created first so the out parameter is assigned on every path.
-            out_array = new SplineCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
+            out_array = new SplineCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
             ReservedMode mode = ReadSettings(ref signal, out info);
-            if (mode == ReservedMode.Ok)
+            if (mode == ReservedMode.Second)
             {
                 return info.Kind;
             }
@@ -173,7 +173,7 @@ namespace Acoustics
                 // Adds a phase of 2π·f·delay per bin, then wraps it into ±π.
                 phase[i] = MathUtil.WrapAngle(phase[i] + (double)i * step * 2.0 * Math.PI * delay, Math.PI);
             }
-            out_array.ComputeResponse(magnitude, phase, step, true, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
+            out_array.ComputeResponse(magnitude, phase, step, true, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
             info = VariableInfo.CreateDefault();
             return info.Kind;
         }
@@ -187,9 +187,9 @@ namespace Acoustics
         /// <returns>返回处理结果.</returns>
         public static ReservedMode BuildPhaseResponse(FourierSignal signal, out SplineSurface out_array, out VariableInfo info)
         {
-            out_array = new SplineSurface(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
+            out_array = new SplineSurface(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
             ReservedMode mode = ReadSettings(ref signal, out info);
-            if (mode == ReservedMode.Ok)
+            if (mode == ReservedMode.Second)
             {
                 return info.Kind;
             }
@@ -198,7 +198,7 @@ namespace Acoustics
             signal.GetComponents(out magnitude, out phase);
             int count = magnitude.Length;
             double step = signal.SampleRate / 2.0 / (double)(count - 1);
-            out_array.ComputeResponse(magnitude, phase, step, false, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
+            out_array.ComputeResponse(magnitude, phase, step, false, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
             info = VariableInfo.CreateDefault();
             return info.Kind;
         }

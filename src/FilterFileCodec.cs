@@ -224,7 +224,7 @@ namespace Acoustics
 			int tsz = even ? (fsz - 1) * 2 : fsz * 2 - 1;
 
 			// Sample Rate
-			double sr = signal.Domain;
+			double sr = signal.SamplingRate;
 
 			// Header
 			str = GetLabel (Label.FrequencySamples) + ", " + FormatInt (fsz);
@@ -305,11 +305,11 @@ namespace Acoustics
 			string str = "";
 
 			// Filter Type
-			str = GetLabel (Label.Type) + ", " + CsvText.Quote (TextKeyAttribute.GetTextKey<FilterType> (filter.Type));
+			str = GetLabel (Label.Type) + ", " + CsvText.Quote (TextKeyAttribute.GetTextKey<FilterType> (filter.Response));
 			stream.WriteLine (GetIndent (indentation) + str);
 
 			// Filter Shape
-			str = GetLabel (Label.Shape) + ", " + CsvText.Quote (TextKeyAttribute.GetTextKey<FilterShape> (filter.Shape));
+			str = GetLabel (Label.Shape) + ", " + CsvText.Quote (TextKeyAttribute.GetTextKey<FilterShape> (filter.Family));
 			stream.WriteLine (GetIndent (indentation) + str);
 
 			// Filter Order.
@@ -395,7 +395,7 @@ namespace Acoustics
 
 			// Kind of filter
 			if (filter.Kind == FilterKind.IirFilter) {
-				if (WriteIirDesign (((ShapedFilterChannel)filter).Kind, indentation + 1, stream) == ReservedMode.Second) {
+				if (WriteIirDesign (((ShapedFilterChannel)filter).Design, indentation + 1, stream) == ReservedMode.Second) {
 					return ReservedMode.Second;
 				}
 			} else if (filter.Kind == FilterKind.ThirdOctaveSpectrum) {
@@ -640,7 +640,7 @@ namespace Acoustics
 
 			// Check the resolution.
 			SpectrumGrid standard = LogResolutionFactory.Create (LogResolutionFactory.LogResolutionPreset.Medium);
-			SpectrumGrid alternative = LogResolutionFactory.Create (LogResolutionFactory.LogResolutionPreset.Primary);
+			SpectrumGrid alternative = LogResolutionFactory.Create (LogResolutionFactory.LogResolutionPreset.Fine);
 			// A 1/3rd Spectrum filter must have exactly the Medium band count. A Log Spectrum
 			// filter may have the Medium or the Primary count. The grid is chosen by count, so if
 			// the two presets had the same count, Medium would always win.
@@ -704,7 +704,7 @@ namespace Acoustics
 				error = globalError + " - " + error;
 				return ReservedMode.Second;
 			}
-			result.Kind = filter;
+			result.Design = filter;
 
 			// OK
 			return ReservedMode.First;
@@ -909,7 +909,7 @@ namespace Acoustics
 
 			// Instantiate the result filter.
 			filter = new FourierSignal (FourierSignal.SignalDomain.Time, true, rData, iData, even);
-			filter.Domain = sr;
+			filter.SamplingRate = sr;
 
 			// OK
 			return ReservedMode.First;

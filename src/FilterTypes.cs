@@ -77,6 +77,7 @@ namespace Acoustics {
 	/// frequencies.
 	/// </summary>
 	public class ShapedFilterChannel: UnityFilterBase, IValueSource, IDisplayable, IDeserializer, IFilterState, IFilterSettings, ISerializer {
+		private FilterDesign icvd;
 		public ShapedFilterChannel() => icvd=new FilterDesign();
 		/// <summary>
 		/// The copy gets the base state and its own design copy, so changes to the clone do not
@@ -105,8 +106,8 @@ namespace Acoustics {
 			icvd.ComputeResponse(frequencies, out Complex[] response);
 			double[] magnitudes=new double[frequencies.Length], phases=new double[frequencies.Length];
 			for (var i=0; i<frequencies.Length; i++) {
-				magnitudes[i]=response[i].mgnz;
-				phases[i]=response[i].mgny; }
+				magnitudes[i]=response[i].PowerDb;
+				phases[i]=response[i].Angle; }
 			// The grid is cloned so the curve does not share this grid instance.
 			curve.ApplyData(grid.Clone2(), magnitudes, phases, 0);
 			return curve; }
@@ -117,7 +118,7 @@ namespace Acoustics {
 		public override bool IsPassing(bool strict) {
 			var result=Classify(strict);
 			switch (result) {
-				case UnityFilterBase.IsUnityFilterBaseReturn.dsvr: return true;
+				case UnityFilterBase.IsUnityFilterBaseReturn.Accepted: return true;
 				case UnityFilterBase.IsUnityFilterBaseReturn.Rejected: return false;
 				default: return icvd.IsAttenuationFree(); } }
 		/// <summary>

@@ -36,7 +36,7 @@ namespace Acoustics
                 {
                     get
                         {
-                            return FilterKind.Fourier;
+                            return FilterKind.FirFilter;
                         }
                 }
                 
@@ -47,7 +47,7 @@ namespace Acoustics
 			    {
 			    SplineCurve result=this.CreateCurveFromSource(grid);
 			    // A bypassed filter returns the base curve unchanged.
-			    if(IsBypassed)
+			    if(Bypassed)
 			        {
 			            return result;
 			        }
@@ -64,7 +64,7 @@ namespace Acoustics
 			    }
 		    public override bool IsPassing(bool exact)
 			{
-			    if(this.Classify(exact)==IsUnityFilterBaseReturn.Unity)
+			    if(this.Classify(exact)==IsUnityFilterBaseReturn.Accepted)
 				    {
 					    return true;
 				    }

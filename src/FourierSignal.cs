@@ -152,6 +152,8 @@ namespace Acoustics
             }
         }
 
+        public double SampleRate { get => SamplingRate; set => SamplingRate = value; }
+
         /// <summary>Gets or sets the sampling rate in Hz</summary>
         public double SamplingRate
         {
@@ -284,9 +286,9 @@ namespace Acoustics
 
             for (i = 0; i < lenr; ++i)
             {
-                Cv.wxoi(real[i], imag[i]);
-                first[i] = Cv.mgnx;
-                second[i] = Cv.mgny;
+                Cv.Set(real[i], imag[i]);
+                first[i] = Cv.Magnitude;
+                second[i] = Cv.Angle;
             }
         }
 

@@ -195,7 +195,7 @@ namespace Acoustics
         /// <param name="step">Frequency step of the spectrum.</param>
         public void ApplyDelay(double[] amplitudes, double[] angles, double step)
         {
-            SpectrumGrid target = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary);
+            SpectrumGrid target = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine);
             Initialize(target);
             // The phase must be unwrapped before the fit, or 2*pi jumps would spoil the slope.
             SignalMath2.UnwrapPhase(angles);
@@ -462,7 +462,7 @@ namespace Acoustics
         public static void RandomTest()
         {
             SpectrumGrid source = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium);
-            SpectrumGrid target = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary);
+            SpectrumGrid target = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine);
             FrequencyResponse response = new FrequencyResponse(source);
             FrequencyResponse resampled = new FrequencyResponse(target);
             System.Random random = new System.Random();

@@ -21,10 +21,10 @@ namespace Acoustics
                 case LineStyle.DashDot: glMode = GlConstants.Value3; break;
                 case LineStyle.DashDotDot: glMode = GlConstants.Value4B; break;
                 case LineStyle.LongDash: glMode = GlConstants.Value5; break;
-                case LineStyle.LongDashDotDot: glMode = GlConstants.Value6; break;
+                case LineStyle.ShortDash: glMode = GlConstants.Value6; break;
                 case LineStyle.LongDashDot: glMode = GlConstants.Value7; break;
                 case LineStyle.ShortDashDot: glMode = GlConstants.Value8B; break;
-                case LineStyle.ShortDash: glMode = GlConstants.Value9; break;
+                case LineStyle.Custom: glMode = GlConstants.Value9; break;
                 // Any value outside the named cases, such as an integer cast to LineStyle, throws
                 // before the native call. The binding then never receives an unmapped code.
                 default: throw new System.ApplicationException("Unknown parameter value: eBeginMode");
@@ -289,15 +289,15 @@ namespace Acoustics
         }
 
         /// <summary>
-        /// Only Deferred and Immediate are accepted. Both map to adjacent codes, and anything else
+        /// Only Normal and Reversed are accepted. Both map to adjacent codes, and anything else
         /// throws before goqj is called.
         /// </summary>
         public void SetLayer(int layer, LayerOrder order)
         {
             int glList = 0;
-            if (order == LayerOrder.Deferred)
+            if (order == LayerOrder.Normal)
                 glList = GlConstants.Value4864;
-            else if (order == LayerOrder.Immediate)
+            else if (order == LayerOrder.Reversed)
                 glList = GlConstants.Value4865;
             else throw new System.ApplicationException("Unknown parameter value: eListMode");
             gl.goqj(layer, glList);

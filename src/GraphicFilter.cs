@@ -13,7 +13,7 @@ namespace Acoustics
         public GraphicFilter()
         {
             // The default grid uses the Secondary resolution preset.
-            this.Initialize(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Secondary));
+            this.Initialize(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace Acoustics
         {
             get
             {
-                return FilterKind.Standard;
+                return FilterKind.ThirdOctaveSpectrum;
             }
         }
 
@@ -101,11 +101,11 @@ namespace Acoustics
         public override bool IsPassing(bool check)
         {
             UnityFilterBase.IsUnityFilterBaseReturn state = this.Classify(check);
-            if (state == UnityFilterBase.IsUnityFilterBaseReturn.Unity)
+            if (state == UnityFilterBase.IsUnityFilterBaseReturn.Accepted)
             {
                 return true;
             }
-            if (state == UnityFilterBase.IsUnityFilterBaseReturn.NotUnity)
+            if (state == UnityFilterBase.IsUnityFilterBaseReturn.Rejected)
             {
                 return false;
             }
@@ -169,7 +169,7 @@ namespace Acoustics
             // Version 0 records hold a FrequencyResponse, which is converted into a SplineCurve.
             if (version == 0)
             {
-                FrequencyResponse response = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Secondary));
+                FrequencyResponse response = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
                 if (response.Deserialize(reader) != 0)
                 {
                     reader.SetPosition(start + length);

@@ -98,7 +98,8 @@ namespace Acoustics {
 	public enum DrawMode {
 		None=0,
 		DrawOutline=1,
-		DrawFilled=2 }
+		DrawFilled=2,
+		DrawShaded=3 }
 	public enum CapStyle {
 		Butt=0,
 		Round=1,
@@ -157,6 +158,10 @@ namespace Acoustics {
 		Second=1 }
 	public interface IValueSource {
 		object GetValue(); }
+	public interface IFilterSettings: IValueSource, IDeserializer, ISerializer {}
+	public interface IFilterState: IFilterSettings, IDisplayable {}
+	public interface IPlotContext {}
+	public interface IVisible {}
 	public interface IDisplayable {
 		string Label { get; set; } }
 	public interface IDeserializer {

@@ -169,7 +169,7 @@ namespace Acoustics
         }
         // Time signals carry the file's sample rate; frequency data go through the curve path
         // below instead.
-        tpfg.Domain = sampleRate;
+        tpfg.SamplingRate = sampleRate;
         signal = tpfg;
         info = VariableInfo.CreateDefault();
         return info.Kind;
@@ -187,7 +187,7 @@ namespace Acoustics
           {
             Complex roa = new Complex(reWholeData[i], imWholeData[i]);
             reWholeData[i] = roa.Magnitude;
-            imWholeData[i] = roa.Phase;
+            imWholeData[i] = roa.Angle;
           }
         }
         else if (secondaryType == MeasurementFile.ChannelType.Kind11)
@@ -264,7 +264,7 @@ namespace Acoustics
       // grid. Time signals are converted over the given frequency range instead.
       if ((int)role == 2)
       {
-        SpectrumGrid grid = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary);
+        SpectrumGrid grid = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine);
         curve = ((SplineCurve)signal).CreateFrom(grid);
       }
       else if (FilterDesigner.BuildPhaseCurve((FourierSignal)signal, lowFrequency, highFrequency, out curve, out info) == ReservedMode.Second)

@@ -65,7 +65,7 @@ namespace Acoustics
 				return Priority.High;
 			if ( FindIndex( name ) < 0 )
 				return Priority.Low;
-			return Priority.Medium;
+			return Priority.Normal;
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace Acoustics
         public ParametricFilter()
         {
             // The default curve uses the Secondary resolution preset.
-            this.curve = new SplineCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Secondary));
+            this.curve = new SplineCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Acoustics
         {
             get
             {
-                return FilterKind.Standard;
+                return FilterKind.ThirdOctaveSpectrum;
             }
         }
 
@@ -81,11 +81,11 @@ namespace Acoustics
         public override bool IsPassing(bool check)
         {
             UnityFilterBase.IsUnityFilterBaseReturn state = this.Classify(check);
-            if (state == UnityFilterBase.IsUnityFilterBaseReturn.Unity)
+            if (state == UnityFilterBase.IsUnityFilterBaseReturn.Accepted)
             {
                 return true;
             }
-            if (state == UnityFilterBase.IsUnityFilterBaseReturn.NotUnity)
+            if (state == UnityFilterBase.IsUnityFilterBaseReturn.Rejected)
             {
                 return false;
             }
@@ -149,7 +149,7 @@ namespace Acoustics
             // Version 0 records hold a FrequencyResponse, which is converted into a SplineCurve.
             if (version == 0)
             {
-                FrequencyResponse response = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Secondary));
+                FrequencyResponse response = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
                 if (response.Deserialize(reader) != 0)
                 {
                     reader.SetPosition(start + length);

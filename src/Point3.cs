@@ -165,6 +165,10 @@ namespace Acoustics
 		/// Returns the underlying array of the vector.
 		/// </summary>
 		/// <returns> Vector components [double * 3].</returns>  
+		public Point3 bdax() => Clone();
+
+		public double[] bday() => AsArray();
+
 		public double[] AsArray()
 		{
 			// Returns the live backing array, not a copy. Writes through it change this point and

@@ -60,7 +60,7 @@ public class SpectralCurve : IDeserializer, ISerializer {
  }
 
  public void FitFromSignal(double[] magnitudes, double[] phase, double resolution) {
-  SpectrumGrid axis = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary);
+  SpectrumGrid axis = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine);
   Initialize(axis);
   // Squares the caller's magnitudes and unwraps the caller's phase in place, so both input arrays
   // are changed on return.
@@ -216,9 +216,9 @@ public class SpectralCurve : IDeserializer, ISerializer {
     // unchanged.
     case 0:
      switch(reader.ReadInt32()) {
-      case 1: grid = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary); break;
-      case 3: grid = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Secondary); break;
-      case 24: grid = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary); break;
+      case 1: grid = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse); break;
+      case 3: grid = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium); break;
+      case 24: grid = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine); break;
      }
      break;
     default:

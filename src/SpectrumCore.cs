@@ -70,12 +70,12 @@ namespace Acoustics
 		protected void 						Export(out SpectrumGrid bands, out double[] values)
 		{
 			bands = grid.Clone2();
-			meter.Values.ToScaledArray(out values);
+			meter.Config.ToScaledArray(out values);
 		}
 		protected void 						Import(SpectrumGrid bands, double[] values)
 		{
 			grid	= bands;
-			meter.Values.SetValues(values);
+			meter.Config.SetValues(values);
 		}
 		/// <summary>
 		/// Squares samples in place, so the caller's array is changed. Once Integrate reports done,
@@ -96,7 +96,7 @@ namespace Acoustics
 				if (!done)
 					power = SignalMath2.Integrate(samples, sampleRate, bands.LowerEdge(band), bands.UpperEdge(band), SignalMath2.IntegrationMode.Normalized, out done);
 
-				switch (meter.Config)
+				switch (meter.Source)
 				{
 					case PageMeter.SourceKind.Off:
 						levels[band] = SignalMath.SquareRoot(power);
@@ -125,11 +125,11 @@ namespace Acoustics
 		protected double					ValueAt(double frequency)
 		{
 			int index = grid.ClampedIndex(frequency);
-			return meter.Values.GetValue(index);
+			return meter.Config.GetValue(index);
 		}
 		protected double					PeakValue()
 		{
-			return meter.Values.GetMaximum();
+			return meter.Config.GetMaximum();
 		}
 		/// <summary>
 		/// This returns the buffer minimum, not a sum, so Power and PowerScaled report the lowest
@@ -137,7 +137,7 @@ namespace Acoustics
 		/// </summary>
 		protected double					SumValue()
 		{
-			return meter.Values.GetMinimum();
+			return meter.Config.GetMinimum();
 		}
 		/// <summary>
 		/// The conversion runs only in mode Off. In mode On, values come out exactly as stored.
@@ -145,24 +145,24 @@ namespace Acoustics
 		public void							ExportLinear(out SpectrumGrid bands, out double[] values)
 		{
 			Export(out bands, out values);
-			if (meter.Config == PageMeter.SourceKind.Off)
+			if (meter.Source == PageMeter.SourceKind.Off)
 				SignalMath.AmplitudeToDb(values);
 		}
 		public void							ImportLinear(SpectrumGrid bands, double[] values)
 		{
-			if (meter.Config == PageMeter.SourceKind.Off)
+			if (meter.Source == PageMeter.SourceKind.Off)
 				SignalMath.DbToAmplitude(values);
 			Import(bands, values);
 		}
 		public void							ExportNormalized(out SpectrumGrid bands, out double[] values)
 		{
 			Export(out bands, out values);
-			if (meter.Config == PageMeter.SourceKind.On)
+			if (meter.Source == PageMeter.SourceKind.On)
 				SignalMath.DbToAmplitude(values);
 		}
 		public void							ImportNormalized(SpectrumGrid bands, double[] values)
 		{
-			if (meter.Config == PageMeter.SourceKind.On)
+			if (meter.Source == PageMeter.SourceKind.On)
 				SignalMath.AmplitudeToDb(values);
 			Import(bands, values);
 		}
@@ -173,7 +173,7 @@ namespace Acoustics
 		public void							ExportScaled(out SpectrumGrid bands, out double[] values)
 		{
 			Export(out bands, out values);
-			switch (meter.Config)
+			switch (meter.Source)
 			{
 				case PageMeter.SourceKind.Off:		SignalMath.Square(values);			break;
 				case PageMeter.SourceKind.On:		SignalMath.PowerDbToRatio(values);	break;
@@ -181,7 +181,7 @@ namespace Acoustics
 		}
 		public void							ImportScaled(SpectrumGrid bands, double[] values)
 		{
-			switch (meter.Config)
+			switch (meter.Source)
 			{
 				case PageMeter.SourceKind.Off:		SignalMath.SquareRoot(values);
 					break;
@@ -194,7 +194,7 @@ namespace Acoustics
 		}
 		public double						ValueAtDb(double frequency)
 		{
-			switch (meter.Config)
+			switch (meter.Source)
 			{
 				case PageMeter.SourceKind.Off:		return SignalMath.AmplitudeToDb(ValueAt(frequency));
 				default:							return ValueAt(frequency);
@@ -202,7 +202,7 @@ namespace Acoustics
 		}
 		public double						GetValue()
 		{
-			switch (meter.Config)
+			switch (meter.Source)
 			{
 				case PageMeter.SourceKind.Off:		return SignalMath.AmplitudeToDb(PeakValue());
 				default:							return PeakValue();
@@ -210,7 +210,7 @@ namespace Acoustics
 		}
 		public double						Power()
 		{
-			switch (meter.Config)
+			switch (meter.Source)
 			{
 				case PageMeter.SourceKind.Off:		return SignalMath.AmplitudeToDb(SumValue());
 				default:							return SumValue();
@@ -218,7 +218,7 @@ namespace Acoustics
 		}
 		public double						ValueAtScaled(double frequency)
 		{
-			switch (meter.Config)
+			switch (meter.Source)
 			{
 				case PageMeter.SourceKind.On:		return SignalMath.PowerDbToRatio(ValueAt(frequency));
 				case PageMeter.SourceKind.Off:		return SignalMath.Square(ValueAt(frequency));
@@ -227,7 +227,7 @@ namespace Acoustics
 		}
 		public double						ValueAtLinear(double frequency)
 		{
-			switch (meter.Config)
+			switch (meter.Source)
 			{
 				case PageMeter.SourceKind.On:		return SignalMath.DbToAmplitude(ValueAt(frequency));
 				default:							return ValueAt(frequency);
@@ -235,7 +235,7 @@ namespace Acoustics
 		}
 		public double						LevelScaled()
 		{
-			switch (meter.Config)
+			switch (meter.Source)
 			{
 				case PageMeter.SourceKind.On:		return SignalMath.DbToAmplitude(PeakValue());
 				default:							return PeakValue();
@@ -243,7 +243,7 @@ namespace Acoustics
 		}
 		public double						PowerScaled()
 		{
-			switch (meter.Config)
+			switch (meter.Source)
 			{
 				case PageMeter.SourceKind.On:		return SignalMath.DbToAmplitude(SumValue());
 				default:							return SumValue();
@@ -255,11 +255,11 @@ namespace Acoustics
 		/// </summary>
 		public void							SetLevel(double level)
 		{
-			switch (meter.Config)
+			switch (meter.Source)
 			{
-				case PageMeter.SourceKind.Off:		meter.Values.Scale(SignalMath.DbToAmplitude(level));
+				case PageMeter.SourceKind.Off:		meter.Config.Scale(SignalMath.DbToAmplitude(level));
 					return;
-				default:							meter.Values.Offset(level);
+				default:							meter.Config.Offset(level);
 					return;
 			}
 		}

@@ -61,7 +61,7 @@ namespace Acoustics
         {
             get
             {
-                return ChannelRole.Standard;
+                return ChannelRole.Secondary;
             }
         }
 
@@ -119,7 +119,7 @@ namespace Acoustics
         {
             // Each object gets its own Clone2 of the grid, so no two objects share one grid
             // instance.
-            SpectrumGrid resample_range = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary);
+            SpectrumGrid resample_range = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine);
             SplineCurve id3 = new SplineCurve(resample_range.Clone2());
             FrequencyResponse reference = new FrequencyResponse(resample_range.Clone2());
             double[] x = new double[resample_range.BandCount];
@@ -151,8 +151,8 @@ namespace Acoustics
             SplineCurve fold = id3.Clone3();
             FrequencyResponse reference_fold = reference.Clone();
 
-            SplineCurve fold2 = fold.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Secondary));
-            FrequencyResponse reference_fold2 = reference_fold.Resample(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Secondary));
+            SplineCurve fold2 = fold.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
+            FrequencyResponse reference_fold2 = reference_fold.Resample(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
             fold2.AddOffset(0.01);
             reference_fold2.AddOffset(0.01);
             fold.Add(fold2);
@@ -162,8 +162,8 @@ namespace Acoustics
             fold = id3.Clone3();
             reference_fold = reference.Clone();
 
-            SplineCurve fold3 = id3.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary));
-            FrequencyResponse reference_fold3 = reference.CreateFromGrid(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary));
+            SplineCurve fold3 = id3.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
+            FrequencyResponse reference_fold3 = reference.CreateFromGrid(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
             fold3.AddOffset(0.01);
             reference_fold3.AddOffset(0.01);
             fold3.SetLevel(-0.5);
@@ -180,11 +180,11 @@ namespace Acoustics
             // of the written data.
             handle1.SetPosition(0);
             // The grid given here is expected to be replaced by the deserialized one.
-            SplineCurve id3_copy = new SplineCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary));
+            SplineCurve id3_copy = new SplineCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
             id3_copy.Deserialize(handle1);
 
             handle2.SetPosition(0);
-            FrequencyResponse reference_copy = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary));
+            FrequencyResponse reference_copy = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
             reference_copy.Deserialize(handle2);
         }
 
@@ -199,7 +199,7 @@ namespace Acoustics
             FrequencyResponse curve = null;
 
             if (MeasurementFile.ReadSignal(fileName, (MeasurementFile.FileFormat)fileType, out IModeProvider data, out VariableInfo error)
-                    == ReservedMode.Ok)
+                    == ReservedMode.Second)
                 return;
 
             // With a sign of zero the phase term added in the loop below is zero, so the loop only
@@ -209,9 +209,9 @@ namespace Acoustics
 
             FourierSignal spectraResults = (FourierSignal)data;
 
-            curve = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
+            curve = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
 
-            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Ok)
+            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Second)
                 return;
 
             spectraResults.GetComponents(out double[] waves,
@@ -221,7 +221,7 @@ namespace Acoustics
             // Spacing of the components: half the domain split over count - 1 steps, e.g. a domain
             // of 48000 with 1025 values gives 24000 / 1024 = 23.4375. A single value divides by
             // zero.
-            double d = spectraResults.Domain / 2.0 / (count - 1);
+            double d = spectraResults.SamplingRate / 2.0 / (count - 1);
 
             // A factor of 1 leaves the magnitudes as read.
             SignalMath2.Multiply(waves, wavelength);
@@ -237,7 +237,7 @@ namespace Acoustics
             SplineCurve transform = new SplineCurve(curve.Frequencies.Clone2());
             // true selects the curve variant of the computation; the surface passes false.
             transform.ComputeResponse((double[])waves.Clone(),
-                                         (double[])phase_chromaticaberration.Clone(), d, true, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
+                                         (double[])phase_chromaticaberration.Clone(), d, true, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace Acoustics
 
             // Same loading steps as ProcessFile, with null returned where that method returns.
             if (MeasurementFile.ReadSignal(fileName, (MeasurementFile.FileFormat)fileType, out IModeProvider data, out VariableInfo error)
-                    == ReservedMode.Ok)
+                    == ReservedMode.Second)
                 return null;
 
             double fresnel_zone_sign = 0;
@@ -259,8 +259,8 @@ namespace Acoustics
 
             FourierSignal spectraResults = (FourierSignal)data;
 
-            curve = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
-            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Ok)
+            curve = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
+            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Second)
                 return null;
 
             spectraResults.GetComponents(out double[] waves,
@@ -268,7 +268,7 @@ namespace Acoustics
 
             int count = waves.Length;
             // Same spacing as in ProcessFile: domain / 2 / (count - 1).
-            double d = spectraResults.Domain / 2.0 / (count - 1);
+            double d = spectraResults.SamplingRate / 2.0 / (count - 1);
 
             SignalMath2.Multiply(waves, wavelength);
 
@@ -282,7 +282,7 @@ namespace Acoustics
             // The result uses a cloned copy of the response's grid so the two do not share it.
             SplineCurve result = new SplineCurve(curve.Frequencies.Clone2());
             result.ComputeResponse((double[])waves.Clone(),
-                                         (double[])phase_chromaticaberration.Clone(), d, true, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
+                                         (double[])phase_chromaticaberration.Clone(), d, true, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
 
             return result;
         }
@@ -295,10 +295,10 @@ namespace Acoustics
             // LoadCurve may return null, and this method then fails at the first resample.
             SplineCurve testdata = LoadCurve();
 
-            SplineCurve first = testdata.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Secondary));
+            SplineCurve first = testdata.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
             // The same source is resampled twice to the same grid, so both extracts are expected
             // to match.
-            SplineCurve second = testdata.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Secondary));
+            SplineCurve second = testdata.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
             first.ExtractData(out _, out double[] new_y, out double[] new_motion_error, out double new_efficiency);
             second.ExtractData(out _, out double[] old_y, out double[] old_motion_error, out double old_efficiency);
         }
@@ -311,16 +311,16 @@ namespace Acoustics
         {
             SplineCurve testdata = LoadCurve();
 
-            SplineCurve coarse = testdata.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Secondary));
+            SplineCurve coarse = testdata.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
             // Coarse data is resampled back to the finer primary grid twice; both results should
             // agree.
-            SplineCurve first = coarse.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
-            SplineCurve second = coarse.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
+            SplineCurve first = coarse.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
+            SplineCurve second = coarse.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
             first.ExtractData(out _, out double[] new_y, out double[] new_motion_error, out double new_efficiency);
             second.ExtractData(out _, out double[] old_y, out double[] old_motion_error, out double old_efficiency);
         }
 
-        static SpectrumPhasePair.PhaseMode s_phaseMode = SpectrumPhasePair.PhaseMode.Cubic;
+        static SpectrumPhasePair.PhaseMode s_phaseMode = SpectrumPhasePair.PhaseMode.Negated;
         /// <summary>
         /// Magnitudes are stored as shorts with 0.01 resolution, limited to -200 through 200.
         /// </summary>

@@ -79,7 +79,7 @@ namespace Acoustics
         /// </summary>
         public static void RunSelfTest()
         {
-            SpectrumGrid resample_range = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary);
+            SpectrumGrid resample_range = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine);
             SplineSurface surface = new SplineSurface(resample_range.Clone2());
             SpectralCurve reference = new SpectralCurve(resample_range.Clone2());
             double[] x = new double[resample_range.BandCount];
@@ -99,8 +99,8 @@ namespace Acoustics
             SplineSurface surface_clone = surface.Clone4();
             SpectralCurve reference_clone = reference.Clone();
 
-            SplineSurface surface_resampled = surface.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary));
-            SpectralCurve reference_resampled = reference.Resample(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary));
+            SplineSurface surface_resampled = surface.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
+            SpectralCurve reference_resampled = reference.Resample(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
 
             BinaryBuffer handle1 = new BinaryBuffer();
             BinaryBuffer handle2 = new BinaryBuffer();
@@ -109,11 +109,11 @@ namespace Acoustics
 
             // Rewinds the buffer before reading back what was written.
             handle1.SetPosition(0);
-            SplineSurface surface_copy = new SplineSurface(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary));
+            SplineSurface surface_copy = new SplineSurface(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
             surface_copy.Deserialize(handle1);
 
             handle2.SetPosition(0);
-            SpectralCurve reference_copy = new SpectralCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Tertiary));
+            SpectralCurve reference_copy = new SpectralCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
             reference_copy.Deserialize(handle2);
         }
 
@@ -127,7 +127,7 @@ namespace Acoustics
             SpectralCurve curve = null;
 
             if (MeasurementFile.ReadSignal(fileName, (MeasurementFile.FileFormat)fileType, out IModeProvider data, out VariableInfo error)
-                    == ReservedMode.Ok)
+                    == ReservedMode.Second)
                 return;
 
             // A sign of zero makes the added phase term vanish.
@@ -136,9 +136,9 @@ namespace Acoustics
 
             FourierSignal spectraResults = (FourierSignal)data;
 
-            curve = new SpectralCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
+            curve = new SpectralCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
 
-            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Ok)
+            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Second)
                 return;
 
             spectraResults.GetComponents(out double[] waves,
@@ -146,7 +146,7 @@ namespace Acoustics
 
             int count = waves.Length;
             // Half the domain over count - 1 steps; one value divides by zero.
-            double d = spectraResults.Domain / 2.0 / (count - 1);
+            double d = spectraResults.SamplingRate / 2.0 / (count - 1);
 
             SignalMath2.Multiply(waves, wavelength);
 
@@ -159,13 +159,13 @@ namespace Acoustics
             SplineSurface surface = new SplineSurface(curve.Axis.Clone2());
             // false selects the surface variant of the computation.
             surface.ComputeResponse((double[])waves.Clone(),
-                                         (double[])phase_chromaticaberration.Clone(), d, false, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Primary));
+                                         (double[])phase_chromaticaberration.Clone(), d, false, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
         }
 
         /// <summary>
         /// Linear phase mode, unlike the cubic mode of the spline curve.
         /// </summary>
-        static SpectrumPhasePair.PhaseMode s_phaseMode = SpectrumPhasePair.PhaseMode.Linear;
+        static SpectrumPhasePair.PhaseMode s_phaseMode = SpectrumPhasePair.PhaseMode.Identity;
         /// <summary>
         /// Values are kept as floats with scale 1 over the whole float range.
         /// </summary>

@@ -221,7 +221,7 @@ namespace Acoustics
 		{
 			// Order matters here. The context state is saved before the transform and again before
 			// the clip, so each one is pushed on its own.
-			this.context.SetDrawMode(DrawMode.DrawDefault);
+			this.context.SetDrawMode(DrawMode.DrawShaded);
 			this.context.Save();
 			// Near and far are fixed at -1..1 because drawing uses z = 0 only.
 			this.context.SetTransform(world.Left, world.Right, world.Top, world.Bottom, -1.0, 1.0);
@@ -247,7 +247,7 @@ namespace Acoustics
 		// Rendering operations
 		public void DrawMarker(ColorValue color, double x1, double y1, double x2, double y2)
 		{
-			this.context.SetLineStyle(LineStyle.Lines);
+			this.context.SetLineStyle(LineStyle.Dash);
 			this.context.SetColorArray(color.RgbArray);
 			this.context.SetColorPrecise(x1, y1, 0.0);
 			this.context.SetColorPrecise(x2, y2, 0.0);
@@ -260,7 +260,7 @@ namespace Acoustics
 		}
 		public void DrawPoint(ColorValue color, double x, double y)
 		{
-			this.context.SetLineStyle(LineStyle.Points);
+			this.context.SetLineStyle(LineStyle.Solid);
 			this.context.SetColorArray(color.RgbArray);
 			this.context.SetColorPrecise(x, y, 0.0);
 			this.context.Flush();
@@ -268,7 +268,7 @@ namespace Acoustics
 		public void DrawPoint(Pen pen, double x, double y) { this.DrawPoint(new ColorValue(pen.Color), x, y); }
 		public void DrawRectangle(ColorValue color, double x, double y, double radius)
 		{
-			this.context.SetLineStyle(LineStyle.Points);
+			this.context.SetLineStyle(LineStyle.Solid);
 			this.context.SetColorArray(color.RgbArray);
 			this.context.SetColorPrecise(x, y, 0.0);
 			this.context.Flush();
@@ -277,7 +277,7 @@ namespace Acoustics
 		{
 			// A line loop through the four corners outlines an axis-aligned rectangle from (x1,
 			// y1) to (x2, y2).
-			this.context.SetLineStyle(LineStyle.LineLoop);
+			this.context.SetLineStyle(LineStyle.Dot);
 			this.context.SetColorArray(color.RgbArray);
 			this.context.SetColorPrecise(x1, y1, 0.0);
 			this.context.SetColorPrecise(x1, y2, 0.0);

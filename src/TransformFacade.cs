@@ -23,5 +23,5 @@ public class TransformFacade: IBlockAnalyzer {
  /// A single engine instance is shared by all instances and static calls, so any state it keeps is
  /// shared between threads.
  /// </summary>
- private static readonly IExtendedBlockProcessor engine = new FftEngine();
+ private static readonly IExtendedBlockProcessor engine = new VectorMath();
 }}

@@ -58,7 +58,7 @@ namespace Acoustics
 							base.AddItem(item2);
 							break;
 						}
-						case FilterKind.Wrapper:
+						case FilterKind.FirFilter:
 						{
 							FilterWrapper item3 = new FilterWrapper();
 							base.AddItem(item3);
@@ -120,7 +120,7 @@ namespace Acoustics
 				1
 			},
 			{
-				FilterKind.Wrapper,
+				FilterKind.FirFilter,
 				2
 			}
 		};
@@ -137,7 +137,7 @@ namespace Acoustics
 			},
 			{
 				2,
-				FilterKind.Wrapper
+				FilterKind.FirFilter
 			}
 		};
 	}

@@ -615,7 +615,7 @@ namespace Acoustics
 
         internal static void ConfigureModel()
         {
-            SpeedAwareCache model = new SpeedAwareCache(new AirAbsorptionModel(), LogResolutionFactory.Create(LogResolutionPreset.Medium));
+            SpeedAwareCache model = new SpeedAwareCache(new AirAbsorptionModel(), LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
             SpeedAwareCache target = model;
             target.Humidity = 60.0;
         }
