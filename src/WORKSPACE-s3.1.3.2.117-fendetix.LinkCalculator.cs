@@ -332,8 +332,8 @@ namespace Acoustics
                         // exponential decay that starts at the start time. For omega = 0 they
                         // reduce to the reverberant energy itself, which puts it into the
                         // zero-frequency term.
-                        spectrum[0, index] += reverbEnergy * decayRate * (decayRate * cosine + omega * sine) / (decayRate * decayRate + omega * omega);
-                        spectrum[1, index] += reverbEnergy * decayRate * (decayRate * sine - omega * cosine) / (decayRate * decayRate + omega * omega);
+                        spectrum[0, index] += reverbEnergy * decayRate * (decayRate * cosine - omega * sine) / (decayRate * decayRate + omega * omega);
+                        spectrum[1, index] += reverbEnergy * decayRate * (decayRate * sine + omega * cosine) / (decayRate * decayRate + omega * omega);
                     }
                     for (int source = 0; source < directEnergies.Length; source++)
                     {
