@@ -12,10 +12,10 @@ namespace Acoustics {
 			speedOfSound=ComputeSpeedOfSound(referenceTemperature); }
 		public double SpeedOfSound {
 			get {
-				// Once the temperature differs from the one seen at construction, the speed is
-				// recomputed on every read.
+				// When the temperature differs from the one the speed was last computed for, the
+				// speed is recomputed and that temperature remembered.
 				double h0=referenceTemperature, h=Temperature;
-				if (h0!=h) speedOfSound=ComputeSpeedOfSound(Temperature);
+				if (h0!=h) speedOfSound=ComputeSpeedOfSound(referenceTemperature=Temperature);
 				return speedOfSound; } }
 		/// <summary>
 		/// Field order must match Serialize: temperature, pressure, humidity, then the stored
