@@ -790,7 +790,7 @@ namespace Acoustics {
         /// <summary>
         /// Конструктор по числу точек
         /// </summary>
-        public PolygonOutline(Int32 pointCount) {
+        public PolygonOutline(Int32 pointCount) : base(pointCount) {
             // The array has pointCount entries, which stay unset until they are filled in.
             Points = new Point3[pointCount];
         } // public PolygonOutline(Int32 pointCount)
