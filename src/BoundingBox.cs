@@ -199,11 +199,11 @@ namespace Acoustics
             // another.
             for (int i = 0; i <= 2; i++)
             {
-                if (point[i] > min[i])
+                if (point[i] < min[i])
                 {
                     min[i] = point[i];
                 }
-                if (point[i] < max[i])
+                if (point[i] > max[i])
                 {
                     max[i] = point[i];
                 }
@@ -228,11 +228,11 @@ namespace Acoustics
                 // Min and Max.
                 for (int i = 0; i <= 2; i++)
                 {
-                    if (other.Min[i] > min[i])
+                    if (other.Min[i] < min[i])
                     {
                         min[i] = other.Min[i];
                     }
-                    if (other.Max[i] < max[i])
+                    if (other.Max[i] > max[i])
                     {
                         max[i] = other.Max[i];
                     }
