@@ -111,7 +111,7 @@ namespace Acoustics
 			this.UpdatePoints();
 			EulerRotation rotation = new EulerRotation(orientation.ToArray());
 			for (int i = 0; i < this.values.Length; i++)
-				rotation.Rotate(this.points[i].ToArray(), true);
+				rotation.Rotate(this.points[i].AsArray(), true);
 		}
 		#endregion
 	}
@@ -198,16 +198,16 @@ namespace Acoustics
 		public void Receive(Vector3 orientation)
 		{
 			EulerRotation rotation = new EulerRotation(orientation.ToArray());
-			rotation.Rotate(this.center.ToArray(), true);
+			rotation.Rotate(this.center.AsArray(), true);
 			for (int i = 0; i < this.segmentCount; i++)
 			{
-				rotation.Rotate(this.vertices[i].ToArray(), true);
+				rotation.Rotate(this.vertices[i].AsArray(), true);
 			}
 			if (this.markerCount > 0)
 			{
 				for (int j = 0; j < this.markerCount; j++)
 				{
-					rotation.Rotate(this.markers[j].ToArray(), true);
+					rotation.Rotate(this.markers[j].AsArray(), true);
 				}
 			}
 		}
