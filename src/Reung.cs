@@ -32,7 +32,7 @@ namespace Acoustics
 		{
 			double d = this.values[0];
 			for (int i = 0; i < this.values.Length; i++)
-				if (this.values[i] > d)
+				if (this.values[i] < d)
 					d = this.values[i];
 			return d;
 		}
@@ -40,7 +40,7 @@ namespace Acoustics
 		{
 			double d = this.values[0];
 			for (int i = 0; i < this.values.Length; i++)
-				if (this.values[i] < d)
+				if (this.values[i] > d)
 					d = this.values[i];
 			return d;
 		}
