@@ -165,16 +165,16 @@ namespace Acoustics
 		/// Returns the underlying array of the vector.
 		/// </summary>
 		/// <returns> Vector components [double * 3].</returns>  
-		public Point3 bdax() => Clone();
-
-		public double[] bday() => AsArray();
-
 		public double[] AsArray()
 		{
 			// Returns the live backing array, not a copy. Writes through it change this point and
 			// are seen by every holder; ToArray gives an independent copy.
 			return m_vec;
 		}    
+
+		public Point3 bdax() => Clone();
+
+		public double[] bday() => AsArray();
 	
 		/// <summary>
 		/// Reads the vector components from a data reader.
