@@ -194,36 +194,88 @@ namespace Acoustics.Tests
             Assert.Equal(-Math.Sin(-1.0), im[1], 0.002);
         }
 
-        [Fact]
-        public void AddMatchesCascadeOfTheTwin()
+        [Theory]
+        [MemberData(nameof(Kinds))]
+        public void AddMatchesCascadeOfTheTwin(string kind)
         {
             SpectrumGrid grid = new SpectrumGrid(250.0, 3, 6);
             double[] l1 = { 0, 3, 6, -3, 1, 2 }, p1 = { 0.1, 0.2, -0.3, 1.0, -2.0, 0.0 };
             double[] l2 = { -1, 0, 2, 4, 0, -6 }, p2 = { 0.5, -0.5, 1.5, 0.0, 3.0, -1.0 };
-            SplineCurve a = Curve(grid, l1, p1, 0.001);
-            SplineCurve b = Curve(grid.Clone2(), l2, p2, 0.0015);
-            FrequencyResponse ra = new FrequencyResponse(grid.Clone2());
-            ra.Load(grid.Clone2(), l1, p1, 0.001);
-            FrequencyResponse rb = new FrequencyResponse(grid.Clone2());
-            rb.Load(grid.Clone2(), l2, p2, 0.0015);
+            CombinableBuffer a = Make(kind, grid), a2 = Make(kind, grid.Clone2()), b = Make(kind, grid.Clone2());
+            a.ApplyData(grid.Clone2(), (double[])l1.Clone(), (double[])p1.Clone(), 0.001);
+            a2.ApplyData(grid.Clone2(), (double[])l1.Clone(), (double[])p1.Clone(), 0.001);
+            b.ApplyData(grid.Clone2(), (double[])l2.Clone(), (double[])p2.Clone(), 0.0015);
+            FrequencyResponse ra = Response(grid.Clone2(), l1, p1, 0.001);
+            FrequencyResponse rb = Response(grid.Clone2(), l2, p2, 0.0015);
 
             a.Add(b);
+            a2.AddAll(new[] { b });
             ra.Cascade(rb);
-            a.ExportData(out _, out double[] l, out double[] p, out double d);
             ra.Export(out _, out double[] rl, out double[] rp, out double rd);
-            Assert.Equal(0.001, d, 12);
             Assert.Equal(0.001, rd, 12);
-            for (int i = 0; i < 6; i++)
+            foreach (CombinableBuffer sum in new[] { a, a2 })
             {
-                // Independent sum: the later response carries the extra 0.5 ms as phase.
-                double f = grid.BandFrequency(i);
-                double x = Math.Pow(10, l1[i] / 20) * Math.Cos(p1[i]) + Math.Pow(10, l2[i] / 20) * Math.Cos(p2[i] - 2 * Math.PI * f * 0.0005);
-                double y = Math.Pow(10, l1[i] / 20) * Math.Sin(p1[i]) + Math.Pow(10, l2[i] / 20) * Math.Sin(p2[i] - 2 * Math.PI * f * 0.0005);
-                Assert.Equal(20 * Math.Log10(Math.Sqrt(x * x + y * y)), l[i], 1);
-                Assert.Equal(Math.Atan2(y, x), p[i], 2);
-                Assert.Equal(l[i], rl[i], 1);
-                Assert.Equal(p[i], rp[i], 2);
+                sum.ExportData(out _, out double[] l, out double[] p, out double d);
+                Assert.Equal(0.001, d, 12);
+                for (int i = 0; i < 6; i++)
+                {
+                    // Independent sum: the later response carries the extra 0.5 ms as phase.
+                    double f = grid.BandFrequency(i);
+                    double x = Math.Pow(10, l1[i] / 20) * Math.Cos(p1[i]) + Math.Pow(10, l2[i] / 20) * Math.Cos(p2[i] - 2 * Math.PI * f * 0.0005);
+                    double y = Math.Pow(10, l1[i] / 20) * Math.Sin(p1[i]) + Math.Pow(10, l2[i] / 20) * Math.Sin(p2[i] - 2 * Math.PI * f * 0.0005);
+                    Assert.Equal(20 * Math.Log10(Math.Sqrt(x * x + y * y)), l[i], 0.02);
+                    Assert.Equal(Math.Atan2(y, x), p[i], 0.005);
+                    Assert.Equal(rl[i], l[i], 0.02);
+                    Assert.Equal(rp[i], p[i], 0.005);
+                }
             }
+        }
+
+        [Fact]
+        public void SendToConvertsBetweenStorageForms()
+        {
+            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
+            double[] db = { 0.0, 20.0, -6.0 }, ph = { 0.5, -1.0, 2.0 };
+            SplineCurve curve = Curve(grid, db, ph, 0.003);
+            SmoothingFilter smooth = new SmoothingFilter(grid.Clone2());
+            SplineSurface surface = new SplineSurface(grid.Clone2());
+            SplineCurve back = new SplineCurve(grid.Clone2());
+            curve.SendTo(smooth);
+            smooth.SendTo(surface);
+            surface.SendTo(back);
+            foreach (FrequencyResponse2 r in new FrequencyResponse2[] { smooth, surface, back })
+            {
+                AssertDb(r, db, ph);
+                Assert.Equal(0.003, r.Delay);
+            }
+        }
+
+        [Fact]
+        public void CurvesAndSpectraBuiltFromTheirTwins()
+        {
+            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
+            double[] db = { 0.0, 20.0, -6.0 }, ph = { 0.5, -1.0, 2.0 };
+            FrequencyResponse response = Response(grid, db, ph, 0.003);
+            SplineCurve curve = new SplineCurve(response);
+            AssertDb(curve, db, ph);
+            Assert.Equal(0.003, curve.Delay);
+            new DecibelSpectrum(response).ExportLinear(out _, out double[] l1);
+            new PageMeterCalibrated(response).ExportLinear(out _, out double[] l2);
+            Assert.Equal(db, l1);
+            Assert.Equal(db, l2);
+
+            SpectralCurve spectral = new SpectralCurve(grid.Clone2());
+            spectral.Load(grid.Clone2(), new double[] { 1.0, 10.0, 0.5 }, new double[] { 0.5, -1.0, 2.0 }, 0.0);
+            new PowerSpectrum(spectral).ExportNormalized(out _, out double[] amplitudes);
+            Assert.Equal(new[] { 1.0, 10.0, 0.5 }, amplitudes);
+            new SplineSurface(spectral).ExportDb(out _, out double[] a, out double[] p, out _);
+            Assert.Equal(new[] { 1.0, 10.0, 0.5 }, a);
+            Assert.Equal(ph, p);
+
+            // A spectrum hands its levels to a response curve with zero phase.
+            SplineCurve target = new SplineCurve(grid.Clone2());
+            new DecibelSpectrum(response).Apply(target);
+            AssertDb(target, db, new double[3]);
         }
 
         [Fact]

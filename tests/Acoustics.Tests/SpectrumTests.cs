@@ -87,6 +87,9 @@ namespace Acoustics.Tests
         [InlineData(1, 6, 16000.0)]
         [InlineData(1, 0, 250.0)]
         [InlineData(2, 5, 1414.2)]
+        [InlineData(24, 57, 1280.0)]
+        [InlineData(24, 79, 2430.0)]   // 1000 * 2^(31/24) = 2438 Hz: R80 value 2.43
+        [InlineData(24, 38, 750.0)]
         public void NominalBandCentres(int perOctave, int band, double nominal)
         {
             SpectrumGrid grid = new SpectrumGrid(250.0, perOctave, 20);
@@ -329,6 +332,33 @@ namespace Acoustics.Tests
             // The source is left as it was.
             meter.ExportLinear(out _, out double[] again);
             Assert.Equal(Round(levels, 2), Round(again, 2));
+        }
+
+        [Fact]
+        public void BandwidthConversionsBetweenSpectrumAndMeter()
+        {
+            SpectrumGrid third = new SpectrumGrid(125.0, 3, 16);
+            SpectrumGrid octave = new SpectrumGrid(250.0, 1, 4);
+            // A spectrum resampled into a meter gains the meter's bandwidths.
+            DecibelSpectrum flat = Flat(third, 0.0);
+            PageMeterCalibrated meter = new PageMeterCalibrated(octave);
+            flat.CopyFrom(meter);
+            meter.ExportLinear(out _, out double[] v);
+            for (int j = 0; j < 4; j++) Assert.Equal(10 * Math.Log10(Bw(octave, j)), v[j], 0.05);
+
+            // A meter resampled into a spectrum loses its own bandwidths: 0 dB per 1/3 octave is a
+            // density 1/(k f), whose Hz-mean over [lo, hi] is ln(hi/lo) / (k (hi - lo)).
+            PageMeterCalibrated source = new PageMeterCalibrated(third.Clone2());
+            source.ImportLinear(third.Clone2(), new double[16]);
+            DecibelSpectrum density = new DecibelSpectrum(octave.Clone2());
+            source.Accumulate(density);
+            density.ExportLinear(out _, out double[] d);
+            double k = Math.Pow(2, 1.0 / 6) - Math.Pow(2, -1.0 / 6);
+            for (int j = 0; j < 4; j++)
+            {
+                double lo = octave.LowerEdge(j), hi = octave.UpperEdge(j);
+                Assert.Equal(10 * Math.Log10(Math.Log(hi / lo) / (k * (hi - lo))), d[j], 0.05);
+            }
         }
 
         [Fact]

@@ -5,19 +5,25 @@ namespace Acoustics.Tests
 {
     public class SplineTests
     {
-        [Theory]
-        [InlineData("SplineCurve.RunSelfTest")]
-        [InlineData("SplineSurface.RunSelfTest")]
-        [InlineData("SmoothingFilterChecker.RunCheck")]
-        [InlineData("FrequencyResponse.RandomTest")]
-        [InlineData("ScaledSplineMap.RunSplineDemo")]
-        [InlineData("ScaledSplineMap.RunBandDemo")]
-        [InlineData("CubicSpline.RunRandomDemo")]
-        public void SelfChecksRunToTheirEnd(string name)
+        static readonly Action[] SelfChecks =
         {
-            string[] parts = name.Split('.');
-            Type type = typeof(SpectrumGrid).Assembly.GetType("Acoustics." + parts[0]);
-            type.GetMethod(parts[1]).Invoke(null, null);
+            SplineCurve.RunSelfTest, SplineSurface.RunSelfTest, SmoothingFilterChecker.RunCheck,
+            FrequencyResponse.RandomTest, ScaledSplineMap.RunSplineDemo, ScaledSplineMap.RunBandDemo,
+            CubicSpline.RunRandomDemo,
+        };
+
+        // The built-in self-checks and demos assert nothing themselves: they must run to their end.
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        [InlineData(2)]
+        [InlineData(3)]
+        [InlineData(4)]
+        [InlineData(5)]
+        [InlineData(6)]
+        public void SelfChecksRunToTheirEnd(int index)
+        {
+            SelfChecks[index]();
         }
 
         // y = x^3 - 2x^2 + x + 1: a clamped cubic spline with the true end slopes reproduces it.
