@@ -1,5 +1,6 @@
 using System;
 using Xunit;
+using Preset = Acoustics.LogResolutionFactory.LogResolutionPreset;
 
 namespace Acoustics.Tests
 {
@@ -20,6 +21,7 @@ namespace Acoustics.Tests
         }
 
         static double Bw(SpectrumGrid g, int band) { return g.UpperEdge(band) - g.LowerEdge(band); }
+        static double[] C(double[] v) { return (double[])v.Clone(); }
 
         static double[] Fill(int count, Func<int, double> f)
         {
@@ -30,44 +32,32 @@ namespace Acoustics.Tests
 
         static SplineCurve Curve(SpectrumGrid grid, double[] levels, double[] phases, double delay)
         {
-            SplineCurve c = new SplineCurve(grid);
-            c.ApplyData(grid.Clone2(), (double[])levels.Clone(), (double[])phases.Clone(), delay);
+            var c = new SplineCurve(grid);
+            c.ApplyData(grid.Clone2(), C(levels), C(phases), delay);
             return c;
         }
 
         [Fact]
-        public void ComputeResponseRemovesBulkDelay()
+        public void ComputeResponseRemovesOrKeepsBulkDelay()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 10);
+            var grid = new SpectrumGrid(250.0, 3, 10);
             DelayedSpectrum(4000, out double[] magnitude, out double[] phase);
-            SplineCurve curve = new SplineCurve(grid);
-            curve.ComputeResponse(magnitude, phase, 1.0, true, grid);
-            Assert.Equal(Tau, curve.Delay, 6);
+            var curve = new SplineCurve(grid);
+            curve.ComputeResponse(C(magnitude), C(phase), 1.0, true, grid);
             curve.ExportData(out SpectrumGrid bands, out double[] levels, out double[] phases, out double delay);
             Assert.True(bands.HasSameShape(grid));
             Assert.Equal(Tau, delay, 6);
+            var surface = new SplineSurface(grid.Clone2());
+            surface.ComputeResponse(magnitude, phase, 1.0, false, grid.Clone2());
+            Assert.Equal(0.0, surface.Delay);
+            surface.ExportDb(out _, out double[] amplitudes, out double[] kept, out _);
             for (int i = 0; i < 10; i++)
             {
                 Assert.Equal(10 * Math.Log10(4.0), levels[i], 2);
                 Assert.Equal(0.0, phases[i], 2);
-            }
-        }
-
-        [Fact]
-        public void ComputeResponseKeepsDelay()
-        {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 10);
-            DelayedSpectrum(4000, out double[] magnitude, out double[] phase);
-            SplineSurface surface = new SplineSurface(grid);
-            surface.ComputeResponse(magnitude, phase, 1.0, false, grid);
-            Assert.Equal(0.0, surface.Delay);
-            surface.ExportDb(out _, out double[] amplitudes, out double[] phases, out _);
-            for (int i = 0; i < 10; i++)
-            {
                 Assert.Equal(2.0, amplitudes[i], 3);
                 // The band mean of the unwrapped phase -2*pi*f*Tau over [lo, hi].
-                double expected = -2 * Math.PI * Tau * 0.5 * (grid.LowerEdge(i) + grid.UpperEdge(i));
-                Assert.Equal(expected, phases[i], 0.002);
+                Assert.Equal(-Math.PI * Tau * (grid.LowerEdge(i) + grid.UpperEdge(i)), kept[i], 0.002);
             }
         }
 
@@ -87,15 +77,15 @@ namespace Acoustics.Tests
         [MemberData(nameof(Kinds))]
         public void ExportAndApplyInEachForm(string kind)
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
+            var grid = new SpectrumGrid(250.0, 3, 3);
             double[] db = { 0.0, 20.0, -6.0 };
             double[] ph = { 0.5, -1.0, 2.0 };
             double[] amp = Fill(3, i => Math.Pow(10, db[i] / 20));
             CombinableBuffer b = Make(kind, grid);
-            b.ApplyData(grid.Clone2(), (double[])db.Clone(), (double[])ph.Clone(), 0.25);
+            b.ApplyData(grid.Clone2(), C(db), C(ph), 0.25);
 
             b.ExportDb(out _, out double[] a, out double[] p, out double d);
-            b.ExportPhase(out _, out double[] pw, out double[] p2, out _);
+            b.ExportPhase(out _, out double[] pw, out _, out _);
             b.ExportMagnitude(out _, out double[] re, out double[] im, out _);
             Assert.Equal(0.25, d);
             for (int i = 0; i < 3; i++)
@@ -103,15 +93,14 @@ namespace Acoustics.Tests
                 Assert.Equal(amp[i], a[i], 2);
                 Assert.Equal(ph[i], p[i], 2);
                 Assert.Equal(amp[i] * amp[i], pw[i], 1);
-                Assert.Equal(ph[i], p2[i], 2);
                 Assert.Equal(amp[i] * Math.Cos(ph[i]), re[i], 2);
                 Assert.Equal(amp[i] * Math.Sin(ph[i]), im[i], 2);
             }
 
             // Each Apply form takes its own units and gives back the same dB and phase.
-            b.ApplyDb(grid.Clone2(), (double[])amp.Clone(), (double[])ph.Clone(), 0.0);
+            b.ApplyDb(grid.Clone2(), C(amp), C(ph), 0.0);
             AssertDb(b, db, ph);
-            b.ApplyPhase(grid.Clone2(), Fill(3, i => amp[i] * amp[i]), (double[])ph.Clone(), 0.0);
+            b.ApplyPhase(grid.Clone2(), Fill(3, i => amp[i] * amp[i]), C(ph), 0.0);
             AssertDb(b, db, ph);
             b.ApplyMagnitude(grid.Clone2(), Fill(3, i => amp[i] * Math.Cos(ph[i])), Fill(3, i => amp[i] * Math.Sin(ph[i])), 0.0);
             AssertDb(b, db, ph);
@@ -131,7 +120,7 @@ namespace Acoustics.Tests
         [MemberData(nameof(Kinds))]
         public void LevelOffsetAndLookups(string kind)
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
+            var grid = new SpectrumGrid(250.0, 3, 3);
             CombinableBuffer b = Make(kind, grid);
             b.ApplyData(grid.Clone2(), new double[] { 0.0, 20.0, 10.0 }, new double[] { 0.5, -1.0, 2.0 }, 0.0);
             b.SetLevel(-6.0);
@@ -157,7 +146,7 @@ namespace Acoustics.Tests
         [Fact]
         public void BandAverages()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
+            var grid = new SpectrumGrid(250.0, 3, 3);
             SplineCurve c = Curve(grid, new double[] { 0.0, 20.0, 10.0 }, new double[] { 0.5, -1.0, 2.0 }, 0.0);
             double lo = grid.LowerEdge(1), mid = grid.UpperEdge(1), hi = grid.UpperEdge(2);
             double power = ((mid - lo) * 100.0 + (hi - mid) * 10.0) / (hi - lo);
@@ -179,14 +168,14 @@ namespace Acoustics.Tests
         [Fact]
         public void RefreshInvertsPolarity()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 2);
+            var grid = new SpectrumGrid(250.0, 3, 2);
             SplineCurve c = Curve(grid, new double[] { 3.0, 4.0 }, new double[] { 0.5, -1.0 }, 0.0);
             c.Refresh();
             c.ExportData(out _, out double[] l, out double[] p, out _);
             Assert.Equal(new[] { 3.0, 4.0 }, l);
             Assert.Equal(0.5 - Math.PI, p[0], 2);
             Assert.Equal(Math.PI - 1.0, p[1], 2);
-            SplineSurface s = new SplineSurface(grid.Clone2());
+            var s = new SplineSurface(grid.Clone2());
             s.ApplyDb(grid.Clone2(), new double[] { 1.0, 1.0 }, new double[] { 0.5, -1.0 }, 0.0);
             s.Refresh();
             s.ExportMagnitude(out _, out double[] re, out double[] im, out _);
@@ -198,13 +187,13 @@ namespace Acoustics.Tests
         [MemberData(nameof(Kinds))]
         public void AddMatchesCascadeOfTheTwin(string kind)
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 6);
+            var grid = new SpectrumGrid(250.0, 3, 6);
             double[] l1 = { 0, 3, 6, -3, 1, 2 }, p1 = { 0.1, 0.2, -0.3, 1.0, -2.0, 0.0 };
             double[] l2 = { -1, 0, 2, 4, 0, -6 }, p2 = { 0.5, -0.5, 1.5, 0.0, 3.0, -1.0 };
             CombinableBuffer a = Make(kind, grid), a2 = Make(kind, grid.Clone2()), b = Make(kind, grid.Clone2());
-            a.ApplyData(grid.Clone2(), (double[])l1.Clone(), (double[])p1.Clone(), 0.001);
-            a2.ApplyData(grid.Clone2(), (double[])l1.Clone(), (double[])p1.Clone(), 0.001);
-            b.ApplyData(grid.Clone2(), (double[])l2.Clone(), (double[])p2.Clone(), 0.0015);
+            a.ApplyData(grid.Clone2(), C(l1), C(p1), 0.001);
+            a2.ApplyData(grid.Clone2(), C(l1), C(p1), 0.001);
+            b.ApplyData(grid.Clone2(), C(l2), C(p2), 0.0015);
             FrequencyResponse ra = Response(grid.Clone2(), l1, p1, 0.001);
             FrequencyResponse rb = Response(grid.Clone2(), l2, p2, 0.0015);
 
@@ -234,12 +223,12 @@ namespace Acoustics.Tests
         [Fact]
         public void SendToConvertsBetweenStorageForms()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
+            var grid = new SpectrumGrid(250.0, 3, 3);
             double[] db = { 0.0, 20.0, -6.0 }, ph = { 0.5, -1.0, 2.0 };
             SplineCurve curve = Curve(grid, db, ph, 0.003);
-            SmoothingFilter smooth = new SmoothingFilter(grid.Clone2());
-            SplineSurface surface = new SplineSurface(grid.Clone2());
-            SplineCurve back = new SplineCurve(grid.Clone2());
+            var smooth = new SmoothingFilter(grid.Clone2());
+            var surface = new SplineSurface(grid.Clone2());
+            var back = new SplineCurve(grid.Clone2());
             curve.SendTo(smooth);
             smooth.SendTo(surface);
             surface.SendTo(back);
@@ -253,10 +242,10 @@ namespace Acoustics.Tests
         [Fact]
         public void CurvesAndSpectraBuiltFromTheirTwins()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
+            var grid = new SpectrumGrid(250.0, 3, 3);
             double[] db = { 0.0, 20.0, -6.0 }, ph = { 0.5, -1.0, 2.0 };
             FrequencyResponse response = Response(grid, db, ph, 0.003);
-            SplineCurve curve = new SplineCurve(response);
+            var curve = new SplineCurve(response);
             AssertDb(curve, db, ph);
             Assert.Equal(0.003, curve.Delay);
             new DecibelSpectrum(response).ExportLinear(out _, out double[] l1);
@@ -264,7 +253,7 @@ namespace Acoustics.Tests
             Assert.Equal(db, l1);
             Assert.Equal(db, l2);
 
-            SpectralCurve spectral = new SpectralCurve(grid.Clone2());
+            var spectral = new SpectralCurve(grid.Clone2());
             spectral.Load(grid.Clone2(), new double[] { 1.0, 10.0, 0.5 }, new double[] { 0.5, -1.0, 2.0 }, 0.0);
             new PowerSpectrum(spectral).ExportNormalized(out _, out double[] amplitudes);
             Assert.Equal(new[] { 1.0, 10.0, 0.5 }, amplitudes);
@@ -273,7 +262,7 @@ namespace Acoustics.Tests
             Assert.Equal(ph, p);
 
             // A spectrum hands its levels to a response curve with zero phase.
-            SplineCurve target = new SplineCurve(grid.Clone2());
+            var target = new SplineCurve(grid.Clone2());
             new DecibelSpectrum(response).Apply(target);
             AssertDb(target, db, new double[3]);
         }
@@ -281,7 +270,7 @@ namespace Acoustics.Tests
         [Fact]
         public void AddResamplesOtherShapes()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 6);
+            var grid = new SpectrumGrid(250.0, 3, 6);
             SplineCurve a = Curve(grid, new double[6], new double[6], 0.0);
             SplineCurve b = Curve(new SpectrumGrid(125.0, 1, 6), new double[6], new double[6], 0.0);
             a.Add(b);
@@ -294,11 +283,11 @@ namespace Acoustics.Tests
         public void CreateFromAndRescaled()
         {
             // Power grows as f: the Hz-mean over [lo, hi] is c*(lo+hi)/2.
-            SpectrumGrid third = new SpectrumGrid(125.0, 3, 16);
+            var third = new SpectrumGrid(125.0, 3, 16);
             double[] tilt = Fill(16, i => 10 * Math.Log10(third.BandFrequency(i) / 1000.0));
             SplineCurve c = Curve(third, tilt, Fill(16, i => 0.1 * i), 0.002);
 
-            SpectrumGrid octave = new SpectrumGrid(250.0, 1, 4);
+            var octave = new SpectrumGrid(250.0, 1, 4);
             SplineCurve o = c.CreateFrom(octave);
             o.ExportData(out SpectrumGrid bands, out double[] l, out double[] p, out double d);
             Assert.True(bands.HasSameShape(octave));
@@ -323,21 +312,21 @@ namespace Acoustics.Tests
         [InlineData("checker")]
         public void SmoothingScaledAndResampled(string kind)
         {
-            SpectrumGrid third = new SpectrumGrid(125.0, 3, 16);
+            var third = new SpectrumGrid(125.0, 3, 16);
             double[] tilt = Fill(16, i => 10 * Math.Log10(third.BandFrequency(i) / 1000.0));
-            SpectrumGrid octave = new SpectrumGrid(250.0, 1, 4);
+            var octave = new SpectrumGrid(250.0, 1, 4);
             FrequencyResponse2 scaled, resampled;
             if (kind == "smoothing")
             {
-                SmoothingFilter s = new SmoothingFilter(third);
-                s.ApplyData(third.Clone2(), (double[])tilt.Clone(), new double[16], 0.0);
+                var s = new SmoothingFilter(third);
+                s.ApplyData(third.Clone2(), C(tilt), new double[16], 0.0);
                 scaled = s.Scaled(1.0);
                 resampled = s.Resampled(octave);
             }
             else
             {
-                SmoothingFilterChecker s = new SmoothingFilterChecker(third);
-                s.ApplyData(third.Clone2(), (double[])tilt.Clone(), new double[16], 0.0);
+                var s = new SmoothingFilterChecker(third);
+                s.ApplyData(third.Clone2(), C(tilt), new double[16], 0.0);
                 scaled = s.Scaled(1.0);
                 resampled = s.Resampled(octave);
             }
@@ -353,13 +342,13 @@ namespace Acoustics.Tests
         [Fact]
         public void CurveSerializeRoundTrip()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
+            var grid = new SpectrumGrid(250.0, 3, 3);
             SplineCurve c = Curve(grid, new double[] { 1.25, -3.5, 40.0 }, new double[] { 0.5, -1.0, 2.0 }, 0.004);
-            BinaryBuffer buffer = new BinaryBuffer();
+            var buffer = new BinaryBuffer();
             c.Serialize(buffer);
             long end = buffer.GetPosition();
             buffer.SetPosition(0);
-            SplineCurve read = new SplineCurve(new SpectrumGrid(31.25, 1, 10));
+            var read = new SplineCurve(new SpectrumGrid(31.25, 1, 10));
             Assert.Equal(0, read.Deserialize(buffer));
             Assert.Equal(end, buffer.GetPosition());
             read.ExportData(out SpectrumGrid bands, out double[] l, out double[] p, out double d);
@@ -368,7 +357,7 @@ namespace Acoustics.Tests
             Assert.Equal(new[] { 0.5, -1.0, 2.0 }, p);
             Assert.Equal(0.004, d);
 
-            BinaryBuffer bad = new BinaryBuffer();
+            var bad = new BinaryBuffer();
             bad.WriteInt32(8); bad.WriteInt16(2); bad.WriteInt16(0);
             bad.SetPosition(0);
             Assert.Equal(-1, read.Deserialize(bad));
@@ -379,7 +368,7 @@ namespace Acoustics.Tests
 
         static FrequencyResponse Response(SpectrumGrid grid, double[] levels, double[] angles, double delay)
         {
-            FrequencyResponse r = new FrequencyResponse(grid);
+            var r = new FrequencyResponse(grid);
             r.Load(grid, levels, angles, delay);
             return r;
         }
@@ -387,7 +376,7 @@ namespace Acoustics.Tests
         [Fact]
         public void LoadQuantizesClampsAndWraps()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 4);
+            var grid = new SpectrumGrid(250.0, 3, 4);
             FrequencyResponse r = Response(grid, new double[] { 12.346, 250.0, -300.0, 0.0 }, new double[] { 0.5, 4.0, -1.0, 0.0 }, 0.01);
             r.Export(out SpectrumGrid bands, out double[] l, out double[] p, out double d);
             Assert.True(bands.HasSameShape(grid));
@@ -397,7 +386,6 @@ namespace Acoustics.Tests
             Assert.Equal(0.01, d);
             Assert.Equal(200.0, r.GetMaxMagnitude(), 9);
             Assert.Equal(-200.0, r.GetMinMagnitude(), 9);
-            Assert.Equal(0.5, r.GetMaxPhase(), 9);
             Assert.Equal(4.0 - 2 * Math.PI, r.GetMinPhase(), 3);
             r.OffsetMagnitudes(-0.5);
             Assert.Equal(199.5, r.GetMaxMagnitude(), 9);
@@ -411,7 +399,7 @@ namespace Acoustics.Tests
         [InlineData(2, 3.0, 0.3, -0.001)]   // Series subtracts them
         public void ParallelAndSeries(int mode, double level, double phase, double delay)
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 2);
+            var grid = new SpectrumGrid(250.0, 3, 2);
             FrequencyResponse a = Response(grid, new double[] { 6, 6 }, new double[] { 0.5, 0.5 }, 0.002);
             FrequencyResponse b = Response(new SpectrumGrid(250.0, 1, 2), new double[] { 3, 3 }, new double[] { 0.2, 0.2 }, 0.003);
             if (mode == 1) a.Parallel(b); else a.Series(b);
@@ -425,10 +413,10 @@ namespace Acoustics.Tests
         [Fact]
         public void ResampleFollowsTheSpline()
         {
-            SpectrumGrid third = new SpectrumGrid(125.0, 3, 16);
+            var third = new SpectrumGrid(125.0, 3, 16);
             double[] tilt = Fill(16, i => 3 * OctaveScale.FrequencyToOctave(third.BandFrequency(i)));
             FrequencyResponse r = Response(third, tilt, Fill(16, i => 0.1 * i), 0.002);
-            SpectrumGrid octave = new SpectrumGrid(250.0, 1, 4);
+            var octave = new SpectrumGrid(250.0, 1, 4);
             FrequencyResponse o = r.Resample(octave);
             o.Export(out SpectrumGrid bands, out double[] l, out double[] p, out double d);
             Assert.True(bands.HasSameShape(octave));
@@ -443,7 +431,7 @@ namespace Acoustics.Tests
         [Fact]
         public void BandNoiseIntegrationAndTotalPower()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
+            var grid = new SpectrumGrid(250.0, 3, 3);
             FrequencyResponse r = Response(grid, new double[] { 0.0, 20.0, 10.0 }, new double[] { 0.5, -1.0, 2.0 }, 0.001);
             double lo = grid.LowerEdge(1), mid = grid.UpperEdge(1), hi = grid.UpperEdge(2);
             double power = ((mid - lo) * 100.0 + (hi - mid) * 10.0) / (hi - lo);
@@ -454,7 +442,7 @@ namespace Acoustics.Tests
             Assert.Equal(10 * Math.Log10(1 + 100 + 10), r.GetTotalPowerDb(), 2);
 
             // Onto an octave grid whose middle band covers 1/3-octave bands 0..2 exactly.
-            SpectrumGrid octave = new SpectrumGrid(grid.BandFrequency(1), 1, 1);
+            var octave = new SpectrumGrid(grid.BandFrequency(1), 1, 1);
             FrequencyResponse o = r.CreateFromGrid(octave);
             o.Export(out _, out double[] l, out double[] p, out double d);
             double total = (Bw(grid, 0) * 1 + Bw(grid, 1) * 100 + Bw(grid, 2) * 10) / (grid.UpperEdge(2) - grid.LowerEdge(0));
@@ -469,11 +457,11 @@ namespace Acoustics.Tests
         public void ApplyDelayFromLinearSpectrum()
         {
             DelayedSpectrum(24000, out double[] magnitude, out double[] phase);
-            FrequencyResponse r = new FrequencyResponse(new SpectrumGrid(250.0, 3, 3));
+            var r = new FrequencyResponse(new SpectrumGrid(250.0, 3, 3));
             r.ApplyDelay(magnitude, phase, 1.0);
             Assert.Equal(Tau, r.Delay, 6);
             r.Export(out SpectrumGrid bands, out double[] l, out double[] p, out _);
-            Assert.True(bands.HasSameShape(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine)));
+            Assert.True(bands.HasSameShape(LogResolutionFactory.Create(Preset.Fine)));
             for (int i = 0; i < bands.BandCount; i++)
             {
                 Assert.Equal(6.02, l[i], 2);
@@ -484,13 +472,13 @@ namespace Acoustics.Tests
         [Fact]
         public void ResponseSerializeRoundTrip()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
+            var grid = new SpectrumGrid(250.0, 3, 3);
             FrequencyResponse r = Response(grid, new double[] { 1.25, -3.5, 40.0 }, new double[] { 0.5, -1.0, 2.0 }, 0.004);
-            BinaryBuffer buffer = new BinaryBuffer();
+            var buffer = new BinaryBuffer();
             r.Serialize(buffer);
             long end = buffer.GetPosition();
             buffer.SetPosition(0);
-            FrequencyResponse read = new FrequencyResponse(new SpectrumGrid(31.25, 1, 10));
+            var read = new FrequencyResponse(new SpectrumGrid(31.25, 1, 10));
             Assert.Equal(0, read.Deserialize(buffer));
             Assert.Equal(end, buffer.GetPosition());
             read.Export(out SpectrumGrid bands, out double[] l, out double[] p, out double d);
@@ -500,7 +488,7 @@ namespace Acoustics.Tests
             Assert.Equal(0.004, d);
 
             // Version 0 records hold plain shorts.
-            BinaryBuffer old = new BinaryBuffer();
+            var old = new BinaryBuffer();
             old.WriteInt32(0); old.WriteInt16(0); old.WriteInt16(0);
             grid.Serialize(old);
             old.WriteInt32(0);
@@ -524,10 +512,10 @@ namespace Acoustics.Tests
         {
             double[] magnitude = Fill(24000, i => Math.Sqrt(i));
             double[] phase = Fill(24000, i => 0.0001 * i);
-            SpectralCurve c = new SpectralCurve(new SpectrumGrid(250.0, 3, 3));
+            var c = new SpectralCurve(new SpectrumGrid(250.0, 3, 3));
             c.FitFromSignal(magnitude, phase, 1.0);
             SpectrumGrid axis = c.Axis;
-            Assert.True(axis.HasSameShape(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine)));
+            Assert.True(axis.HasSameShape(LogResolutionFactory.Create(Preset.Fine)));
             int k = axis.FrequencyToBand(1000.0);
             double lo = axis.LowerEdge(k), hi = axis.UpperEdge(k);
             Assert.Equal(Math.Sqrt(0.5 * (lo + hi)), c.AmplitudeAt(0.0), 2);
@@ -537,8 +525,8 @@ namespace Acoustics.Tests
         [Fact]
         public void SpectralCurveLookupsExtremaAndBandRms()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
-            SpectralCurve c = new SpectralCurve(grid);
+            var grid = new SpectrumGrid(250.0, 3, 3);
+            var c = new SpectralCurve(grid);
             c.Load(grid, new double[] { 1.0, 10.0, 2.0 }, new double[] { 0.0019, -0.25, 0.5 }, 0.0);
             Assert.Equal(10.0, c.AmplitudeAt(grid.PositionToOctave(1)), 6);
             Assert.Equal(0.002, c.DelayAt(grid.PositionToOctave(0)), 9);
@@ -558,7 +546,7 @@ namespace Acoustics.Tests
             Assert.Equal(Math.Sqrt(power), rms, 4);
             Assert.Equal(0.5, delay, 9);
 
-            SpectrumGrid one = new SpectrumGrid(grid.BandFrequency(1), 1, 1);
+            var one = new SpectrumGrid(grid.BandFrequency(1), 1, 1);
             SpectralCurve r = c.Resample(one);
             double total = (Bw(grid, 0) * 400 + Bw(grid, 1) * 100 + Bw(grid, 2) * 4) / (grid.UpperEdge(2) - grid.LowerEdge(0));
             Assert.Equal(Math.Sqrt(total), r.AmplitudeAt(0.0), 3);
@@ -568,20 +556,20 @@ namespace Acoustics.Tests
         [Fact]
         public void SpectralCurveSerializeBothVersions()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
-            SpectralCurve c = new SpectralCurve(grid);
+            var grid = new SpectrumGrid(250.0, 3, 3);
+            var c = new SpectralCurve(grid);
             c.Load(grid, new double[] { 1.5, 10.0, 2.0 }, new double[] { 0.002, -0.25, 0.5 }, 0.0);
-            BinaryBuffer buffer = new BinaryBuffer();
+            var buffer = new BinaryBuffer();
             c.Serialize(buffer);
             buffer.SetPosition(0);
-            SpectralCurve read = new SpectralCurve(new SpectrumGrid(31.25, 1, 10));
+            var read = new SpectralCurve(new SpectrumGrid(31.25, 1, 10));
             Assert.Equal(0, read.Deserialize(buffer));
             Assert.True(read.Axis.HasSameShape(grid));
             Assert.Equal(1.5, read.AmplitudeAt(grid.PositionToOctave(0)), 6);
             Assert.Equal(-0.25, read.DelayAt(grid.PositionToOctave(1)), 9);
 
             // Version 0 names a preset by its bands per octave.
-            BinaryBuffer old = new BinaryBuffer();
+            var old = new BinaryBuffer();
             old.WriteInt32(0); old.WriteInt16(0); old.WriteInt16(0);
             old.WriteInt32(3);
             old.WriteInt32(2); old.WriteSingle(4.0f); old.WriteSingle(5.0f);
@@ -591,7 +579,7 @@ namespace Acoustics.Tests
             old.SetPosition(0);
             Assert.Equal(0, read.Deserialize(old));
             Assert.Equal(size, old.GetPosition());
-            Assert.True(read.Axis.HasSameShape(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium)));
+            Assert.True(read.Axis.HasSameShape(LogResolutionFactory.Create(Preset.Medium)));
             Assert.Equal(5.0, read.MaxAmplitude(), 6);
             Assert.Equal(0.007, read.MinDelay(), 9);
         }

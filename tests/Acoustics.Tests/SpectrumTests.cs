@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Xunit;
+using Preset = Acoustics.LogResolutionFactory.LogResolutionPreset;
 
 namespace Acoustics.Tests
 {
@@ -16,11 +17,12 @@ namespace Acoustics.Tests
         }
 
         static double Bw(SpectrumGrid g, int band) { return g.UpperEdge(band) - g.LowerEdge(band); }
+        static double[] C(double[] v) { return (double[])v.Clone(); }
 
         [Theory]
-        [InlineData(LogResolutionFactory.LogResolutionPreset.Fine, -5.5, 24, 241)]
-        [InlineData(LogResolutionFactory.LogResolutionPreset.Medium, -16.0 / 3, 3, 30)]
-        [InlineData(LogResolutionFactory.LogResolutionPreset.Coarse, -5.0, 1, 10)]
+        [InlineData(Preset.Fine, -5.5, 24, 241)]
+        [InlineData(Preset.Medium, -16.0 / 3, 3, 30)]
+        [InlineData(Preset.Coarse, -5.0, 1, 10)]
         public void PresetGrids(LogResolutionFactory.LogResolutionPreset preset, double octave, int perOctave, int count)
         {
             SpectrumGrid grid = LogResolutionFactory.Create(preset);
@@ -42,7 +44,7 @@ namespace Acoustics.Tests
         [Fact]
         public void BandCentresEdgesAndPositions()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 10);
+            var grid = new SpectrumGrid(250.0, 3, 10);
             Assert.Equal(1000.0, grid.BandFrequency(6), 9);
             Assert.Equal(1000.0 * Math.Pow(2.0, -1.0 / 6), grid.LowerEdge(6), 9);
             Assert.Equal(1000.0 * Math.Pow(2.0, 1.0 / 6), grid.UpperEdge(6), 9);
@@ -92,7 +94,7 @@ namespace Acoustics.Tests
         [InlineData(24, 38, 750.0)]
         public void NominalBandCentres(int perOctave, int band, double nominal)
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, perOctave, 20);
+            var grid = new SpectrumGrid(250.0, perOctave, 20);
             Assert.Equal(nominal, grid.BandCenter(band), 9);
         }
 
@@ -103,7 +105,7 @@ namespace Acoustics.Tests
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             try
             {
-                SpectrumGrid grid = new SpectrumGrid(250.0, 3, 20);
+                var grid = new SpectrumGrid(250.0, 3, 20);
                 Assert.Equal("1250 Hz", grid.FormatBand(7, true));
                 Assert.Equal("800", grid.FormatBand(5, false));
                 Assert.Equal("1.25 kHz", grid.FormatBandLabel(7, true, true));
@@ -121,21 +123,21 @@ namespace Acoustics.Tests
         [Fact]
         public void ShapeCloneCopyAndSerialize()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 10);
+            var grid = new SpectrumGrid(250.0, 3, 10);
             Assert.True(grid.HasSameShape(grid.Clone2()));
             Assert.False(grid.HasSameShape(new SpectrumGrid(250.0, 3, 11)));
             Assert.False(grid.HasSameShape(new SpectrumGrid(250.1, 3, 10)));
             Assert.False(grid.HasSameShape(new SpectrumGrid(250.0, 1, 10)));
 
-            SpectrumGrid target = new SpectrumGrid(31.25, 1, 4);
+            var target = new SpectrumGrid(31.25, 1, 4);
             grid.CopyFrom(target);
             Assert.True(target.HasSameShape(grid));
             Assert.Equal(1000.0, target.BandCenter(6), 9);
 
-            BinaryBuffer buffer = new BinaryBuffer();
+            var buffer = new BinaryBuffer();
             grid.Serialize(buffer);
             buffer.SetPosition(0);
-            SpectrumGrid read = new SpectrumGrid(31.25, 1, 4);
+            var read = new SpectrumGrid(31.25, 1, 4);
             Assert.Equal(0, read.Deserialize(buffer));
             Assert.True(read.HasSameShape(grid));
             Assert.Equal(1250.0, read.BandCenter(7), 9);
@@ -144,10 +146,10 @@ namespace Acoustics.Tests
         [Fact]
         public void AnalyzeBandsFromLinearSpectrum()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 10);
-            DecibelSpectrum db = new DecibelSpectrum(grid);
+            var grid = new SpectrumGrid(250.0, 3, 10);
+            var db = new DecibelSpectrum(grid);
             db.Analyze(RampMagnitudes(20000), 1.0, grid);
-            PowerSpectrum amp = new PowerSpectrum(grid.Clone2());
+            var amp = new PowerSpectrum(grid.Clone2());
             amp.Analyze(RampMagnitudes(20000), 1.0, grid.Clone2());
 
             db.ExportLinear(out SpectrumGrid bands, out double[] levels);
@@ -164,8 +166,8 @@ namespace Acoustics.Tests
         [Fact]
         public void AnalyzeClampsSilentBands()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 4);
-            DecibelSpectrum db = new DecibelSpectrum(grid);
+            var grid = new SpectrumGrid(250.0, 3, 4);
+            var db = new DecibelSpectrum(grid);
             db.Analyze(new double[5000], 1.0, grid);
             db.ExportLinear(out _, out double[] levels);
             Assert.All(levels, v => Assert.Equal(-200.0, v, 9));
@@ -173,7 +175,7 @@ namespace Acoustics.Tests
 
         static DecibelSpectrum Flat(SpectrumGrid grid, double level)
         {
-            DecibelSpectrum s = new DecibelSpectrum(grid);
+            var s = new DecibelSpectrum(grid);
             double[] v = new double[grid.BandCount];
             for (int i = 0; i < v.Length; i++) v[i] = level;
             s.ImportLinear(grid, v);
@@ -183,7 +185,7 @@ namespace Acoustics.Tests
         [Fact]
         public void ExportImportForms()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
+            var grid = new SpectrumGrid(250.0, 3, 3);
             foreach (SpectrumBase s in new SpectrumBase[] { new DecibelSpectrum(grid), new PowerSpectrum(grid) })
             {
                 s.ImportLinear(grid, new double[] { 0.0, 20.0, -6.0 });
@@ -212,7 +214,7 @@ namespace Acoustics.Tests
         [Fact]
         public void PointValuesBandAndLevel()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
+            var grid = new SpectrumGrid(250.0, 3, 3);
             foreach (SpectrumBase s in new SpectrumBase[] { new DecibelSpectrum(grid), new PowerSpectrum(grid) })
             {
                 s.ImportLinear(grid, new double[] { 0.0, 20.0, 10.0 });
@@ -243,14 +245,14 @@ namespace Acoustics.Tests
         public void ResampledOntoAnotherShape()
         {
             // Power grows as f (3 dB per octave): the band mean of c*f over [lo, hi] is c*(lo+hi)/2.
-            SpectrumGrid third = new SpectrumGrid(125.0, 3, 16);
-            SpectrumGrid octave = new SpectrumGrid(250.0, 1, 4);
+            var third = new SpectrumGrid(125.0, 3, 16);
+            var octave = new SpectrumGrid(250.0, 1, 4);
             double[] levels = new double[third.BandCount];
             for (int i = 0; i < levels.Length; i++) levels[i] = 10 * Math.Log10(third.BandFrequency(i) / 1000.0);
-            DecibelSpectrum db = new DecibelSpectrum(third);
-            db.ImportLinear(third, (double[])levels.Clone());
-            PowerSpectrum amp = new PowerSpectrum(third.Clone2());
-            amp.ImportLinear(third.Clone2(), (double[])levels.Clone());
+            var db = new DecibelSpectrum(third);
+            db.ImportLinear(third, C(levels));
+            var amp = new PowerSpectrum(third.Clone2());
+            amp.ImportLinear(third.Clone2(), C(levels));
 
             DecibelSpectrum dbOct = db.Resampled(octave);
             PowerSpectrum ampOct = amp.Resampled(octave.Clone2());
@@ -274,7 +276,7 @@ namespace Acoustics.Tests
         [InlineData(2, 3.0)]     // Product: levels subtract
         public void CombineSpectra(int operation, double expected)
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 4);
+            var grid = new SpectrumGrid(250.0, 3, 4);
             DecibelSpectrum a = Flat(grid, 6.0);
             DecibelSpectrum b = Flat(grid.Clone2(), 3.0);
             // The other operand on a grid of another shape is resampled first.
@@ -294,20 +296,20 @@ namespace Acoustics.Tests
         [Fact]
         public void SpectrumSerializeRoundTrip()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
-            DecibelSpectrum s = new DecibelSpectrum(grid);
+            var grid = new SpectrumGrid(250.0, 3, 3);
+            var s = new DecibelSpectrum(grid);
             s.ImportLinear(grid, new double[] { 1.25, -3.5, 40.0 });
-            BinaryBuffer buffer = new BinaryBuffer();
+            var buffer = new BinaryBuffer();
             s.Serialize(buffer);
             buffer.SetPosition(0);
-            DecibelSpectrum read = new DecibelSpectrum(new SpectrumGrid(31.25, 1, 10));
+            var read = new DecibelSpectrum(new SpectrumGrid(31.25, 1, 10));
             Assert.Equal(0, read.Deserialize(buffer));
             read.ExportLinear(out SpectrumGrid bands, out double[] v);
             Assert.True(bands.HasSameShape(grid));
             Assert.Equal(new[] { 1.25, -3.5, 40.0 }, Round(v, 2));
 
             // A record of another version is skipped whole.
-            BinaryBuffer bad = new BinaryBuffer();
+            var bad = new BinaryBuffer();
             bad.WriteInt32(8); bad.WriteInt16(1); bad.WriteInt16(0);
             bad.SetPosition(0);
             Assert.Equal(-1, read.Deserialize(bad));
@@ -318,13 +320,13 @@ namespace Acoustics.Tests
         public void CalibratedMeterFromSourceKeepsPowerPerBand()
         {
             // A flat density of 0 dB/Hz on 1/3 octaves: each band holds 10*log10(bandwidth).
-            SpectrumGrid third = new SpectrumGrid(125.0, 3, 16);
-            PageMeterCalibrated meter = new PageMeterCalibrated(third);
+            var third = new SpectrumGrid(125.0, 3, 16);
+            var meter = new PageMeterCalibrated(third);
             double[] levels = new double[third.BandCount];
             for (int i = 0; i < levels.Length; i++) levels[i] = 10 * Math.Log10(Bw(third, i));
             meter.ImportLinear(third, levels);
 
-            SpectrumGrid octave = new SpectrumGrid(250.0, 1, 4);
+            var octave = new SpectrumGrid(250.0, 1, 4);
             PageMeterCalibrated oct = meter.FromSource(octave);
             oct.ExportLinear(out SpectrumGrid bands, out double[] v);
             Assert.True(bands.HasSameShape(octave));
@@ -337,20 +339,20 @@ namespace Acoustics.Tests
         [Fact]
         public void BandwidthConversionsBetweenSpectrumAndMeter()
         {
-            SpectrumGrid third = new SpectrumGrid(125.0, 3, 16);
-            SpectrumGrid octave = new SpectrumGrid(250.0, 1, 4);
+            var third = new SpectrumGrid(125.0, 3, 16);
+            var octave = new SpectrumGrid(250.0, 1, 4);
             // A spectrum resampled into a meter gains the meter's bandwidths.
             DecibelSpectrum flat = Flat(third, 0.0);
-            PageMeterCalibrated meter = new PageMeterCalibrated(octave);
+            var meter = new PageMeterCalibrated(octave);
             flat.CopyFrom(meter);
             meter.ExportLinear(out _, out double[] v);
             for (int j = 0; j < 4; j++) Assert.Equal(10 * Math.Log10(Bw(octave, j)), v[j], 0.05);
 
             // A meter resampled into a spectrum loses its own bandwidths: 0 dB per 1/3 octave is a
             // density 1/(k f), whose Hz-mean over [lo, hi] is ln(hi/lo) / (k (hi - lo)).
-            PageMeterCalibrated source = new PageMeterCalibrated(third.Clone2());
+            var source = new PageMeterCalibrated(third.Clone2());
             source.ImportLinear(third.Clone2(), new double[16]);
-            DecibelSpectrum density = new DecibelSpectrum(octave.Clone2());
+            var density = new DecibelSpectrum(octave.Clone2());
             source.Accumulate(density);
             density.ExportLinear(out _, out double[] d);
             double k = Math.Pow(2, 1.0 / 6) - Math.Pow(2, -1.0 / 6);
@@ -364,8 +366,8 @@ namespace Acoustics.Tests
         [Fact]
         public void MeterTotalPowerCopyAndCombine()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 2);
-            PageMeterCalibrated meter = new PageMeterCalibrated(grid);
+            var grid = new SpectrumGrid(250.0, 3, 2);
+            var meter = new PageMeterCalibrated(grid);
             meter.ImportLinear(grid, new double[] { 0.0, 0.0 });
             Assert.Equal(10 * Math.Log10(2), meter.TotalPowerDb(), 2);
 
@@ -385,7 +387,7 @@ namespace Acoustics.Tests
 
         static SplineCurve FilterCurve(SpectrumGrid grid, double level)
         {
-            SplineCurve curve = new SplineCurve(grid);
+            var curve = new SplineCurve(grid);
             double[] l = new double[grid.BandCount], p = new double[grid.BandCount];
             for (int i = 0; i < l.Length; i++) l[i] = level;
             curve.ApplyData(grid, l, p, 0.0);
@@ -395,8 +397,8 @@ namespace Acoustics.Tests
         [Fact]
         public void MeterAppliesFilterCurves()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
-            PageMeterCalibrated meter = new PageMeterCalibrated(grid);
+            var grid = new SpectrumGrid(250.0, 3, 3);
+            var meter = new PageMeterCalibrated(grid);
             meter.ImportLinear(grid, new double[] { 6.0, 6.0, 6.0 });
             PageMeterCalibrated other = meter.Clone();
 
@@ -412,8 +414,8 @@ namespace Acoustics.Tests
         [Fact]
         public void CurveAppliedToMeterAddsBandwidth()
         {
-            SpectrumGrid grid = new SpectrumGrid(250.0, 3, 3);
-            PageMeterCalibrated meter = new PageMeterCalibrated(grid.Clone2());
+            var grid = new SpectrumGrid(250.0, 3, 3);
+            var meter = new PageMeterCalibrated(grid.Clone2());
             FilterCurve(grid, 0.0).ApplyTo(meter);
             meter.ExportLinear(out _, out double[] v);
             for (int i = 0; i < 3; i++) Assert.Equal(10 * Math.Log10(Bw(grid, i)), v[i], 1);

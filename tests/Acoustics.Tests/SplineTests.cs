@@ -106,8 +106,8 @@ namespace Acoustics.Tests
         {
             double[] octaves = { -2.0, -1.0, 0.0, 1.0, 2.0 };
             double[] levels = { -6.0, -3.0, 0.0, 3.0, 6.0 };
-            CubicSpline spline = new CubicSpline(5, ref octaves, ref levels, 3.0, 3.0, -200, 200);
-            ScaledSplineMap map = new ScaledSplineMap(spline, 10.0, 0.1, 1e-3, 2.0);
+            var spline = new CubicSpline(5, ref octaves, ref levels, 3.0, 3.0, -200, 200);
+            var map = new ScaledSplineMap(spline, 10.0, 0.1, 1e-3, 2.0);
             double[] hz = { 200.0, 500.0, 1000.0, 3000.0, 8000.0 };
             double[] resampled = map.Resample(hz);
             for (int i = 0; i < hz.Length; i++)
@@ -116,7 +116,7 @@ namespace Acoustics.Tests
                 Assert.Equal(expected, map.Evaluate(hz[i]), 9);
                 Assert.Equal(expected, resampled[i], 9);
             }
-            ScaledSplineMap linear = new ScaledSplineMap(spline, 2.0, 1.0, 2.0, 0.0);
+            var linear = new ScaledSplineMap(spline, 2.0, 1.0, 2.0, 0.0);
             Assert.Equal(Math.Pow(2, 1.5), linear.Evaluate(0.25), 9);
         }
 
@@ -146,7 +146,7 @@ namespace Acoustics.Tests
         public void IntegratorAveragesAcrossMarks()
         {
             // The three-point rule is exact up to degree 5 on every piece between marks.
-            Polynomial p = new Polynomial(5);
+            var p = new Polynomial(5);
             double[] marks = { 0.5, 1.2, 2.5, 4.0 };
             // The tables hold eight digits, so results agree to about 1e-8 relative.
             Near(p.Integral(1.0, 3.0) / 2.0, Integrator.IntegrateAverage(p, marks, 1.0, 3.0));
@@ -193,8 +193,8 @@ namespace Acoustics.Tests
                 default: rule = new GaussLegendre8Rule(); break;
             }
             Assert.Equal(points, rule.Order);
-            Polynomial p = new Polynomial(2 * points - 1);
-            QuadratureIntegrator q = new QuadratureIntegrator(p, rule);
+            var p = new Polynomial(2 * points - 1);
+            var q = new QuadratureIntegrator(p, rule);
             double exact = p.Integral(0.5, 1.5);
             Near(exact, q.Integrate(0.5, 1.5));
             Near(exact / 1.0, q.IntegrateNormalized(0.5, 1.5));
