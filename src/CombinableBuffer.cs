@@ -72,7 +72,7 @@ namespace Acoustics
 
 		public void Multiply (CombinableBuffer other)
 		{
-			CombineWith(other, FrequencyResponse2.CombineOperation.Multiply);
+			CombineWith(other, FrequencyResponse2.CombineOperation.Divide);
 		}
 	}
 	
