@@ -1256,7 +1256,7 @@ namespace Acoustics
 
 			// Analice the information.
 			if (ok == false) {
-				gfbError = "Could not read file: " + "\rThe files uses an unknown format. The parser stopped at line position: " + System.Convert.ToString (reader.Fields);
+				gfbError = "Could not read file: " + "\rThe files uses an unknown format. The parser stopped at line position: " + System.Convert.ToString (reader.LineNumber);
 				gfbError += "\r\r" + error + "\r";
 			} else {
 				gfbError = "";
