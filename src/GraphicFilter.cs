@@ -12,7 +12,7 @@ namespace Acoustics
         /// </summary>
         public GraphicFilter()
         {
-            // The default grid uses the Secondary resolution preset.
+            // The default grid uses the Medium resolution preset.
             this.Initialize(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
         }
 

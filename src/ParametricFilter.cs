@@ -12,7 +12,7 @@ namespace Acoustics
         /// </summary>
         public ParametricFilter()
         {
-            // The default curve uses the Secondary resolution preset.
+            // The default curve uses the Medium resolution preset.
             this.curve = new SplineCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
         }
 
