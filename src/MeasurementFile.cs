@@ -39,7 +39,7 @@ namespace Acoustics
 
       // Error handling
       [DllImport("EaseLAud.dll", EntryPoint = "Aud_GetErrDescription", CharSet = CharSet.Unicode)]
-      private static extern System.Int32 GetErrDescription(System.Int32 errorCode, ref System.Int32 length, System.String description);
+      private static extern System.Int32 GetErrDescription(System.Int32 errorCode, ref System.Int32 length, System.Text.StringBuilder description);
 
       // Get File
       [DllImport("EaseLAud.dll", EntryPoint = "Aud_OpenGetFile", CharSet = CharSet.Unicode)]
@@ -642,20 +642,20 @@ namespace Acoustics
       }
 
       /// <summary>
-      /// The description comes back through a 32000-character buffer of spaces handed over as a
-      /// Unicode string. Trim removes the unused padding. If the lookup itself fails, a fixed text
+      /// The description comes back as a terminated Unicode string in a buffer of 32000
+      /// characters. Trim removes surrounding white space. If the lookup itself fails, a fixed text
       /// is returned so callers always get a string.
       /// </summary>
       private static string GetErrorDescription(Int32 errorCode)
       {
-        string description = new string(' ', 32000);
-        int length = description.Length;
+        System.Text.StringBuilder description = new System.Text.StringBuilder(32000);
+        int length = description.Capacity;
         Int32 error = GetErrDescription(errorCode, ref length, description);
         if (error != 0)
         {
           return "Unknown Error. Could not retrieve description.";
         }
-        return description.Trim();
+        return description.ToString().Trim();
       }
 
       /// <summary>

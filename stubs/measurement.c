@@ -418,9 +418,9 @@ float Aud_GetDllVersion(void)
     return 1.0f;
 }
 
-/* Error handling: writes the text of errorCode into the caller's UTF-16 buffer of *length
-   characters (no terminator is added, so the caller's padding stays) and sets *length to the
-   text's length. An unknown code or a too-small buffer gives an error of its own. */
+/* Error handling: writes the text of errorCode, with a terminating 0, into the caller's UTF-16
+   buffer of *length characters and sets *length to the text's length. An unknown code or a
+   too-small buffer gives an error of its own. */
 int32_t Aud_GetErrDescription(int32_t errorCode, int32_t *length, uint16_t *description)
 {
     if (length == NULL || description == NULL)
@@ -429,10 +429,11 @@ int32_t Aud_GetErrDescription(int32_t errorCode, int32_t *length, uint16_t *desc
         return ERR_UNKNOWN_ERROR_CODE;
     const char *text = error_texts[errorCode];
     int32_t n = (int32_t)strlen(text);
-    if (n > *length)
+    if (n >= *length)
         return ERR_BUFFER_TOO_SMALL;
     for (int32_t i = 0; i < n; i++)
         description[i] = (uint16_t)(unsigned char)text[i];
+    description[n] = 0;
     *length = n;
     return ERR_NONE;
 }
