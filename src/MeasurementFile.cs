@@ -902,6 +902,7 @@ namespace Acoustics
         if (dllErr != 0)
         {
           errorText = "Could not read file: " + Environment.NewLine + GetErrorDescription(dllErr);
+          CloseGetFile();
           info = VariableInfo.CreateNamed(errorText);
           return info.Kind;
         }
@@ -916,6 +917,7 @@ namespace Acoustics
         if (dllErr != 0)
         {
           errorText = "Could not read number of channels in file: " + Environment.NewLine + GetErrorDescription(dllErr);
+          CloseGetFile();
           info = VariableInfo.CreateNamed(errorText);
           return info.Kind;
         }
@@ -925,6 +927,7 @@ namespace Acoustics
         if (dllErr != 0)
         {
           errorText = "Could not read file properties: " + Environment.NewLine + GetErrorDescription(dllErr);
+          CloseGetFile();
           info = VariableInfo.CreateNamed(errorText);
           return info.Kind;
         }
@@ -934,6 +937,7 @@ namespace Acoustics
         if (dllErr != 0)
         {
           errorText = "Could not read channel properties: " + Environment.NewLine + GetErrorDescription(dllErr);
+          CloseGetFile();
           info = VariableInfo.CreateNamed(errorText);
           return info.Kind;
         }
@@ -946,6 +950,7 @@ namespace Acoustics
         if (loFileProps.SampleCount <= 0)
         {
           errorText = "Could not read channel data: " + Environment.NewLine + "Invalid number of samples";
+          CloseGetFile();
           info = VariableInfo.CreateNamed(errorText);
           return info.Kind;
         }
@@ -954,6 +959,7 @@ namespace Acoustics
         if (dllErr != 0)
         {
           errorText = "Could not read channel data: " + Environment.NewLine + GetErrorDescription(dllErr);
+          CloseGetFile();
           info = VariableInfo.CreateNamed(errorText);
           return info.Kind;
         }
