@@ -1035,6 +1035,7 @@ namespace Acoustics
         if (dllErr2 != 0)
         {
           errMsg = "Could not set number of channels.\n" + GetErrorDescription(dllErr2);
+          ClosePutFile();
           info = VariableInfo.CreateNamed(errMsg);
           return info.Kind;
         }
@@ -1068,6 +1069,7 @@ namespace Acoustics
         if (dllErr3 != 0)
         {
           errMsg = "Could not set file properties.\n" + GetErrorDescription(dllErr3);
+          ClosePutFile();
           info = VariableInfo.CreateNamed(errMsg);
           return info.Kind;
         }
@@ -1077,6 +1079,7 @@ namespace Acoustics
         if (dllErr4 != 0)
         {
           errMsg = "Could not set channel data.\n" + GetErrorDescription(dllErr4);
+          ClosePutFile();
           info = VariableInfo.CreateNamed(errMsg);
           return info.Kind;
         }
