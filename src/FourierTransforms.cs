@@ -46,8 +46,8 @@ namespace Acoustics
 
 		private static bool IsPowerOfTwo(int value)
 		{
-			// Zero also passes this test, and negative values other than int.MinValue fail it.
-			return (value & value - 1) == 0;
+			// The fast path needs at least two samples, so 0 and 1 take the direct path.
+			return value > 1 && (value & value - 1) == 0;
 		}
 
 		private static void AnalyzeFast(double[] input, double[] real, double[] imaginary)

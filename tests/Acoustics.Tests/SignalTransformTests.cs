@@ -64,9 +64,9 @@ public class SignalTransformTests
         Assert.Equal("Trying to Fourier-transform a frequency response!", error);
         var freq = new FourierSignal(FourierSignal.SignalDomain.Frequency, false, new double[] { 1, 2 }, null, true);
         Assert.Equal(-1, freq.InverseTransform(new TransformFacade(), out result, ref error));
-        // One sample cannot go through the transform: the exception becomes -1 and a message.
-        var single = new FourierSignal(FourierSignal.SignalDomain.Frequency, false, new double[] { 1 }, null, false);
-        Assert.Equal(-1, single.ForwardTransform(new TransformFacade(), out result, ref error));
+        // Missing samples cannot go through the transform: the exception becomes -1 and a message.
+        var missing = new FourierSignal(FourierSignal.SignalDomain.Frequency, false, null, null, false);
+        Assert.Equal(-1, missing.ForwardTransform(new TransformFacade(), out result, ref error));
         Assert.StartsWith("Could not run Fourier transform!", error);
     }
 
