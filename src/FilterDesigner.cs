@@ -15,10 +15,10 @@ namespace Acoustics
         /// <returns>返回处理结果.</returns>
         public static ReservedMode ReadSettings(ref FourierSignal signal, out VariableInfo info)
         {
-            // Only signals marked Frequency are transformed; any other domain returns unchanged
-            // with default info.
+            // Only signals marked Time are transformed; any other domain returns unchanged with
+            // default info.
             FourierSignal.SignalDomain domain = signal.Domain;
-            if (domain != FourierSignal.SignalDomain.Frequency)
+            if (domain != FourierSignal.SignalDomain.Time)
             {
                 info = VariableInfo.CreateDefault();
                 return info.Kind;
@@ -39,7 +39,7 @@ namespace Acoustics
         }
 
         /// <summary>
-        /// 对处于时间域标记的信号实施逆变换, 成功时以变换结果替换原信号.
+        /// 对处于频率域标记的信号实施逆变换, 成功时以变换结果替换原信号.
         /// </summary>
         /// <param name="signal">读取的信号, 成功时被替换.</param>
         /// <param name="info">输出处理信息.</param>
@@ -47,7 +47,7 @@ namespace Acoustics
         public static ReservedMode ReadSettingsChecked(ref FourierSignal signal, out VariableInfo info)
         {
             FourierSignal.SignalDomain domain = signal.Domain;
-            if (domain != FourierSignal.SignalDomain.Time)
+            if (domain != FourierSignal.SignalDomain.Frequency)
             {
                 info = VariableInfo.CreateDefault();
                 return info.Kind;
@@ -132,7 +132,7 @@ namespace Acoustics
             }
             // isEven is passed along so the bin count can be mapped back to the original length
             // parity.
-            out_array = new FourierSignal(FourierSignal.SignalDomain.Time, true, real, imag, isEven);
+            out_array = new FourierSignal(FourierSignal.SignalDomain.Frequency, true, real, imag, isEven);
             out_array.SampleRate = sampleRate;
             if (inverse && ReadSettingsChecked(ref out_array, out info) == ReservedMode.Second)
             {

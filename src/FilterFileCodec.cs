@@ -908,7 +908,7 @@ namespace Acoustics
 			}
 
 			// Instantiate the result filter.
-			filter = new FourierSignal (FourierSignal.SignalDomain.Time, true, rData, iData, even);
+			filter = new FourierSignal (FourierSignal.SignalDomain.Frequency, true, rData, iData, even);
 			filter.SamplingRate = sr;
 
 			// OK

@@ -175,9 +175,9 @@ namespace Acoustics
         {
             result = null;
 
-            // The transform runs only when the frequency-domain flag is set, and its output is
-            // labelled as a time response.
-            if (!isFrequencyDomain)
+            // The transform runs only on a time response, and its output is labelled as a
+            // frequency response.
+            if (isFrequencyDomain)
             {
                 error = "Trying to Fourier-transform a frequency response!";
                 return -1;
@@ -205,7 +205,7 @@ namespace Acoustics
                 }
                 // The result inherits the positive-only flag and the sampling rate, but always
                 // uses e-jwt.
-                result = new FourierSignal(SignalDomain.Time, false, rval, ival, bposonly);
+                result = new FourierSignal(SignalDomain.Frequency, false, rval, ival, bposonly);
                 result.SamplingRate = SamplingRate;
             }
 
@@ -220,9 +220,9 @@ namespace Acoustics
         {
             result = null;
 
-            // This runs only when the frequency-domain flag is clear, and its output is labelled
-            // as a frequency response.
-            if (isFrequencyDomain)
+            // This runs only on a frequency response, and its output is labelled as a time
+            // response.
+            if (!isFrequencyDomain)
             {
                 error = "Trying to inverse Fourier-transform a time response!";
                 return -1;
@@ -245,7 +245,7 @@ namespace Acoustics
                     return -1;
                 }
                 // No imaginary array is produced, so the result holds null phase data.
-                result = new FourierSignal(SignalDomain.Frequency, false, rval, null, bposonly);
+                result = new FourierSignal(SignalDomain.Time, false, rval, null, bposonly);
                 result.SamplingRate = SamplingRate;
             }
 

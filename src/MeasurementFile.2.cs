@@ -161,11 +161,11 @@ namespace Acoustics
         {
           // Linear layout has no imaginary part. The last argument is true only when the number of
           // samples is even.
-          tpfg = new FourierSignal(FourierSignal.SignalDomain.Frequency, false, reWholeData, null, (reWholeData.Length % 2) == 0);
+          tpfg = new FourierSignal(FourierSignal.SignalDomain.Time, false, reWholeData, null, (reWholeData.Length % 2) == 0);
         }
         else
         {
-          tpfg = new FourierSignal(FourierSignal.SignalDomain.Time, false, reWholeData, imWholeData, true);
+          tpfg = new FourierSignal(FourierSignal.SignalDomain.Frequency, false, reWholeData, imWholeData, true);
         }
         // Time signals carry the file's sample rate; frequency data go through the curve path
         // below instead.

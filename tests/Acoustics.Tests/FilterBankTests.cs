@@ -36,7 +36,7 @@ namespace Acoustics.Tests
                 re[k] = 0.5 * Math.Cos(angle);
                 im[k] = 0.5 * Math.Sin(angle);
             }
-            var signal = new FourierSignal(FourierSignal.SignalDomain.Time, true, re, im, true) { SamplingRate = 48000 };
+            var signal = new FourierSignal(FourierSignal.SignalDomain.Frequency, true, re, im, true) { SamplingRate = 48000 };
             return new FilterWrapper { Parameters = signal };
         }
 

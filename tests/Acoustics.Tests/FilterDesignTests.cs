@@ -121,13 +121,12 @@ namespace Acoustics.Tests
 
         static SpectrumGrid Grid(LogResolutionFactory.LogResolutionPreset preset) => LogResolutionFactory.Create(preset);
 
-        // A measured impulse response: 0.5 at sample Lag. The signal is marked Frequency, the
-        // domain the library gives time samples (see the inverse transform).
+        // A measured impulse response: 0.5 at sample Lag.
         static FourierSignal Impulse()
         {
             var samples = new double[1024];
             samples[Lag] = 0.5;
-            var signal = new FourierSignal(FourierSignal.SignalDomain.Frequency, true, samples, null, true);
+            var signal = new FourierSignal(FourierSignal.SignalDomain.Time, true, samples, null, true);
             signal.SamplingRate = Rate;
             return signal;
         }
@@ -203,7 +202,7 @@ namespace Acoustics.Tests
         {
             FourierSignal signal = Impulse();
             Assert.Equal(ReservedMode.First, FilterDesigner.ReadSettings(ref signal, out VariableInfo info));
-            Assert.Equal(FourierSignal.SignalDomain.Time, signal.Domain);
+            Assert.Equal(FourierSignal.SignalDomain.Frequency, signal.Domain);
             signal.GetData(out double[] re, out double[] im);
             Assert.Equal(513, re.Length);
             Assert.Equal(0.5 * Math.Cos(-2 * Math.PI * 7 * Lag / 1024), re[7], 9);
@@ -214,7 +213,7 @@ namespace Acoustics.Tests
             Assert.Equal(ReservedMode.First, FilterDesigner.ReadSettings(ref same, out info));
             Assert.Same(signal, same);
             Assert.Equal(ReservedMode.First, FilterDesigner.ReadSettingsChecked(ref signal, out info));
-            Assert.Equal(FourierSignal.SignalDomain.Frequency, signal.Domain);
+            Assert.Equal(FourierSignal.SignalDomain.Time, signal.Domain);
             signal.GetData(out double[] samples, out _);
             Assert.Equal(0.5, samples[Lag], 9);
             Assert.Equal(0.0, samples[Lag + 1], 9);
@@ -223,7 +222,7 @@ namespace Acoustics.Tests
         [Fact]
         public void AFailedTransformReturnsTheFailureKindWithItsMessage()
         {
-            var broken = new FourierSignal(FourierSignal.SignalDomain.Frequency, true, null, null, true);
+            var broken = new FourierSignal(FourierSignal.SignalDomain.Time, true, null, null, true);
             FourierSignal signal = broken;
             Assert.Equal(ReservedMode.Second, FilterDesigner.ReadSettings(ref signal, out VariableInfo info));
             Assert.Same(broken, signal);

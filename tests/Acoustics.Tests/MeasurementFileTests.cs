@@ -119,8 +119,8 @@ namespace Acoustics.Tests
             Assert.Equal(samples, re);
             Assert.Null(im);
             Assert.Equal(44100, fs.SamplingRate);
-            // The swapped-looking label of FourierSignal: Frequency marks time samples.
-            Assert.Equal(FourierSignal.SignalDomain.Frequency, fs.Domain);
+            // A wave file holds time samples.
+            Assert.Equal(FourierSignal.SignalDomain.Time, fs.Domain);
             Assert.False(fs.IsCentered);
         }
 
@@ -138,7 +138,7 @@ namespace Acoustics.Tests
             Assert.Equal(real, re);
             Assert.Equal(imag, im);
             Assert.Equal(48000, fs.SamplingRate);
-            Assert.Equal(FourierSignal.SignalDomain.Time, fs.Domain);
+            Assert.Equal(FourierSignal.SignalDomain.Frequency, fs.Domain);
         }
 
         [Fact]

@@ -12,7 +12,7 @@ public class SignalTransformTests
         return x;
     }
 
-    // Time samples (labelled Frequency, as every caller does) -> one-sided spectrum -> back,
+    // Time samples -> one-sided spectrum -> back,
     // through the facade as FilterDesigner does it: 8 takes the FFT path, 6 and 7 the direct one.
     [Theory]
     [InlineData(8)]
@@ -22,7 +22,7 @@ public class SignalTransformTests
     public void ForwardThenInverseGivesDftAndTheSamplesBack(int n)
     {
         double[] x = Samples(n);
-        var signal = new FourierSignal(FourierSignal.SignalDomain.Frequency, false, x, null, n % 2 == 0);
+        var signal = new FourierSignal(FourierSignal.SignalDomain.Time, false, x, null, n % 2 == 0);
         signal.SamplingRate = 44100.0;
         FourierSignal spectrum, back;
         string error = "";
@@ -32,7 +32,7 @@ public class SignalTransformTests
         spectrum.GetData(out re, out im, out even);
         Assert.Equal(n / 2 + 1, re.Length);
         Assert.Equal(44100.0, spectrum.SamplingRate);
-        Assert.Equal(FourierSignal.SignalDomain.Time, spectrum.Domain);
+        Assert.Equal(FourierSignal.SignalDomain.Frequency, spectrum.Domain);
         for (int k = 0; k < re.Length; k++)
         {
             double a = 0, b = 0;
@@ -47,7 +47,7 @@ public class SignalTransformTests
         Assert.Equal(0, spectrum.InverseTransform(new TransformFacade(), out back, ref error));
         double[] y, yi;
         back.GetData(out y, out yi);
-        Assert.Equal(FourierSignal.SignalDomain.Frequency, back.Domain);
+        Assert.Equal(FourierSignal.SignalDomain.Time, back.Domain);
         Assert.Null(yi);
         Assert.Equal(n, y.Length);
         for (int j = 0; j < n; j++) Assert.Equal(x[j], y[j], 9);
@@ -58,14 +58,21 @@ public class SignalTransformTests
     {
         FourierSignal result;
         string error = "";
-        var time = new FourierSignal(FourierSignal.SignalDomain.Time, false, new double[] { 1, 2 }, new double[] { 0, 0 }, true);
-        Assert.Equal(-1, time.ForwardTransform(new TransformFacade(), out result, ref error));
+        var freq = new FourierSignal(FourierSignal.SignalDomain.Frequency, false, new double[] { 1, 2 }, new double[] { 0, 0 }, true);
+        Assert.Equal(-1, freq.ForwardTransform(new TransformFacade(), out result, ref error));
         Assert.Null(result);
         Assert.Equal("Trying to Fourier-transform a frequency response!", error);
-        var freq = new FourierSignal(FourierSignal.SignalDomain.Frequency, false, new double[] { 1, 2 }, null, true);
-        Assert.Equal(-1, freq.InverseTransform(new TransformFacade(), out result, ref error));
+        var time = new FourierSignal(FourierSignal.SignalDomain.Time, false, new double[] { 1, 2 }, null, true);
+        Assert.Equal(-1, time.InverseTransform(new TransformFacade(), out result, ref error));
+        Assert.Equal("Trying to inverse Fourier-transform a time response!", error);
+        // The default object, a one-sample unit impulse, has a flat spectrum.
+        Assert.Equal(0, new FourierSignal().ForwardTransform(new TransformFacade(), out result, ref error));
+        Assert.Equal(FourierSignal.SignalDomain.Frequency, result.Domain);
+        result.GetData(out double[] re, out double[] im);
+        Assert.Equal(new double[] { 1 }, re);
+        Assert.Equal(new double[] { 0 }, im);
         // Missing samples cannot go through the transform: the exception becomes -1 and a message.
-        var missing = new FourierSignal(FourierSignal.SignalDomain.Frequency, false, null, null, false);
+        var missing = new FourierSignal(FourierSignal.SignalDomain.Time, false, null, null, false);
         Assert.Equal(-1, missing.ForwardTransform(new TransformFacade(), out result, ref error));
         Assert.StartsWith("Could not run Fourier transform!", error);
     }
@@ -78,7 +85,7 @@ public class SignalTransformTests
         for (int i = 0; i < 8; i++) x[i] = Math.Cos(2 * Math.PI * i / 8 - Math.PI / 3);
         FourierSignal spectrum;
         string error = "";
-        new FourierSignal(FourierSignal.SignalDomain.Frequency, false, x, null, true).ForwardTransform(new TransformFacade(), out spectrum, ref error);
+        new FourierSignal(FourierSignal.SignalDomain.Time, false, x, null, true).ForwardTransform(new TransformFacade(), out spectrum, ref error);
         double[] magnitude, phase;
         spectrum.GetComponents(out magnitude, out phase);
         Assert.Equal(4.0, magnitude[1], 9);
