@@ -90,10 +90,12 @@ namespace Acoustics
 		public void WriteString( string value )
 		{
 			byte[] bytes = stringEncoding.GetBytes( value );
-			// The length is cast to short, so an encoded string over 32767 bytes gets a wrong
-			// prefix; ReadString depends on this prefix.
-			byte[] stringLength = System.BitConverter.GetBytes( (short)bytes.Length );
+			// An encoded string over 32767 bytes gets the prefix -1 followed by its 32-bit length;
+			// ReadString depends on this prefix.
+			byte[] stringLength = System.BitConverter.GetBytes( (short)( bytes.Length <= short.MaxValue ? bytes.Length : -1 ) );
 			stream.Write( stringLength, 0, stringLength.Length );
+			if ( bytes.Length > short.MaxValue )
+				WriteInt32( bytes.Length );
 			stream.Write( bytes, 0, bytes.Length );
 		}
 		/// overloaded methods
@@ -180,8 +182,11 @@ namespace Acoustics
 		/// string_input
 		public string ReadString()
 		{
-			// Reads the 16-bit byte length written by WriteString and then that many bytes.
-			short stringLength = ReadInt16();
+			// Reads the 16-bit byte length written by WriteString (-1: a 32-bit length follows) and
+			// then that many bytes.
+			int stringLength = ReadInt16();
+			if ( stringLength == -1 )
+				stringLength = ReadInt32();
 			byte[] a = new byte[stringLength];
 			stream.Read( a, 0, stringLength );
 			return stringEncoding.GetString( a );

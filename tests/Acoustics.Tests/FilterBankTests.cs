@@ -257,6 +257,7 @@ namespace Acoustics.Tests
             bank.Filters[1].Gain = 1.25;
             bank.Filters[2].Delay = 0.0005;
             bank.Filters[2].Bypass = true;
+            bank.Filters[2].Label = new string('x', 40000);
 
             UnityFilterSet copy = RoundTrip(bank, new UnityFilterSet());
             Assert.True(copy.Bypass && copy.Reverse && copy.InvertPolarity);
@@ -273,6 +274,7 @@ namespace Acoustics.Tests
             Assert.IsType<FilterWrapper>(copy.Filters[2]);
             Assert.Equal(0.0005, copy.Filters[2].Delay);
             Assert.True(copy.Filters[2].Bypass);
+            Assert.Equal(bank.Filters[2].Label, copy.Filters[2].Label);
 
             bank.Bypass = copy.Bypass = false;
             bank.Reverse = copy.Reverse = false;
