@@ -301,9 +301,9 @@ namespace Acoustics
         public static bool IsValidPath(string path
             )
         {
-            if (ContainsInvalidPathChars(GetContainingDirectory(path))) return true;
-            if (ContainsInvalidFileNameChars(GetFileName(path))) return true;
-            return false;
+            if (ContainsInvalidPathChars(GetContainingDirectory(path))) return false;
+            if (ContainsInvalidFileNameChars(GetFileName(path))) return false;
+            return true;
         }
     }
 }

@@ -175,6 +175,8 @@ public class MathHelperTests
         Assert.Equal(P("/a/f.csv"), PathHelper.ChangeExtension(P("/a/f.txt"), "csv"));
         Assert.Equal(P("/a/f.txt"), PathHelper.ChangeExtension(P("/a/f.txt"), "txt"));
         Assert.Equal(P("/a/f"), PathHelper.RemoveExtension(P("/a/f.txt")));
+        Assert.True(PathHelper.IsValidPath(P("/a/b/f.txt")));
+        Assert.False(PathHelper.IsValidPath(P("/a/b/f\0.txt")));
     }
 
     [Fact]
