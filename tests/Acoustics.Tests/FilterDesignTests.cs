@@ -232,6 +232,10 @@ namespace Acoustics.Tests
             Assert.StartsWith("Could not run Fourier transform!", info.Label);
             Assert.Equal(ReservedMode.Second, FilterDesigner.BuildPhaseResponse(broken, out SplineSurface surface, out info));
             Assert.NotNull(surface);
+            // No spectrum of a negative length can be transformed back.
+            curve = new SplineCurve(Grid(LogResolutionFactory.LogResolutionPreset.Medium));
+            Assert.Equal(ReservedMode.Second, FilterDesigner.DesignFir(curve, true, -1, Rate, out FourierSignal fir, out info));
+            Assert.StartsWith("Could not run inverse Fourier transform!", info.Label);
         }
     }
 }
