@@ -129,8 +129,11 @@ namespace Acoustics
 		// -----------------------
 		public byte ReadByte()
 		{
-			// At end of stream ReadByte returns -1, which this cast turns into 255.
-			return (byte)stream.ReadByte();
+			// At end of stream ReadByte returns -1, which is no byte.
+			int value = stream.ReadByte();
+			if ( value < 0 )
+				throw new EndOfStreamException();
+			return (byte)value;
 		}
 		public byte[] ReadBytes( int count )
 		{
