@@ -10,7 +10,10 @@ namespace Acoustics
 		/// open_file
 		public bool Open( string path )
 		{
+			System.IO.StreamReader previous = reader;
 			reader = new System.IO.StreamReader( path );
+			if ( previous != null )
+				previous.Close();
 			lineNumber = 0;
 			return true;
 		}
