@@ -262,11 +262,12 @@ namespace Acoustics
                     returnValue = new byte[0];
                     return false;
                 }
-                var fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-                var length = fs.Length;
-                returnValue = new byte[length];
-                fs.Read(returnValue, 0, (int)length);
-                fs.Close();
+                using (var fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    var length = fs.Length;
+                    returnValue = new byte[length];
+                    fs.Read(returnValue, 0, (int)length);
+                }
             }
             catch
             {
