@@ -279,9 +279,8 @@ namespace Acoustics
         public static bool WriteAllBytes(string path, byte[] bytes)
         {
             // FileMode.Create overwrites any existing file at this path.
-            var fs = File.Open(path, FileMode.Create);
-            fs.Write(bytes, 0, bytes.Length);
-            fs.Close();
+            using (var fs = File.Open(path, FileMode.Create))
+                fs.Write(bytes, 0, bytes.Length);
             return true;
         }
 
