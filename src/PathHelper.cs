@@ -262,11 +262,12 @@ namespace Acoustics
                     returnValue = new byte[0];
                     return false;
                 }
-                var fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-                var length = fs.Length;
-                returnValue = new byte[length];
-                fs.Read(returnValue, 0, (int)length);
-                fs.Close();
+                using (var fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    var length = fs.Length;
+                    returnValue = new byte[length];
+                    fs.Read(returnValue, 0, (int)length);
+                }
             }
             catch
             {
@@ -278,9 +279,8 @@ namespace Acoustics
         public static bool WriteAllBytes(string path, byte[] bytes)
         {
             // FileMode.Create overwrites any existing file at this path.
-            var fs = File.Open(path, FileMode.Create);
-            fs.Write(bytes, 0, bytes.Length);
-            fs.Close();
+            using (var fs = File.Open(path, FileMode.Create))
+                fs.Write(bytes, 0, bytes.Length);
             return true;
         }
 
@@ -301,9 +301,9 @@ namespace Acoustics
         public static bool IsValidPath(string path
             )
         {
-            if (ContainsInvalidPathChars(GetContainingDirectory(path))) return true;
-            if (ContainsInvalidFileNameChars(GetFileName(path))) return true;
-            return false;
+            if (ContainsInvalidPathChars(GetContainingDirectory(path))) return false;
+            if (ContainsInvalidFileNameChars(GetFileName(path))) return false;
+            return true;
         }
     }
 }
