@@ -91,7 +91,8 @@ namespace Acoustics
 			}
 		}
 		/// <summary>
-		/// Identity and Negated both add pi to each upper value, while Shifted negates it. Values
+		/// Identity and Negated both add pi to each upper value, while Shifted negates it and each
+		/// lower value (real and imaginary part), so every mode inverts the polarity. Values
 		/// go out as scaled doubles and come back through SetValues, so results beyond the buffer's
 		/// range or step follow its quantization. Any other mode value writes the values back
 		/// unchanged.
@@ -110,6 +111,7 @@ namespace Acoustics
 				case PhaseMode.Shifted:
 					for (int i = 0; i < values.Length; i++)
 						values[i]		= -values[i];
+					lower.Scale(-1.0);
 					break;
 			}
 			upper.SetValues(values);

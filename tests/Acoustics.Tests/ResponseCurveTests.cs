@@ -181,6 +181,13 @@ namespace Acoustics.Tests
             s.ExportMagnitude(out _, out double[] re, out double[] im, out _);
             Assert.Equal(-Math.Cos(0.5), re[0], 0.002);
             Assert.Equal(-Math.Sin(-1.0), im[1], 0.002);
+            // Real/imaginary storage: both parts change sign.
+            var f = new SmoothingFilter(grid.Clone2());
+            f.ApplyData(grid.Clone2(), new double[] { 3.0, 4.0 }, new double[] { 0.5, -1.0 }, 0.0);
+            f.Refresh();
+            f.ExportData(out _, out l, out p, out _);
+            Assert.Equal(0.5 - Math.PI, p[0], 2);
+            Assert.Equal(Math.PI - 1.0, p[1], 2);
         }
 
         [Theory]
