@@ -98,6 +98,17 @@ namespace Acoustics
             {
                 secondDerivatives[k] = secondDerivatives[k] * secondDerivatives[k + 1] + u[k];
             }
+            // A natural end has no given slope: its tail goes on with the spline's own end slope.
+            if (startSlope > 9.9E29)
+            {
+                startSlope = (knotsY[1] - knotsY[0]) / (knotsX[1] - knotsX[0]) - 
+                    (knotsX[1] - knotsX[0]) * secondDerivatives[1] / 6.0;
+            }
+            if (endSlope > 9.9E29)
+            {
+                endSlope = (knotsY[knotCount - 1] - knotsY[knotCount - 2]) / (knotsX[knotCount - 1] - knotsX[knotCount - 2]) + 
+                    (knotsX[knotCount - 1] - knotsX[knotCount - 2]) * secondDerivatives[knotCount - 2] / 6.0;
+            }
         }
 
         /// <summary>

@@ -74,6 +74,12 @@ namespace Acoustics.Tests
             Assert.Equal(0.5, c[0], 9);
             Assert.Equal(Cubic(2.5), c[1], 9);
             Assert.Equal(20.0, c[2], 9);
+
+            // Natural ends (slope 1E30): the tails go on with the spline's slope at the end knots.
+            double[] nx = { 0.0, 1.0, 2.5, 4.0 }, ny = { 1.0, 3.0, 2.0, 5.0 };
+            var natural = new CubicSpline(4, ref nx, ref ny, 1E30, 1E30, -1e9, 1e9);
+            Assert.Equal(2 * natural.Evaluate(0.0) - natural.Evaluate(1e-4), natural.Evaluate(-1e-4), 9);
+            Assert.Equal(2 * natural.Evaluate(4.0) - natural.Evaluate(4.0 - 1e-4), natural.Evaluate(4.0 + 1e-4), 9);
         }
 
         [Fact]
