@@ -275,9 +275,9 @@ namespace Acoustics
 							if (val >= mVectorInfo.Maximum  || val <= mVectorInfo.Minimum )
 								val -= 2 * mVectorInfo.Maximum  * System.Math.Round (val/(2*mVectorInfo.Maximum));
 						}
-						// Rounds to the nearest step; a scaled value outside the short range does
-						// not fit in the cast.
-						mShorts[i] = (short)System.Math.Round(invscl*val);
+						// Rounds to the nearest step; a scaled value outside the short range is
+						// held at its edge.
+						mShorts[i] = (short)System.Math.Round(MathUtil.Clamp(invscl*val, short.MinValue, short.MaxValue));
 					}
 				}
 					break;
@@ -288,7 +288,7 @@ namespace Acoustics
 					mInts = new int[values.Length];
 
 					for (int i = 0; i < mInts.Length;i++)
-						mInts[i] = (int)System.Math.Round(invscl*ConstrainValue(values[i]));
+						mInts[i] = (int)System.Math.Round(MathUtil.Clamp(invscl*ConstrainValue(values[i]), int.MinValue, int.MaxValue));
 				}
 					break;
 				case ElementKind.Float:

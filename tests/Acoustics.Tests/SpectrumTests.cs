@@ -293,6 +293,17 @@ namespace Acoustics.Tests
             }
         }
 
+        // With default limits a value past the storage type's range stays at its edge.
+        [Theory]
+        [InlineData(QuantizedBuffer.ElementKind.Short, 0.01, 400.0, 327.67)]
+        [InlineData(QuantizedBuffer.ElementKind.Int, 0.001, 3e6, 2147483.647)]
+        public void BufferHoldsValuesPastItsStorageRangeAtTheEdge(QuantizedBuffer.ElementKind kind, double step, double value, double expected)
+        {
+            var buffer = new QuantizedBuffer(new QuantizedBuffer.QuantizationSettings(kind, step), 1);
+            buffer.SetValues(new[] { value });
+            Assert.Equal(expected, buffer.GetValue(0), 9);
+        }
+
         [Fact]
         public void SpectrumSerializeRoundTrip()
         {
