@@ -688,6 +688,9 @@ namespace Acoustics
                         delay = reader.ReadDouble();
                         break;
                     }
+                default:
+                    reader.SetPosition(start + size);
+                    return -1;
             }
             extremesDirty = true;
             // Always repositions to the record end so that trailing or unknown data does not shift
