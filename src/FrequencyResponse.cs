@@ -268,7 +268,7 @@ namespace Acoustics
         public FrequencyResponse Clone()
         {
             FrequencyResponse copy = new FrequencyResponse();
-            copy.SetRaw(grid, (short[])magnitudes.Clone(), (short[])phases.Clone(), delay);
+            copy.SetRaw(grid.Clone2(), (short[])magnitudes.Clone(), (short[])phases.Clone(), delay);
             return copy;
         }
         public double Delay
