@@ -422,7 +422,10 @@ namespace Acoustics
 		 */
 		public double GetMaximum()
 		{
-			// The cached range is in stored units and is scaled on return, like GetValue.
+			// The cached range is in stored units and is scaled on return, like GetValue. An empty
+			// buffer has no range and gives 0.0, like an unknown format.
+			if (Length == 0)
+				return 0.0;
 			ComputeRange();
 
 			switch (mVectorInfo.Format)
@@ -446,6 +449,8 @@ namespace Acoustics
 		 */
 		public double GetMinimum()
 		{
+			if (Length == 0)
+				return 0.0;
 			ComputeRange();
 
 			switch (mVectorInfo.Format)
