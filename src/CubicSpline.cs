@@ -572,7 +572,7 @@ namespace Acoustics
             for (i = 0; i < 23; i++)
             {
                 x[i] = i;
-                y[i] = i * random.Next();
+                y[i] = (double)i * random.Next();
             }
 
             double[] values = new double[100];
