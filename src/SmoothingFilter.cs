@@ -20,8 +20,7 @@ namespace Acoustics
 		{
 		}
 		/// <summary>
-		/// This passes the target into base.CopyFrom, so the data moves into this instance rather
-		/// than into the target.
+		/// This passes the target into base.CopyFrom, which copies this instance into the target.
 		/// </summary>
 		public  void CopyTo(SmoothingFilter target)
 		{
