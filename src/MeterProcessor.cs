@@ -47,7 +47,7 @@ namespace Acoustics
             double total;
             SpectrumGrid grid;
             double[] values;
-            Export(out grid, out values);
+            ExportLinear(out grid, out values);
             total = 0.0;
             // Each band value is taken as power in dB and converted to linear before summing. For
             // example, two bands at 0 dB give 10*log10(2) ≈ 3.01 dB. With no bands, the result is

@@ -381,6 +381,9 @@ namespace Acoustics.Tests
             var meter = new PageMeterCalibrated(grid);
             meter.ImportLinear(grid, new double[] { 0.0, 0.0 });
             Assert.Equal(10 * Math.Log10(2), meter.TotalPowerDb(), 2);
+            var amplitudes = new MeterProcessor(PageMeter.SourceKind.Off, new QuantizedBuffer.QuantizationSettings(), grid.Clone2());
+            amplitudes.ImportLinear(grid.Clone2(), new double[] { 0.0, 0.0 });
+            Assert.Equal(10 * Math.Log10(2), amplitudes.TotalPowerDb(), 2);
 
             PageMeterCalibrated clone = meter.Clone();
             MeterProcessor copy = meter.Copy();
