@@ -268,7 +268,7 @@ namespace Acoustics
         public FrequencyResponse Clone()
         {
             FrequencyResponse copy = new FrequencyResponse();
-            copy.SetRaw(grid, (short[])magnitudes.Clone(), (short[])phases.Clone(), delay);
+            copy.SetRaw(grid.Clone2(), (short[])magnitudes.Clone(), (short[])phases.Clone(), delay);
             return copy;
         }
         public double Delay
@@ -688,6 +688,9 @@ namespace Acoustics
                         delay = reader.ReadDouble();
                         break;
                     }
+                default:
+                    reader.SetPosition(start + size);
+                    return -1;
             }
             extremesDirty = true;
             // Always repositions to the record end so that trailing or unknown data does not shift
