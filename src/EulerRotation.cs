@@ -188,10 +188,11 @@ namespace Acoustics
             // past 1 from producing NaN.
             theta2 = MathUtil.SafeAsin(-mtxF[2, 1]);
             c1 = Math.Cos(theta2);
-            // This branch runs only when the cosine is exactly zero (gimbal lock). The first and
-            // third angles cannot be separated there, so the third is fixed at 0 and the whole
-            // turn is put into the first.
-            if (c1 == 0.0)
+            // This branch runs when the cosine is zero up to rounding (gimbal lock): the cosine of
+            // a quarter turn is about 6e-17, and a sine one step below 1 gives about 1.5e-8. The
+            // first and third angles cannot be separated there, so the third is fixed at 0 and the
+            // whole turn is put into the first.
+            if (Math.Abs(c1) < 1e-7)
             {
                 theta3 = 0.0;
                 theta1 = -MathUtil.SafeAsin(-mtxF[1, 0]);

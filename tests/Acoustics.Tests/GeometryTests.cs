@@ -93,11 +93,14 @@ namespace Acoustics.Tests
             Near(new[] { 1, -2, 0.5 }, new[] { x, y, z });
         }
 
-        [Fact]
-        public void EulerRotationInverseRotateCombinesAnglesAndBack()
+        [Theory]
+        [InlineData(0.2, 0.4, -0.6, 0.5, -0.3, 0.9)]
+        // The combined middle angle is exactly a quarter turn (gimbal lock).
+        [InlineData(0, 0.5, 0.4, 0.2, Math.PI / 2 - 0.5, 0)]
+        public void EulerRotationInverseRotateCombinesAnglesAndBack(double s1, double s2, double s3, double o1, double o2, double o3)
         {
-            double[] start = { 0.2, 0.4, -0.6 };
-            EulerRotation outer = new EulerRotation(0.5, -0.3, 0.9);
+            double[] start = { s1, s2, s3 };
+            EulerRotation outer = new EulerRotation(o1, o2, o3);
             double[] angles = (double[])start.Clone();
             outer.InverseRotate(angles, false);
             // The combined angles turn a vector as the start angles followed by the outer rotation.
