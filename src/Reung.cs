@@ -18,7 +18,7 @@ namespace Acoustics
 		public DataSeries(int count) : base() { this.isDirty = true; this.values = new double[count]; }
 
 		#region Properties and Streaming
-		protected internal double[] Values { get { return this.values; } set { this.values = value; } }
+		protected internal double[] Values { get { return this.values; } set { this.values = value; this.isDirty = true; } }
 		protected internal Point3[] Points { get { return this.points; } set { this.points = value; } }
 		#endregion
 		#region Manipulation

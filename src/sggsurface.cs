@@ -76,7 +76,7 @@ namespace Acoustics
         protected internal double[,] Values
         {
             get { return _Z; }
-            set { _Z = value; }
+            set { _Z = value; _dirty = true; }
         }
         protected internal Point3[,] Points
         {

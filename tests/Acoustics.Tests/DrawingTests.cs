@@ -80,6 +80,11 @@ namespace Acoustics.Tests
             Assert.True(Inked(b, 1.5, -1));
             Assert.False(Inked(b, 0, 0));
             Assert.False(Inked(b, 1.5, -1.5));
+            // A new value array is drawn in place of the old one: a square through (0, 1), (1, 0), (0, -1), (-1, 0).
+            SetValues(curve, new double[] { 1, 1, 1, 1 });
+            b = Render(curve);
+            Assert.True(Inked(b, 0.5, 0.5));
+            Assert.False(Inked(b, 1.5, 1.5));
         }
 
         [Fact]
@@ -160,7 +165,17 @@ namespace Acoustics.Tests
             Assert.True(Inked(b, 2.12, 1));
             Assert.True(Inked(b, 1, 1));
             Assert.False(Inked(b, 1.5, 0));
+            // A new value array, radius 1 on a 6 x 3 grid, is drawn in place of the old one.
+            double[,] values = new double[6, 3];
+            for (int i = 0; i < 18; i++) values[i / 3, i % 3] = 1;
+            SetValues(mesh, values);
+            b = Render(mesh);
+            Assert.True(Inked(b, 0.5, 0.87));
+            Assert.False(Inked(b, 2.12, 1));
         }
+
+        static void SetValues(object shape, object values) =>
+            shape.GetType().GetProperty("Values", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shape, values);
 
         [Fact]
         public void ColoredBoxDrawsAxisTriadAndTurns()
