@@ -157,7 +157,7 @@ namespace Acoustics
     public class GdiNative
     {
         [System.Runtime.InteropServices.DllImport("GDI32.dll", EntryPoint = "SelectObject")]
-        public static extern bool SelectObject(IntPtr hdc, IntPtr gdiObject);
+        public static extern IntPtr SelectObject(IntPtr hdc, IntPtr gdiObject);
     }
 
     /// <summary>

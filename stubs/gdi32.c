@@ -1,10 +1,15 @@
 /* Plain stand-in for the one GDI32 entry point the library calls (GdiNative.SelectObject in
-   Slam.om.cs), which Mono does not have. There is no device context here: it draws nothing and
-   answers whether an object was handed in, as the real call's success flag. */
+   Slam.om.cs), which Mono does not have. There is no device context here: it draws nothing. It
+   keeps the object last selected, one for all contexts, and returns the one selected before, as
+   the real call returns the previous object's handle. */
 #include <stdint.h>
 
-int32_t SelectObject(void *hdc, void *gdi_object)
+static void *selected;
+
+void *SelectObject(void *hdc, void *gdi_object)
 {
+    void *previous = selected;
     (void)hdc;
-    return gdi_object != 0;
+    selected = gdi_object;
+    return previous;
 }
