@@ -158,6 +158,8 @@ namespace Acoustics
     {
         [System.Runtime.InteropServices.DllImport("GDI32.dll", EntryPoint = "SelectObject")]
         public static extern IntPtr SelectObject(IntPtr hdc, IntPtr gdiObject);
+        [System.Runtime.InteropServices.DllImport("GDI32.dll", EntryPoint = "DeleteObject")]
+        public static extern bool DeleteObject(IntPtr gdiObject);
     }
 
     /// <summary>

@@ -332,9 +332,13 @@ namespace Acoustics
 			float py = (float)(y - this.yMapper.ScaleBack(offsetY));
 			float pz = 0f;
 			// The font is selected into the context handle before the text is passed on, so the
-			// text uses this font.
-			GdiNative.SelectObject(this.context.Handle, font.ToHfont());
+			// text uses this font. Then the previous object is selected back and the font handle,
+			// made anew by each ToHfont call, is deleted.
+			IntPtr hfont = font.ToHfont();
+			IntPtr previous = GdiNative.SelectObject(this.context.Handle, hfont);
 			this.context.ReadStyle(ref text, ref px, ref py, ref pz);
+			GdiNative.SelectObject(this.context.Handle, previous);
+			GdiNative.DeleteObject(hfont);
 		}
 		public void DrawLabel(Pen pen, double x, double y, string text, Font font, HorizontalAlignment horizontal, VerticalAlignment vertical)
 		{

@@ -345,7 +345,10 @@ namespace Acoustics.Tests
             renderer.DrawLine(Screen, World);
             using (Font font = new Font(FontFamily.GenericSansSerif, 10))
             {
+                IntPtr before = GdiNative.SelectObject(gl.Handle, (IntPtr)7);
                 renderer.DrawLabel(new ColorValue(Color.Black), 1, 2, "Text", font, HorizontalAlignment.Right, VerticalAlignment.Bottom);
+                // The label selects the object it found back once the text is out.
+                Assert.Equal((IntPtr)7, GdiNative.SelectObject(gl.Handle, before));
                 // The text's pixel size is taken back to world units (25 px per unit, y downwards).
                 float x = (float)(1 - TextGeometry.MeasureTextWidth("Text", font) / 25.0);
                 float y = (float)(2 + TextGeometry.MeasureTextHeight("Text", font) / 25.0);
