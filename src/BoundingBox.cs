@@ -222,20 +222,17 @@ namespace Acoustics
             {
                 state = BoxState.Valid;
             }
-            else
+            // Per-axis loop, with the same comparisons as Include but reading the other box's
+            // Min and Max.
+            for (int i = 0; i <= 2; i++)
             {
-                // Per-axis loop, with the same comparisons as Include but reading the other box's
-                // Min and Max.
-                for (int i = 0; i <= 2; i++)
+                if (other.Min[i] < min[i])
                 {
-                    if (other.Min[i] < min[i])
-                    {
-                        min[i] = other.Min[i];
-                    }
-                    if (other.Max[i] > max[i])
-                    {
-                        max[i] = other.Max[i];
-                    }
+                    min[i] = other.Min[i];
+                }
+                if (other.Max[i] > max[i])
+                {
+                    max[i] = other.Max[i];
                 }
             }
         }

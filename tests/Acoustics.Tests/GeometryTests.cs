@@ -178,6 +178,11 @@ namespace Acoustics.Tests
             box.Merge(other);
             Near(new[] { -2, -4, 0.5 }, Of(box.Min));
             Near(new[] { 5.0, 3, 1 }, Of(box.Max));
+            other = new BoundingBox(new Point3(6, 0, 2));
+            other.State = BoundingBox.BoxState.Valid;
+            box.Merge(other);
+            Near(new[] { 6.0, 3, 2 }, Of(box.Max));
+            Assert.Equal(BoundingBox.BoxState.Valid, box.State);
         }
 
         [Fact]
