@@ -163,9 +163,9 @@ namespace Acoustics
 			{
 				double d3 = (double)i/(double)(labelCount - 1)*b.Height + b.Top;
 				double value = this.colorRamp.StartHue + (double)i/(double)(labelCount - 1)*(this.colorRamp.EndHue - this.colorRamp.StartHue);
-				// The x position is barWidth itself, not area.Left + barWidth. The leading space
+				// The labels start at the bar's right edge, area.Left + barWidth. The leading space
 				// separates the text from that edge.
-				canvas.DrawLabel(c, this.barWidth, d3, " " + value.ToString(), this.font, HorizontalAlignment.Left, VerticalAlignment.Middle);
+				canvas.DrawLabel(c, this.area.Left + this.barWidth, d3, " " + value.ToString(), this.font, HorizontalAlignment.Left, VerticalAlignment.Middle);
 			}
 		}
 		#endregion

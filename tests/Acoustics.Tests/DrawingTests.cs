@@ -230,6 +230,17 @@ namespace Acoustics.Tests
                 AssertColor(Color.FromArgb(0, 255, 0), at(0.5));
                 AssertColor(Color.FromArgb(255, 153, 153), at(0.9));
                 Assert.Equal(Color.Black.ToArgb(), b.GetPixel(10, 100).ToArgb());
+                // The value label "50" stands beside the bar, not on it.
+                int row = (int)Math.Round(Size - (bottom + 0.5 * height));
+                Func<int, int, bool> ink = (x0, x1) =>
+                {
+                    for (int x = x0; x < x1; x++)
+                        for (int y = row - 4; y <= row + 4; y++)
+                            if (b.GetPixel(x, y).GetBrightness() < 0.3) return true;
+                    return false;
+                };
+                Assert.False(ink(31, 40));
+                Assert.True(ink(48, 57));
             }
         }
 
