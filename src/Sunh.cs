@@ -381,13 +381,13 @@ namespace Acoustics
 		public bool IsVisible { get { return true; } }
 		public bool IsEnabled { get { return true; } }
 		// Rendering operations
-		public void DrawPoint(ColorValue color, double x, double y) { this.DrawPoint(new Pen(color.Color), x, y); }
+		public void DrawPoint(ColorValue color, double x, double y) { using (Pen pen = new Pen(color.Color)) this.DrawPoint(pen, x, y); }
 		public void DrawPoint(Pen pen, double x, double y)
 		{
 			// Draws a 2×2 pixel box centred on the mapped point.
 			this.graphics.DrawRectangle(pen, (float)this.xTransform.Map(x) - 1f, (float)this.yTransform.Map(y) - 1f, 2f, 2f);
 		}
-		public void DrawMarker(ColorValue color, double x1, double y1, double x2, double y2) { this.DrawMarker(new Pen(color.Color), x1, y1, x2, y2); }
+		public void DrawMarker(ColorValue color, double x1, double y1, double x2, double y2) { using (Pen pen = new Pen(color.Color)) this.DrawMarker(pen, x1, y1, x2, y2); }
 		public void DrawMarker(Pen pen, double x1, double y1, double x2, double y2)
 		{
 			this.graphics.DrawLine(pen, (float)this.xTransform.Map(x1), (float)this.yTransform.Map(y1), (float)this.xTransform.Map(x2), (float)this.yTransform.Map(y2));
@@ -397,8 +397,9 @@ namespace Acoustics
 			Pen pen = new Pen(color.Color);
 			// The radius is applied after mapping, so it is in pixels rather than world units.
 			this.graphics.DrawEllipse(pen, (float)(this.xTransform.Map(x) - radius), (float)(this.yTransform.Map(y) - radius), (float)(2.0*radius), (float)(2.0*radius));
+			pen.Dispose();
 		}
-		public void DrawEllipse(ColorValue color, double x1, double y1, double x2, double y2) { this.DrawEllipse(new Pen(color.Color), x1, y1, x2, y2); }
+		public void DrawEllipse(ColorValue color, double x1, double y1, double x2, double y2) { using (Pen pen = new Pen(color.Color)) this.DrawEllipse(pen, x1, y1, x2, y2); }
 		public void DrawEllipse(Pen pen, double x1, double y1, double x2, double y2)
 		{
 			// The top-left corner comes from y2 and the height from y1 - y2. This gives a positive
@@ -407,7 +408,7 @@ namespace Acoustics
 		}
 		public void FillRectangle(Brush brush, double x1, double y1, double x2, double y2) { this.graphics.FillRectangle(brush, (float)this.xTransform.Map(x1), (float)this.yTransform.Map(y2), (float)this.xTransform.ScaleForward(x2 - x1), (float)this.yTransform.ScaleForward(y1 - y2)); }
 		public void DrawLabel(ColorValue color, double x, double y, string text, Font font) { this.DrawLabel(color, x, y, text, font, HorizontalAlignment.Left, VerticalAlignment.Top); }
-		public void DrawLabel(ColorValue color, double x, double y, string text, Font font, HorizontalAlignment horizontal, VerticalAlignment vertical) { this.DrawLabel(new Pen(color.Color), x, y, text, font, horizontal, vertical); }
+		public void DrawLabel(ColorValue color, double x, double y, string text, Font font, HorizontalAlignment horizontal, VerticalAlignment vertical) { using (Pen pen = new Pen(color.Color)) this.DrawLabel(pen, x, y, text, font, horizontal, vertical); }
 		public void DrawLabel(Pen pen, double x, double y, string text, Font font, HorizontalAlignment horizontal, VerticalAlignment vertical)
 		{
 			double offsetX = 0.0;
