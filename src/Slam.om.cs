@@ -157,7 +157,9 @@ namespace Acoustics
     public class GdiNative
     {
         [System.Runtime.InteropServices.DllImport("GDI32.dll", EntryPoint = "SelectObject")]
-        public static extern bool SelectObject(IntPtr hdc, IntPtr gdiObject);
+        public static extern IntPtr SelectObject(IntPtr hdc, IntPtr gdiObject);
+        [System.Runtime.InteropServices.DllImport("GDI32.dll", EntryPoint = "DeleteObject")]
+        public static extern bool DeleteObject(IntPtr gdiObject);
     }
 
     /// <summary>

@@ -80,6 +80,11 @@ namespace Acoustics.Tests
             Assert.True(Inked(b, 1.5, -1));
             Assert.False(Inked(b, 0, 0));
             Assert.False(Inked(b, 1.5, -1.5));
+            // A new value array is drawn in place of the old one: a square through (0, 1), (1, 0), (0, -1), (-1, 0).
+            SetValues(curve, new double[] { 1, 1, 1, 1 });
+            b = Render(curve);
+            Assert.True(Inked(b, 0.5, 0.5));
+            Assert.False(Inked(b, 1.5, 1.5));
         }
 
         [Fact]
@@ -160,7 +165,17 @@ namespace Acoustics.Tests
             Assert.True(Inked(b, 2.12, 1));
             Assert.True(Inked(b, 1, 1));
             Assert.False(Inked(b, 1.5, 0));
+            // A new value array, radius 1 on a 6 x 3 grid, is drawn in place of the old one.
+            double[,] values = new double[6, 3];
+            for (int i = 0; i < 18; i++) values[i / 3, i % 3] = 1;
+            SetValues(mesh, values);
+            b = Render(mesh);
+            Assert.True(Inked(b, 0.5, 0.87));
+            Assert.False(Inked(b, 2.12, 1));
         }
+
+        static void SetValues(object shape, object values) =>
+            shape.GetType().GetProperty("Values", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shape, values);
 
         [Fact]
         public void ColoredBoxDrawsAxisTriadAndTurns()
@@ -215,6 +230,17 @@ namespace Acoustics.Tests
                 AssertColor(Color.FromArgb(0, 255, 0), at(0.5));
                 AssertColor(Color.FromArgb(255, 153, 153), at(0.9));
                 Assert.Equal(Color.Black.ToArgb(), b.GetPixel(10, 100).ToArgb());
+                // The value label "50" stands beside the bar, not on it.
+                int row = (int)Math.Round(Size - (bottom + 0.5 * height));
+                Func<int, int, bool> ink = (x0, x1) =>
+                {
+                    for (int x = x0; x < x1; x++)
+                        for (int y = row - 4; y <= row + 4; y++)
+                            if (b.GetPixel(x, y).GetBrightness() < 0.3) return true;
+                    return false;
+                };
+                Assert.False(ink(31, 40));
+                Assert.True(ink(48, 57));
             }
         }
 
@@ -330,7 +356,10 @@ namespace Acoustics.Tests
             renderer.DrawLine(Screen, World);
             using (Font font = new Font(FontFamily.GenericSansSerif, 10))
             {
+                IntPtr before = GdiNative.SelectObject(gl.Handle, (IntPtr)7);
                 renderer.DrawLabel(new ColorValue(Color.Black), 1, 2, "Text", font, HorizontalAlignment.Right, VerticalAlignment.Bottom);
+                // The label selects the object it found back once the text is out.
+                Assert.Equal((IntPtr)7, GdiNative.SelectObject(gl.Handle, before));
                 // The text's pixel size is taken back to world units (25 px per unit, y downwards).
                 float x = (float)(1 - TextGeometry.MeasureTextWidth("Text", font) / 25.0);
                 float y = (float)(2 + TextGeometry.MeasureTextHeight("Text", font) / 25.0);
