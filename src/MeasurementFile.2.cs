@@ -64,7 +64,7 @@ namespace Acoustics
       {
         // Any nonzero kind is a failure, and its message is already in info. The catch below turns
         // a missing or unloadable DLL into a message instead of an exception.
-        if ((int)MeasurementFile.NativeAudioApi.ReadFile(fileName, format, out loFileDType, out ro, out isTime, out sampleRate, out startValue, out stopValue, out isComplex, out primaryType, out secondaryType, out testTLen, out info) != 0)
+        if (MeasurementFile.NativeAudioApi.ReadFile(fileName, format, out loFileDType, out ro, out isTime, out sampleRate, out startValue, out stopValue, out isComplex, out primaryType, out secondaryType, out testTLen, out info) != ReservedMode.First)
         {
           return info.Kind;
         }
@@ -156,21 +156,21 @@ namespace Acoustics
           }
           modeMatches = true;
         }
-        FourierSignal tpfg = null;
+        FourierSignal fourierSignal = null;
         if (loFileDType == MeasurementFile.ValueLayout.Linear)
         {
           // Linear layout has no imaginary part. The last argument is true only when the number of
           // samples is even.
-          tpfg = new FourierSignal(FourierSignal.SignalDomain.Time, false, reWholeData, null, (reWholeData.Length % 2) == 0);
+          fourierSignal = new FourierSignal(FourierSignal.SignalDomain.Time, false, reWholeData, null, (reWholeData.Length % 2) == 0);
         }
         else
         {
-          tpfg = new FourierSignal(FourierSignal.SignalDomain.Frequency, false, reWholeData, imWholeData, true);
+          fourierSignal = new FourierSignal(FourierSignal.SignalDomain.Frequency, false, reWholeData, imWholeData, true);
         }
         // Time signals carry the file's sample rate; frequency data go through the curve path
         // below instead.
-        tpfg.SamplingRate = sampleRate;
-        signal = tpfg;
+        fourierSignal.SamplingRate = sampleRate;
+        signal = fourierSignal;
         info = VariableInfo.CreateDefault();
         return info.Kind;
       }
@@ -185,9 +185,9 @@ namespace Acoustics
           // parts.
           for (int i = 0; i < reWholeData.Length; i++)
           {
-            Complex roa = new Complex(reWholeData[i], imWholeData[i]);
-            reWholeData[i] = roa.Magnitude;
-            imWholeData[i] = roa.Angle;
+            Complex value = new Complex(reWholeData[i], imWholeData[i]);
+            reWholeData[i] = value.Magnitude;
+            imWholeData[i] = value.Angle;
           }
         }
         else if (secondaryType == MeasurementFile.ChannelType.Kind11)
@@ -215,10 +215,10 @@ namespace Acoustics
       // The dB form of the division done for time data: a window length of 0.5 adds about 6.02 dB.
       if (requestedMode == MeasurementFile.ProcessingMode.Windowed && fileDataType == MeasurementFile.ProcessingMode.Reference && testTLen != 0) // file contains an impulse response and windowing time tlen
       {
-        double rqpn = 20 * System.Math.Log10(testTLen);
+        double windowLengthDb = 20 * System.Math.Log10(testTLen);
         for (int i = 0; i < reWholeData.Length; i++)
         {
-          reWholeData[i] = reWholeData[i] - rqpn;
+          reWholeData[i] = reWholeData[i] - windowLengthDb;
         }
         modeMatches = true;
       }
@@ -227,7 +227,7 @@ namespace Acoustics
       // Points per octave come from the sample count and the frequency range. For example, 301
       // points from 20 Hz to 20480 Hz span 10 octaves, giving 30 per octave. The grid assumes the
       // file's points are spaced logarithmically.
-      int pointsPerOctave = (int)System.Math.Round((double)(count - 1) / System.Math.Log(stopValue / startValue, 2));
+      int pointsPerOctave = (int)System.Math.Round((count - 1) / System.Math.Log(stopValue / startValue, 2));
       SpectrumGrid grid = new SpectrumGrid(startValue, pointsPerOctave, count);
       SplineCurve curve = new SplineCurve(grid);
       curve.ApplyData(grid, reWholeData, imWholeData, 0);
@@ -255,14 +255,14 @@ namespace Acoustics
       ReservedMode status = ReadSignalWithMode(fileName, format, requestedMode, out modeMatches, out signal, out info);
       // Kind 1 is the failure result of ReadSignalWithMode; it is passed on as
       // ReservedMode.Second.
-      if ((int)status == 1)
+      if (status == ReservedMode.Second)
       {
         return ReservedMode.Second;
       }
       ChannelRole role = signal.Mode;
       // Role 2 means the read returned a frequency curve, which is resampled onto the primary log
       // grid. Time signals are converted over the given frequency range instead.
-      if ((int)role == 2)
+      if (role == ChannelRole.Secondary)
       {
         SpectrumGrid grid = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine);
         curve = ((SplineCurve)signal).CreateFrom(grid);
@@ -284,7 +284,7 @@ namespace Acoustics
       surface = null;
       IModeProvider signal;
       ReservedMode status = ReadSignal(fileName, format, out signal, out info);
-      if ((int)status == 1)
+      if (status == ReservedMode.Second)
       {
         return ReservedMode.Second;
       }
@@ -392,15 +392,15 @@ namespace Acoustics
       double[] rd = new double[count * 2];
       // Packs real parts first and imaginary parts after them; three values give [r0, r1, r2, i0,
       // i1, i2]. This is the same order ReadSignalWithMode splits on.
-      for (int wt = 0; wt < rd.Length; wt++)
+      for (int i = 0; i < rd.Length; i++)
       {
-        if (wt < real.Length)
+        if (i < real.Length)
         {
-          rd[wt] = real[wt];
+          rd[i] = real[i];
         }
         else
         {
-          rd[wt] = imaginary[wt - count];
+          rd[i] = imaginary[i - count];
         }
       }
       // For frequency data the sample-rate argument is the highest frequency; WriteFile stores
@@ -528,12 +528,12 @@ namespace Acoustics
     {
       // The array must hold at least one format. Formats without a description add an empty entry,
       // which leaves an empty section between separators.
-      string lrmu = BuildFilterEntry(formats[0]);
-      for (int idma = 1; idma < formats.Length; idma++)
+      string filter = BuildFilterEntry(formats[0]);
+      for (int i = 1; i < formats.Length; i++)
       {
-        lrmu = lrmu + "|" + BuildFilterEntry(formats[idma]);
+        filter = filter + "|" + BuildFilterEntry(formats[i]);
       }
-      return lrmu;
+      return filter;
     }
 
     /// <summary>
@@ -544,11 +544,11 @@ namespace Acoustics
     {
       // Builds one file-dialog filter entry such as "Wave Files (*.wav)|*.wav". A format without a
       // description gives an empty string.
-      string lrmu = GetFormatDescription(format, true);
-      string ook = GetExtension(format);
-      if (lrmu != "")
+      string description = GetFormatDescription(format, true);
+      string extension = GetExtension(format);
+      if (description != "")
       {
-        return lrmu + " (*." + ook + ")|*." + ook;
+        return description + " (*." + extension + ")|*." + extension;
       }
       return "";
     }
@@ -561,8 +561,7 @@ namespace Acoustics
     public static List<MeasurementFile.FileFormat> GetFormatsForExtension(System.String extension)
     {
       List<MeasurementFile.FileFormat> retval = new List<MeasurementFile.FileFormat>();
-      string l1 = extension.ToLower();
-      switch (l1)
+      switch (extension.ToLower())
       {
         case "etm":
           retval.Add(MeasurementFile.FileFormat.EaseraEtm);
@@ -715,110 +714,110 @@ namespace Acoustics
     /// <param name="plural">Pluralform?</param>
     public static System.String GetFormatDescription(MeasurementFile.FileFormat format, bool plural)
     {
-      string lrmu = "";
+      string description = "";
       switch (format)
       {
         case MeasurementFile.FileFormat.EaseraEtm:
           {
-            lrmu = "EASERA Etm File";
+            description = "EASERA Etm File";
             break;
           }
         case MeasurementFile.FileFormat.EaseraEfr:
           {
-            lrmu = "EASERA Efr File";
+            description = "EASERA Efr File";
             break;
           }
         case MeasurementFile.FileFormat.EaseraEmd:
           {
-            lrmu = "EASERA Emd File";
+            description = "EASERA Emd File";
             break;
           }
         case MeasurementFile.FileFormat.EaseraText:
           {
-            lrmu = "EASERA Text File";
+            description = "EASERA Text File";
             break;
           }
         case MeasurementFile.FileFormat.Wave:
           {
-            lrmu = "Wave File";
+            description = "Wave File";
             break;
           }
         case MeasurementFile.FileFormat.MlssaTim:
           {
-            lrmu = "MLSSA Tim File";
+            description = "MLSSA Tim File";
             break;
           }
         case MeasurementFile.FileFormat.MlssaFrq:
           {
-            lrmu = "MLSSA Frq File";
+            description = "MLSSA Frq File";
             break;
           }
         case MeasurementFile.FileFormat.LmsText:
           {
-            lrmu = "LMS Frequency File";
+            description = "LMS Frequency File";
             break;
           }
         case MeasurementFile.FileFormat.MfDat:
           {
-            lrmu = "MF Dat File";
+            description = "MF Dat File";
             break;
           }
         case MeasurementFile.FileFormat.MfSpk:
           {
-            lrmu = "MF Spk File";
+            description = "MF Spk File";
             break;
           }
         case MeasurementFile.FileFormat.ClioTime:
           {
-            lrmu = "CLIO Time File";
+            description = "CLIO Time File";
             break;
           }
         case MeasurementFile.FileFormat.ClioFrequency:
           {
-            lrmu = "CLIO Frequency File";
+            description = "CLIO Frequency File";
             break;
           }
         case MeasurementFile.FileFormat.EviPrn:
           {
-            lrmu = "EVI Prn File";
+            description = "EVI Prn File";
             break;
           }
         case MeasurementFile.FileFormat.TefTime:
           {
-            lrmu = "TEF Time File";
+            description = "TEF Time File";
             break;
           }
         case MeasurementFile.FileFormat.TefWave:
           {
-            lrmu = "TEF Wave File";
+            description = "TEF Wave File";
             break;
           }
         case MeasurementFile.FileFormat.TefMls:
           {
-            lrmu = "TEF Mls File";
+            description = "TEF Mls File";
             break;
           }
         case MeasurementFile.FileFormat.TefTds:
           {
-            lrmu = "TEF Tds File";
+            description = "TEF Tds File";
             break;
           }
         case MeasurementFile.FileFormat.AkgFim:
           {
-            lrmu = "AKG Fim File";
+            description = "AKG Fim File";
             break;
           }
         case MeasurementFile.FileFormat.TefImpedance:
           {
-            lrmu = "TEF Impedance File";
+            description = "TEF Impedance File";
             break;
           }
       }
-      if (plural && lrmu != "")
+      if (plural && description != "")
       {
-        lrmu = lrmu + "s";
+        description = description + "s";
       }
-      return lrmu;
+      return description;
     }
 
     /// <summary>
