@@ -831,23 +831,23 @@ namespace Acoustics
       /// </summary>
       private static double ComputeAxisValue(bool logarithmic, int dllChan, double start, double step, double octaveStep, double divisor)
       {
-        double ev = start;
+        double value = start;
         if (dllChan > 0)
         {
           if (logarithmic)
           {
-            ev = start * Math.Pow(2, octaveStep * (dllChan - 1));
+            value = start * Math.Pow(2, octaveStep * (dllChan - 1));
           }
           if (step > 0)
           {
-            ev = start + step * (dllChan - 1);
+            value = start + step * (dllChan - 1);
           }
           else if (divisor > 0)
           {
-            ev = start + (dllChan - 1) / divisor;
+            value = start + (dllChan - 1) / divisor;
           }
         }
-        return ev;
+        return value;
       }
 
       #endregion
@@ -884,7 +884,7 @@ namespace Acoustics
           info = VariableInfo.CreateNamed(initError);
           return info.Kind;
         }
-        float interfaceVersion = GetDllVersion();
+        float dllVersion = GetDllVersion();
         Int32 loNFiles = 0;
         Int32 loNChannels = 0;
         // An empty array instead of null, so that callers which look at data after an open or read
@@ -1021,7 +1021,7 @@ namespace Acoustics
           info = VariableInfo.CreateNamed(errMsg);
           return info.Kind;
         }
-        float interfaceVersion = GetDllVersion();
+        float dllVersion = GetDllVersion();
         // Mode 1 opens for writing. Exactly one data set with one channel is written, always at
         // index 0.
         Int32 dllErr = OpenPutFile(fileName, ToNativeFileType(format), 1);
