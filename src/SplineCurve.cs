@@ -25,15 +25,15 @@ namespace Acoustics
         public SplineCurve(FrequencyResponse response) : base(s_phaseMode, s_magnitudeSettings, s_phaseSettings, response.Frequencies)
         {
             SpectrumGrid new_xdomain;
-            double efficiency;
+            double offset;
             double[] y;
-            double[] motion_error;
+            double[] phase;
 
-            // Export fills grid, values and efficiency from the response; the exported grid is
+            // Export fills grid, values and offset from the response; the exported grid is
             // stored, not the one given to the base constructor.
-            response.Export(out new_xdomain, out y, out motion_error, out efficiency);
+            response.Export(out new_xdomain, out y, out phase, out offset);
 
-            this.StoreData(new_xdomain, y, motion_error, efficiency);
+            this.StoreData(new_xdomain, y, phase, offset);
         }
 
         /// <summary>
@@ -69,11 +69,11 @@ namespace Acoustics
         /// The result keeps a cloned copy of this curve's bands, so only the values change and the
         /// grid is shared with neither curve.
         /// </summary>
-        public SplineCurve Rescaled(double wavelength)
+        public SplineCurve Rescaled(double resolution)
         {
             SplineCurve result = new SplineCurve(Bands.Clone2());
-            // Linear resampling driven by the given wavelength.
-            ResampleInto(FrequencyResponse2.ResampleMethod.Linear, wavelength, result);
+            // Linear resampling driven by the given resolution.
+            ResampleInto(FrequencyResponse2.ResampleMethod.Linear, resolution, result);
             return result;
         }
 
@@ -94,17 +94,17 @@ namespace Acoustics
         /// </summary>
         public static bool Verify(SplineCurve dest, FrequencyResponse points)
         {
-            // The curve's stored grid, values and efficiency are read so both sides can be
+            // The curve's stored grid, values and offset are read so both sides can be
             // compared band by band.
-            dest.ExtractData(out SpectrumGrid new_xdomain, out double[] y, out double[] motion_error, out double efficiency);
+            dest.ExtractData(out SpectrumGrid new_xdomain, out double[] y, out double[] phases, out double offset);
 
-            points.Export(out SpectrumGrid ms, out double[] xs, out double[] efficiency_data, out double loss_eff);
+            points.Export(out SpectrumGrid grid, out double[] xs, out double[] angles, out double shift);
 
             // Walks the response's bands and looks up the curve at the matching band position of
             // its own grid; the values read are not compared.
-            for (int i = 0; i < ms.BandCount; ++i)
+            for (int i = 0; i < grid.BandCount; ++i)
             {
-                double x_coord = ms.PositionToOctave(i);
+                double x_coord = grid.PositionToOctave(i);
                 points.GetValues(x_coord, out double magnitude, out double phase);
                 dest.GetValuesAt(new_xdomain.PositionToOctave(i), out double dest_magnitude, out double dest_phase);
             }
@@ -120,7 +120,7 @@ namespace Acoustics
             // Each object gets its own Clone2 of the grid, so no two objects share one grid
             // instance.
             SpectrumGrid resample_range = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine);
-            SplineCurve id3 = new SplineCurve(resample_range.Clone2());
+            SplineCurve curve = new SplineCurve(resample_range.Clone2());
             FrequencyResponse reference = new FrequencyResponse(resample_range.Clone2());
             double[] x = new double[resample_range.BandCount];
             double[] y = new double[resample_range.BandCount];
@@ -132,23 +132,23 @@ namespace Acoustics
                 x[i] = i;
                 y[i] = i * 0.1;
             }
-            double efficiency = 0.5;
+            double offset = 0.5;
 
-            id3.StoreData(resample_range.Clone2(), x, y, efficiency);
-            reference.Load(resample_range.Clone2(), x, y, efficiency);
+            curve.StoreData(resample_range.Clone2(), x, y, offset);
+            reference.Load(resample_range.Clone2(), x, y, offset);
 
             // Each curve step is mirrored by the matching step on the reference response, so both
             // should stay in step.
-            id3.Refresh();
+            curve.Refresh();
             reference.UnwrapPhases();
-            id3.SetLevel(-95);
+            curve.SetLevel(-95);
             reference.OffsetMagnitudes(-95);
-            id3.AddOffset(0.01);
+            curve.AddOffset(0.01);
             reference.AddOffset(0.01);
 
             // The clones are combined below; the originals stay unchanged for the serialization
             // round trip.
-            SplineCurve fold = id3.Clone3();
+            SplineCurve fold = curve.Clone3();
             FrequencyResponse reference_fold = reference.Clone();
 
             SplineCurve fold2 = fold.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
@@ -159,10 +159,10 @@ namespace Acoustics
             reference_fold.Cascade(reference_fold2);
 
             // Fresh clones restart the second combination from the unmodified source.
-            fold = id3.Clone3();
+            fold = curve.Clone3();
             reference_fold = reference.Clone();
 
-            SplineCurve fold3 = id3.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
+            SplineCurve fold3 = curve.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
             FrequencyResponse reference_fold3 = reference.CreateFromGrid(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
             fold3.AddOffset(0.01);
             reference_fold3.AddOffset(0.01);
@@ -173,15 +173,15 @@ namespace Acoustics
 
             BinaryBuffer handle1 = new BinaryBuffer();
             BinaryBuffer handle2 = new BinaryBuffer();
-            id3.Serialize(handle1);
+            curve.Serialize(handle1);
             reference.Serialize(handle2);
 
             // The buffer is rewound before reading, otherwise Deserialize would start at the end
             // of the written data.
             handle1.SetPosition(0);
             // The grid given here is expected to be replaced by the deserialized one.
-            SplineCurve id3_copy = new SplineCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
-            id3_copy.Deserialize(handle1);
+            SplineCurve curve_copy = new SplineCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
+            curve_copy.Deserialize(handle1);
 
             handle2.SetPosition(0);
             FrequencyResponse reference_copy = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));
@@ -202,42 +202,42 @@ namespace Acoustics
                     == ReservedMode.Second)
                 return;
 
-            // With a sign of zero the phase term added in the loop below is zero, so the loop only
+            // With a delay of zero the phase term added in the loop below is zero, so the loop only
             // passes each phase through WrapAngle with limit pi.
-            double fresnel_zone_sign = 0;
-            double wavelength = 1;
+            double delay = 0;
+            double gain = 1;
 
             FourierSignal spectraResults = (FourierSignal)data;
 
             curve = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
 
-            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Second)
+            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo info) == ReservedMode.Second)
                 return;
 
-            spectraResults.GetComponents(out double[] waves,
-                               out double[] phase_chromaticaberration);
+            spectraResults.GetComponents(out double[] magnitude,
+                               out double[] phase);
 
-            int count = waves.Length;
+            int count = magnitude.Length;
             // Spacing of the components: half the domain split over count - 1 steps, e.g. a domain
             // of 48000 with 1025 values gives 24000 / 1024 = 23.4375. A single value divides by
             // zero.
             double d = spectraResults.SamplingRate / 2.0 / (count - 1);
 
             // A factor of 1 leaves the magnitudes as read.
-            SignalMath2.Multiply(waves, wavelength);
+            SignalMath2.Multiply(magnitude, gain);
 
-            for (int i = 0; i < phase_chromaticaberration.Length; ++i)
-                phase_chromaticaberration[i] = MathUtil.WrapAngle(phase_chromaticaberration[i] + i * d * 2 * Math.PI * fresnel_zone_sign, Math.PI);
+            for (int i = 0; i < phase.Length; ++i)
+                phase[i] = MathUtil.WrapAngle(phase[i] + i * d * 2 * Math.PI * delay, Math.PI);
 
             // Cloned arrays are passed so the later call sees the same inputs whatever ApplyDelay
             // does to its arguments.
-            curve.ApplyDelay((double[])waves.Clone(),
-                                  (double[])phase_chromaticaberration.Clone(), d);
+            curve.ApplyDelay((double[])magnitude.Clone(),
+                                  (double[])phase.Clone(), d);
 
             SplineCurve transform = new SplineCurve(curve.Frequencies.Clone2());
             // true selects the curve variant of the computation; the surface passes false.
-            transform.ComputeResponse((double[])waves.Clone(),
-                                         (double[])phase_chromaticaberration.Clone(), d, true, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
+            transform.ComputeResponse((double[])magnitude.Clone(),
+                                         (double[])phase.Clone(), d, true, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
         }
 
         /// <summary>
@@ -254,35 +254,35 @@ namespace Acoustics
                     == ReservedMode.Second)
                 return null;
 
-            double fresnel_zone_sign = 0;
-            double wavelength = 1;
+            double delay = 0;
+            double gain = 1;
 
             FourierSignal spectraResults = (FourierSignal)data;
 
             curve = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
-            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Second)
+            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo info) == ReservedMode.Second)
                 return null;
 
-            spectraResults.GetComponents(out double[] waves,
-                               out double[] phase_chromaticaberration);
+            spectraResults.GetComponents(out double[] magnitude,
+                               out double[] phase);
 
-            int count = waves.Length;
+            int count = magnitude.Length;
             // Same spacing as in ProcessFile: domain / 2 / (count - 1).
             double d = spectraResults.SamplingRate / 2.0 / (count - 1);
 
-            SignalMath2.Multiply(waves, wavelength);
+            SignalMath2.Multiply(magnitude, gain);
 
-            for (int i = 0; i < phase_chromaticaberration.Length; ++i)
-                phase_chromaticaberration[i] = MathUtil.WrapAngle(phase_chromaticaberration[i] + i * d * 2 * Math.PI * fresnel_zone_sign,
+            for (int i = 0; i < phase.Length; ++i)
+                phase[i] = MathUtil.WrapAngle(phase[i] + i * d * 2 * Math.PI * delay,
                                                Math.PI);
 
-            curve.ApplyDelay((double[])waves.Clone(),
-                                  (double[])phase_chromaticaberration.Clone(), d);
+            curve.ApplyDelay((double[])magnitude.Clone(),
+                                  (double[])phase.Clone(), d);
 
             // The result uses a cloned copy of the response's grid so the two do not share it.
             SplineCurve result = new SplineCurve(curve.Frequencies.Clone2());
-            result.ComputeResponse((double[])waves.Clone(),
-                                         (double[])phase_chromaticaberration.Clone(), d, true, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
+            result.ComputeResponse((double[])magnitude.Clone(),
+                                         (double[])phase.Clone(), d, true, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
 
             return result;
         }
@@ -299,8 +299,8 @@ namespace Acoustics
             // The same source is resampled twice to the same grid, so both extracts are expected
             // to match.
             SplineCurve second = testdata.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
-            first.ExtractData(out _, out double[] new_y, out double[] new_motion_error, out double new_efficiency);
-            second.ExtractData(out _, out double[] old_y, out double[] old_motion_error, out double old_efficiency);
+            first.ExtractData(out _, out double[] new_y, out double[] new_phase, out double new_offset);
+            second.ExtractData(out _, out double[] old_y, out double[] old_phase, out double old_offset);
         }
 
         /// <summary>
@@ -316,8 +316,8 @@ namespace Acoustics
             // agree.
             SplineCurve first = coarse.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
             SplineCurve second = coarse.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
-            first.ExtractData(out _, out double[] new_y, out double[] new_motion_error, out double new_efficiency);
-            second.ExtractData(out _, out double[] old_y, out double[] old_motion_error, out double old_efficiency);
+            first.ExtractData(out _, out double[] new_y, out double[] new_phase, out double new_offset);
+            second.ExtractData(out _, out double[] old_y, out double[] old_phase, out double old_offset);
         }
 
         static SpectrumPhasePair.PhaseMode s_phaseMode = SpectrumPhasePair.PhaseMode.Negated;

@@ -24,15 +24,15 @@ namespace Acoustics
         public SplineSurface(SpectralCurve curve) : base(s_phaseMode, s_valueSettings, s_indexSettings, curve.Axis)
         {
             SpectrumGrid new_xdomain;
-            double efficiency;
+            double offset;
             double[] values;
             double[] indices;
 
-            // The curve is split into grid, values, indices and efficiency, and that grid is the
+            // The curve is split into grid, values, indices and offset, and that grid is the
             // one stored.
-            curve.Split(out new_xdomain, out values, out indices, out efficiency);
+            curve.Split(out new_xdomain, out values, out indices, out offset);
 
-            this.StoreData(new_xdomain, values, indices, efficiency);
+            this.StoreData(new_xdomain, values, indices, offset);
         }
 
         /// <summary>
@@ -67,9 +67,9 @@ namespace Acoustics
         public static bool Verify(SplineSurface dest, SpectralCurve points, bool exact)
         {
             // Both sides are read but nothing is compared, so the result is always true.
-            dest.ExtractData(out SpectrumGrid new_xdomain, out double[] values, out double[] indices, out double efficiency);
+            dest.ExtractData(out SpectrumGrid new_xdomain, out double[] values, out double[] indices, out double offset);
 
-            points.Split(out SpectrumGrid ms, out double[] xs, out double[] ys, out double loss_eff);
+            points.Split(out SpectrumGrid grid, out double[] xs, out double[] ys, out double parameter);
 
             return true;
         }
@@ -90,11 +90,11 @@ namespace Acoustics
                 x[i] = i;
                 y[i] = i * 0.1;
             }
-            // Efficiency 0 here, unlike 0.5 in the curve test.
-            double efficiency = 0;
+            // Offset 0 here, unlike 0.5 in the curve test.
+            double offset = 0;
 
-            surface.StoreData(resample_range.Clone2(), x, y, efficiency);
-            reference.Load(resample_range.Clone2(), x, y, efficiency);
+            surface.StoreData(resample_range.Clone2(), x, y, offset);
+            reference.Load(resample_range.Clone2(), x, y, offset);
 
             SplineSurface surface_clone = surface.Clone4();
             SpectralCurve reference_clone = reference.Clone();
@@ -130,36 +130,36 @@ namespace Acoustics
                     == ReservedMode.Second)
                 return;
 
-            // A sign of zero makes the added phase term vanish.
-            double fresnel_zone_sign = 0;
-            double wavelength = 1;
+            // A delay of zero makes the added phase term vanish.
+            double delay = 0;
+            double gain = 1;
 
             FourierSignal spectraResults = (FourierSignal)data;
 
             curve = new SpectralCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
 
-            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Second)
+            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo info) == ReservedMode.Second)
                 return;
 
-            spectraResults.GetComponents(out double[] waves,
-                               out double[] phase_chromaticaberration);
+            spectraResults.GetComponents(out double[] magnitude,
+                               out double[] phase);
 
-            int count = waves.Length;
+            int count = magnitude.Length;
             // Half the domain over count - 1 steps; one value divides by zero.
             double d = spectraResults.SamplingRate / 2.0 / (count - 1);
 
-            SignalMath2.Multiply(waves, wavelength);
+            SignalMath2.Multiply(magnitude, gain);
 
-            for (int i = 0; i < phase_chromaticaberration.Length; ++i)
-                phase_chromaticaberration[i] = MathUtil.WrapAngle(phase_chromaticaberration[i] + i * d * 2 * Math.PI * fresnel_zone_sign, Math.PI);
+            for (int i = 0; i < phase.Length; ++i)
+                phase[i] = MathUtil.WrapAngle(phase[i] + i * d * 2 * Math.PI * delay, Math.PI);
 
-            curve.FitFromSignal((double[])waves.Clone(),
-                                  (double[])phase_chromaticaberration.Clone(), d);
+            curve.FitFromSignal((double[])magnitude.Clone(),
+                                  (double[])phase.Clone(), d);
 
             SplineSurface surface = new SplineSurface(curve.Axis.Clone2());
             // false selects the surface variant of the computation.
-            surface.ComputeResponse((double[])waves.Clone(),
-                                         (double[])phase_chromaticaberration.Clone(), d, false, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
+            surface.ComputeResponse((double[])magnitude.Clone(),
+                                         (double[])phase.Clone(), d, false, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
         }
 
         /// <summary>
