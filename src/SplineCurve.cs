@@ -194,11 +194,10 @@ namespace Acoustics
         public static void ProcessFile()
         {
             string fileName = @"U:\Projects\EaseLAud\TestFiles\SampleSpeaker_Model-FRE.SPK";
-            // Numeric file type cast to the format enum.
-            int fileType = 9;
+            MeasurementFile.FileFormat fileType = MeasurementFile.FileFormat.MfSpk;
             FrequencyResponse curve = null;
 
-            if (MeasurementFile.ReadSignal(fileName, (MeasurementFile.FileFormat)fileType, out IModeProvider data, out VariableInfo error)
+            if (MeasurementFile.ReadSignal(fileName, fileType, out IModeProvider data, out VariableInfo error)
                     == ReservedMode.Second)
                 return;
 
@@ -246,11 +245,11 @@ namespace Acoustics
         public static SplineCurve LoadCurve()
         {
             string fileName = @"U:\Projects\EaseLAud\TestFiles\SampleSpeaker_Model-FRE.SPK";
-            int fileType = 9;
+            MeasurementFile.FileFormat fileType = MeasurementFile.FileFormat.MfSpk;
             FrequencyResponse curve = null;
 
             // Same loading steps as ProcessFile, with null returned where that method returns.
-            if (MeasurementFile.ReadSignal(fileName, (MeasurementFile.FileFormat)fileType, out IModeProvider data, out VariableInfo error)
+            if (MeasurementFile.ReadSignal(fileName, fileType, out IModeProvider data, out VariableInfo error)
                     == ReservedMode.Second)
                 return null;
 

@@ -123,10 +123,10 @@ namespace Acoustics
         public static void ProcessFile()
         {
             string fileName = @"U:\Projects\EaseLAud\TestFiles\SampleSpeaker_Model-FRE.SPK";
-            int fileType = 9;
+            MeasurementFile.FileFormat fileType = MeasurementFile.FileFormat.MfSpk;
             SpectralCurve curve = null;
 
-            if (MeasurementFile.ReadSignal(fileName, (MeasurementFile.FileFormat)fileType, out IModeProvider data, out VariableInfo error)
+            if (MeasurementFile.ReadSignal(fileName, fileType, out IModeProvider data, out VariableInfo error)
                     == ReservedMode.Second)
                 return;
 
