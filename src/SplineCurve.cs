@@ -41,9 +41,9 @@ namespace Acoustics
         /// </summary>
         public void CopyTo(SplineCurve target)
         {
-            // The target is cast to the base type so the shared buffer copy is used for both
+            // The base type's shared buffer copy is used for both
             // magnitude and phase.
-            CopyFrom((CombinableBuffer)target);
+            CopyFrom(target);
         }
 
         /// <summary>

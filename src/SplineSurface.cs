@@ -40,7 +40,7 @@ namespace Acoustics
         /// </summary>
         public void CopyTo(SplineSurface target)
         {
-            CopyFrom((CombinableBuffer)target);
+            CopyFrom(target);
         }
 
         /// <summary>
