@@ -44,7 +44,7 @@ namespace Acoustics
             // one.
             GraphicFilter filter = new GraphicFilter();
             this.CopyStateTo(filter);
-            filter.Curve = this.curve.Clone3();
+            filter.Curve = this.curve.Clone();
             return filter;
         }
 

@@ -24,7 +24,7 @@ namespace Acoustics
         {
             ParametricFilter filter = new ParametricFilter();
             this.CopyStateTo(filter);
-            filter.Curve = this.curve.Clone3();
+            filter.Curve = this.curve.Clone();
             return filter;
         }
 

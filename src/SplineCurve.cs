@@ -10,7 +10,7 @@ namespace Acoustics
     public class SplineCurve : CombinableBuffer, IModeProvider
     {
         /// <summary>
-        /// Used only by Clone3, which fills the instance through CopyTo right away.
+        /// Used only by Clone, which fills the instance through CopyTo right away.
         /// </summary>
         private SplineCurve() { }
 
@@ -50,7 +50,7 @@ namespace Acoustics
         /// Returns an independent curve built with the private constructor and filled from this
         /// one.
         /// </summary>
-        public SplineCurve Clone3()
+        public new SplineCurve Clone()
         {
             SplineCurve clone = new SplineCurve();
             this.CopyTo(clone);
@@ -148,7 +148,7 @@ namespace Acoustics
 
             // The clones are combined below; the originals stay unchanged for the serialization
             // round trip.
-            SplineCurve fold = curve.Clone3();
+            SplineCurve fold = curve.Clone();
             FrequencyResponse reference_fold = reference.Clone();
 
             SplineCurve fold2 = fold.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
@@ -159,7 +159,7 @@ namespace Acoustics
             reference_fold.Cascade(reference_fold2);
 
             // Fresh clones restart the second combination from the unmodified source.
-            fold = curve.Clone3();
+            fold = curve.Clone();
             reference_fold = reference.Clone();
 
             SplineCurve fold3 = curve.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));

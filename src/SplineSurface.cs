@@ -9,7 +9,7 @@ namespace Acoustics
     public class SplineSurface : CombinableBuffer
     {
         /// <summary>
-        /// Used only by Clone4, which fills the instance straight after.
+        /// Used only by Clone, which fills the instance straight after.
         /// </summary>
         private SplineSurface() { }
 
@@ -46,7 +46,7 @@ namespace Acoustics
         /// <summary>
         /// Independent copy built with the private constructor.
         /// </summary>
-        public SplineSurface Clone4()
+        public new SplineSurface Clone()
         {
             SplineSurface clone = new SplineSurface();
             this.CopyTo(clone);
@@ -96,7 +96,7 @@ namespace Acoustics
             surface.StoreData(resample_range.Clone2(), x, y, offset);
             reference.Load(resample_range.Clone2(), x, y, offset);
 
-            SplineSurface surface_clone = surface.Clone4();
+            SplineSurface surface_clone = surface.Clone();
             SpectralCurve reference_clone = reference.Clone();
 
             SplineSurface surface_resampled = surface.CreateFrom(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Coarse));

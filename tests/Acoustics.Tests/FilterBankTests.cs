@@ -189,7 +189,7 @@ namespace Acoustics.Tests
             twin.Load(grid.Clone2(), (double[])x.Clone(), (double[])y.Clone(), 0.5);
             curve.SetLevel(-95);
             twin.OffsetMagnitudes(-95);
-            SplineCurve other = curve.Clone3();
+            SplineCurve other = curve.Clone();
             FrequencyResponse otherTwin = twin.Clone();
             other.SetLevel(3);
             otherTwin.OffsetMagnitudes(3);
