@@ -130,7 +130,7 @@ namespace Acoustics
           if (secondaryType == MeasurementFile.ChannelType.Kind11)
           {
             // phase must be converted into rad
-            SignalMath2.Multiply(imWholeData, 0.017453292519943295);
+            SignalMath2.Multiply(imWholeData, MathUtil.DegreesToRadians);
           }
           for (int j = 0; j < reWholeData.Length; j++)
           {
@@ -193,7 +193,7 @@ namespace Acoustics
         else if (secondaryType == MeasurementFile.ChannelType.Kind11)
         {
           // phase must be converted into rad
-          SignalMath2.Multiply(imWholeData, 0.017453292519943295);
+          SignalMath2.Multiply(imWholeData, MathUtil.DegreesToRadians);
         }
       }
       else
