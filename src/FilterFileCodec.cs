@@ -380,15 +380,15 @@ namespace Acoustics
 			stream.WriteLine (GetIndent (indentation + 1) + str);
 
 			// Bypass
-			str = GetLabel (Label.Bypass) + ", " + CsvText.Quote (filter.Bypass ? "Yes" : "No");
+			str = GetLabel (Label.Bypass) + ", " + CsvText.Quote (filter.Bypassed ? "Yes" : "No");
 			stream.WriteLine (GetIndent (indentation + 1) + str);
 
 			// Gain
-			str = GetLabel (Label.Gain) + ", " + FormatFixed (filter.Gain);
+			str = GetLabel (Label.Gain) + ", " + FormatFixed (filter.Level);
 			stream.WriteLine (GetIndent (indentation + 1) + str);
 
 			// Time preset
-			str = GetLabel (Label.Delay) + ", " + FormatFixed (filter.Delay * 1e3);
+			str = GetLabel (Label.Delay) + ", " + FormatFixed (filter.Offset * 1e3);
 			// Delay is kept in seconds in memory and written in milliseconds. For example, 0.0025
 			// s is written as 2.50. The readers divide by 1e3.
 			stream.WriteLine (GetIndent (indentation + 1) + str);
@@ -476,7 +476,7 @@ namespace Acoustics
 			stream.WriteLine ();
 
 			// Filter Bank.
-			str = GetLabel (Label.Bypass) + ", " + CsvText.Quote (fbk.Bypass ? "Yes" : "No");
+			str = GetLabel (Label.Bypass) + ", " + CsvText.Quote (fbk.Bypassed ? "Yes" : "No");
 			stream.WriteLine (GetIndent (indentation) + str);
 			if (fbk.Reverse) {
 				// Mute Input is written only when set, so files without it keep the 1.0 layout.
@@ -484,11 +484,11 @@ namespace Acoustics
 				str = GetLabel (Label.MuteInput) + ", " + CsvText.Quote (fbk.Reverse ? "Yes" : "No");
 				stream.WriteLine (GetIndent (indentation) + str);
 			}
-			str = GetLabel (Label.Gain) + ", " + FormatFixed (fbk.Gain);
+			str = GetLabel (Label.Gain) + ", " + FormatFixed (fbk.Level);
 			stream.WriteLine (GetIndent (indentation) + str);
-			str = GetLabel (Label.Delay) + ", " + FormatFixed (fbk.Delay * 1e3);
+			str = GetLabel (Label.Delay) + ", " + FormatFixed (fbk.Offset * 1e3);
 			stream.WriteLine (GetIndent (indentation) + str);
-			str = GetLabel (Label.InvertPolarity) + ", " + CsvText.Quote (fbk.InvertPolarity ? "Yes" : "No");
+			str = GetLabel (Label.InvertPolarity) + ", " + CsvText.Quote (fbk.Inverted ? "Yes" : "No");
 			stream.WriteLine (GetIndent (indentation) + str);
 			stream.WriteLine ();
 
@@ -1051,9 +1051,9 @@ namespace Acoustics
 			// a new instance.
 			filter.Name = name;
 			filter.Label = label;
-			filter.Gain = gain;
-			filter.Delay = time;
-			filter.Bypass = bypass;
+			filter.Level = gain;
+			filter.Offset = time;
+			filter.Bypassed = bypass;
 
 			// Ok
 			return ReservedMode.First;
@@ -1183,7 +1183,7 @@ namespace Acoustics
 							// Something failed. the gfb header is not correct.
 						} else {
 							// Bypass
-							gli.Bypass = reader.Fields.GetString (2).ToLower () == "yes";
+							gli.Bypassed = reader.Fields.GetString (2).ToLower () == "yes";
 
 							// Read a field that could be "Mute Input" or "Gain"
 							string[] scs = new string[] { GetLabel (Label.MuteInput, false), GetLabel (Label.Gain, false) };
@@ -1216,7 +1216,7 @@ namespace Acoustics
 								}
 								if (gainRead) {
 									// Set the gain.
-									gli.Gain = reader.Fields.GetDouble (2);
+									gli.Level = reader.Fields.GetDouble (2);
 
 									// At this point the gain has been read. Check that everything is ok.
 									if (reader.ExpectKey (GetLabel (Label.Delay, false), 2, out error) == false) {
@@ -1224,7 +1224,7 @@ namespace Acoustics
 										error = str + " - " + error;
 									} else {
 										// Set the time preset.
-										gli.Delay = reader.Fields.GetDouble (2) / 1e3;
+										gli.Offset = reader.Fields.GetDouble (2) / 1e3;
 
 										// Everything went fine so far, get the invert flag.
 										if (reader.ExpectKey (GetLabel (Label.InvertPolarity, false), 2, out error) == false) {
@@ -1232,7 +1232,7 @@ namespace Acoustics
 											error = str + " - " + error;
 										} else {
 											// Put it in memory
-											gli.InvertPolarity = reader.Fields.GetString (2).ToLower () == "yes";
+											gli.Inverted = reader.Fields.GetString (2).ToLower () == "yes";
 
 											// Start reading the filter set.
 											debug += "Reading Filter Set\r";

@@ -98,7 +98,7 @@ namespace Acoustics {
 		/// </summary>
 		public override SplineCurve CreateCurve(SpectrumGrid grid) {
 			SplineCurve curve=CreateCurveFromSource(grid);
-			var unity=((UnityFilterBase)this).krcd;
+			var unity=Bypassed;
 			if (unity) return curve;
 			double[] frequencies=new double[grid.BandCount];
 			for (var i=0; i<frequencies.Length; i++) frequencies[i]=grid.BandFrequency(i);

@@ -61,10 +61,10 @@ namespace Acoustics
         /// <returns>返回处理后的频率曲线.</returns>
         public override SplineCurve CreateCurve(SpectrumGrid grid)
         {
-            // When krcd is set, the source curve is returned without this filter's curve
+            // When Bypassed is set, the source curve is returned without this filter's curve
             // subtracted.
             SplineCurve result = this.CreateCurveFromSource(grid);
-            if (base.krcd)
+            if (base.Bypassed)
             {
                 return result;
             }

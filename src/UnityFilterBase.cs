@@ -98,14 +98,6 @@ namespace Acoustics
 			}
 		}
 
-		public bool Bypass { get => Bypassed; set => Bypassed = value; }
-
-		public bool krcd => Bypassed;
-
-		public double Gain { get => Level; set => Level = value; }
-
-		public double Delay { get => Offset; set => Offset = value; }
-
 		public bool Bypassed
 		{
 			get

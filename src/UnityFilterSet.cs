@@ -108,14 +108,6 @@ namespace Acoustics
 			return result;
 		}
 
-		public bool Bypass { get => Bypassed; set => Bypassed = value; }
-
-		public double Gain { get => Level; set => Level = value; }
-
-		public double Delay { get => Offset; set => Offset = value; }
-
-		public bool InvertPolarity { get => Inverted; set => Inverted = value; }
-
 		public bool Bypassed
 		{
 			get

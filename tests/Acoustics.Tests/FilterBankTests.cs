@@ -104,10 +104,10 @@ namespace Acoustics.Tests
             Bank.Export(bank.CreateCurve(grid), out double[] l0, out double[] p0, out double d0);
             switch (setting)
             {
-                case "Bypass": bank.Bypass = true; break;
-                case "Gain": bank.Gain = -6; break;
-                case "Delay": bank.Delay = 0.01; break;
-                case "Invert Polarity": bank.InvertPolarity = true; break;
+                case "Bypass": bank.Bypassed = true; break;
+                case "Gain": bank.Level = -6; break;
+                case "Delay": bank.Offset = 0.01; break;
+                case "Invert Polarity": bank.Inverted = true; break;
                 case "Mute Input": bank.Reverse = true; break;
             }
             Bank.Export(bank.CreateCurve(grid), out double[] levels, out double[] phases, out double delay);
@@ -138,9 +138,9 @@ namespace Acoustics.Tests
         public void FilterSettingsActOnItsCurve(string setting, double level, double delay)
         {
             GraphicFilter filter = Bank.Graphic(Bank.Medium(), -3, 0.5);
-            if (setting == "Bypass") filter.Bypass = true;
-            if (setting == "Gain") filter.Gain = 2;
-            if (setting == "Delay") filter.Delay = 0.001;
+            if (setting == "Bypass") filter.Bypassed = true;
+            if (setting == "Gain") filter.Level = 2;
+            if (setting == "Delay") filter.Offset = 0.001;
             Bank.Export(filter.CreateCurve(Bank.Medium()), out double[] levels, out double[] phases, out double d);
             Assert.Equal(level, levels[16], 1e-9);
             Assert.Equal(setting == "Bypass" ? 0.0 : 0.5, phases[16], 1e-9);
@@ -160,12 +160,12 @@ namespace Acoustics.Tests
             ShapedFilterChannel lowPass = Bank.Iir();
             bank.Filters.AddItem(lowPass);
             Assert.False(bank.Accepts(false));
-            lowPass.Bypass = true;
+            lowPass.Bypassed = true;
             Assert.True(bank.Accepts(true));
             Assert.False(bank.Accepts(false));
-            bank.Gain = 1;
+            bank.Level = 1;
             Assert.False(bank.Accepts(true));
-            bank.Bypass = true;
+            bank.Bypassed = true;
             Assert.True(bank.Accepts(true));
             Assert.False(bank.Accepts(false));
         }
@@ -249,20 +249,20 @@ namespace Acoustics.Tests
         public void BankSavesAndLoadsEveryFilterKindAndSetting()
         {
             UnityFilterSet bank = Bank.ThreeKinds();
-            bank.Bypass = true; bank.Reverse = true; bank.InvertPolarity = true; bank.Gain = -2.5; bank.Delay = 0.003;
+            bank.Bypassed = true; bank.Reverse = true; bank.Inverted = true; bank.Level = -2.5; bank.Offset = 0.003;
             var design = new FilterDesign(FilterType.HighPass, FilterShape.Bessel, 3, 0.7, 1.5, FilterAlignment.PhaseMatched, 250);
             ((ShapedFilterChannel)bank.Filters[0]).Design = design;
             bank.Filters[1].Name = "G1";
             bank.Filters[1].Label = "Graphic one";
-            bank.Filters[1].Gain = 1.25;
-            bank.Filters[2].Delay = 0.0005;
-            bank.Filters[2].Bypass = true;
+            bank.Filters[1].Level = 1.25;
+            bank.Filters[2].Offset = 0.0005;
+            bank.Filters[2].Bypassed = true;
             bank.Filters[2].Label = new string('x', 40000);
 
             UnityFilterSet copy = RoundTrip(bank, new UnityFilterSet());
-            Assert.True(copy.Bypass && copy.Reverse && copy.InvertPolarity);
-            Assert.Equal(-2.5, copy.Gain);
-            Assert.Equal(0.003, copy.Delay);
+            Assert.True(copy.Bypassed && copy.Reverse && copy.Inverted);
+            Assert.Equal(-2.5, copy.Level);
+            Assert.Equal(0.003, copy.Offset);
             Assert.Equal(3, copy.Filters.Count);
             FilterDesign d = ((ShapedFilterChannel)copy.Filters[0]).Design;
             Assert.Equal(new object[] { FilterType.HighPass, FilterShape.Bessel, 3, 0.7, 1.5, FilterAlignment.PhaseMatched, 250.0 },
@@ -270,15 +270,15 @@ namespace Acoustics.Tests
             Assert.IsType<GraphicFilter>(copy.Filters[1]);
             Assert.Equal("G1", copy.Filters[1].Name);
             Assert.Equal("Graphic one", copy.Filters[1].Label);
-            Assert.Equal(1.25, copy.Filters[1].Gain);
+            Assert.Equal(1.25, copy.Filters[1].Level);
             Assert.IsType<FilterWrapper>(copy.Filters[2]);
-            Assert.Equal(0.0005, copy.Filters[2].Delay);
-            Assert.True(copy.Filters[2].Bypass);
+            Assert.Equal(0.0005, copy.Filters[2].Offset);
+            Assert.True(copy.Filters[2].Bypassed);
             Assert.Equal(bank.Filters[2].Label, copy.Filters[2].Label);
 
-            bank.Bypass = copy.Bypass = false;
+            bank.Bypassed = copy.Bypassed = false;
             bank.Reverse = copy.Reverse = false;
-            bank.Filters[2].Bypass = copy.Filters[2].Bypass = false;
+            bank.Filters[2].Bypassed = copy.Filters[2].Bypassed = false;
             Bank.AssertSameCurve(bank.CreateCurve(Bank.Medium()), copy.CreateCurve(Bank.Medium()));
         }
 
@@ -296,11 +296,11 @@ namespace Acoustics.Tests
             }
             Bank.AssertSameCurve(before, clone.CreateCurve(Bank.Medium()));
 
-            clone.Gain = 4;
-            clone.Filters[1].Delay = 1;
+            clone.Level = 4;
+            clone.Filters[1].Offset = 1;
             ((ShapedFilterChannel)clone.Filters[0]).Design.Frequency = 50;
             ((GraphicFilter)clone.Filters[1]).Curve.SetLevel(10);
-            clone.Filters[2].Gain = 3;
+            clone.Filters[2].Level = 3;
             clone.Filters.AddItem(Bank.Iir());
             Assert.Equal(3, bank.Filters.Count);
             Bank.AssertSameCurve(before, bank.CreateCurve(Bank.Medium()));

@@ -20,11 +20,11 @@ namespace Acoustics.Tests
                 new FilterDesign(FilterType.HighPass, FilterShape.Bessel, 3, 0.7, 1.5, FilterAlignment.PhaseMatched, 250);
             bank.Filters[0].Name = "HP";
             bank.Filters[0].Label = "High, pass";
-            bank.Filters[1].Gain = 1.25;
-            bank.Filters[2].Delay = 0.0005;
-            bank.Filters[2].Bypass = true;
+            bank.Filters[1].Level = 1.25;
+            bank.Filters[2].Offset = 0.0005;
+            bank.Filters[2].Bypassed = true;
             bank.Filters.AddItem(Bank.Graphic(Fine(), 2, -0.25));
-            bank.Bypass = true; bank.Reverse = true; bank.InvertPolarity = true; bank.Gain = -4.5; bank.Delay = 0.0025;
+            bank.Bypassed = true; bank.Reverse = true; bank.Inverted = true; bank.Level = -4.5; bank.Offset = 0.0025;
             return bank;
         }
 
@@ -49,18 +49,18 @@ namespace Acoustics.Tests
             Assert.Equal(ReservedMode.First, info.Kind);
             Assert.Equal("", info.Label);
 
-            Assert.True(copy.Bypass && copy.Reverse && copy.InvertPolarity);
-            Assert.Equal(-4.5, copy.Gain);
-            Assert.Equal(0.0025, copy.Delay, 15);
+            Assert.True(copy.Bypassed && copy.Reverse && copy.Inverted);
+            Assert.Equal(-4.5, copy.Level);
+            Assert.Equal(0.0025, copy.Offset, 15);
             Assert.Equal(4, copy.Filters.Count);
             FilterDesign d = ((ShapedFilterChannel)copy.Filters[0]).Design;
             Assert.Equal(new object[] { FilterType.HighPass, FilterShape.Bessel, 3, 0.7, 1.5, FilterAlignment.PhaseMatched, 250.0 },
                 new object[] { d.Response, d.Family, d.Order, d.PassbandFrequency, d.Attenuation, d.Alignment, d.Frequency });
             Assert.Equal("HP", copy.Filters[0].Name);
             Assert.Equal("High, pass", copy.Filters[0].Label);
-            Assert.Equal(1.25, copy.Filters[1].Gain);
-            Assert.Equal(0.0005, copy.Filters[2].Delay, 15);
-            Assert.True(copy.Filters[2].Bypass);
+            Assert.Equal(1.25, copy.Filters[1].Level);
+            Assert.Equal(0.0005, copy.Filters[2].Offset, 15);
+            Assert.True(copy.Filters[2].Bypassed);
             Assert.Equal(241, ((GraphicFilter)copy.Filters[3]).Curve.Bands.BandCount);
 
             FilterWrapper fir = (FilterWrapper)bank.Filters[2], firCopy = (FilterWrapper)copy.Filters[2];
@@ -76,9 +76,9 @@ namespace Acoustics.Tests
 
             foreach (UnityFilterSet b in new[] { bank, copy })
             {
-                b.Bypass = false;
+                b.Bypassed = false;
                 b.Reverse = false;
-                b.Filters[2].Bypass = false;
+                b.Filters[2].Bypassed = false;
             }
             AssertCloseCurves(bank.CreateCurve(Bank.Medium()), copy.CreateCurve(Bank.Medium()));
         }
@@ -89,9 +89,9 @@ namespace Acoustics.Tests
             UnityFilterSet bank = FullBank();
             FilterFileCodec.SaveFilterBank(path, bank);
             Assert.True(FilterFileCodec.MatchesFileBytes(bank, path));
-            bank.Filters[1].Gain = 1.5;
+            bank.Filters[1].Level = 1.5;
             Assert.False(FilterFileCodec.MatchesFileBytes(bank, path));
-            bank.Filters[1].Gain = 1.25;
+            bank.Filters[1].Level = 1.25;
             Assert.True(FilterFileCodec.MatchesFileBytes(bank, path));
             bank.Filters.RemoveItemAt(3);
             Assert.False(FilterFileCodec.MatchesFileBytes(bank, path));
