@@ -81,7 +81,6 @@ public class FilterDesign : IValueSource, IDeserializer, IFilterSettings, ISeria
         {
             get {return order;}
         }
-    public double Frequency { get => SampleRate; set => SampleRate = value; }
     public double SampleRate
         {
             get {return sampleRate;}
