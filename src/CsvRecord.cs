@@ -70,7 +70,6 @@ namespace Acoustics
 			// Indexes are 1-based: field 1 is the first field.
 			return fields[ index - 1 ];
 		}
-		public string GetString( int index ) => GetUnquotedField( index );
 		public string GetUnquotedField( int index )
 		{
 			return CsvText.TrimDelimiter( fields[ index - 1 ].Trim(), CsvText.CsvChars.DoubleQuote.ToString() );

@@ -622,11 +622,11 @@ namespace Acoustics
 				error = globalError + " - " + error;
 				return ReservedMode.Second;
 			}
-			if (reader.Fields.GetString (2) != "Log") {
+			if (reader.Fields.GetUnquotedField (2) != "Log") {
 				error = globalError + " - resolution must be <Log>";
 				return ReservedMode.Second;
 			}
-			if (reader.Fields.GetString (3) != "FR") {
+			if (reader.Fields.GetUnquotedField (3) != "FR") {
 				error = globalError + " - resolution must be <FR>";
 				return ReservedMode.Second;
 			}
@@ -728,7 +728,7 @@ namespace Acoustics
 			}
 
 			// Check for coincidences with the defined existent filter types.
-			string str = reader.Fields.GetString (2);
+			string str = reader.Fields.GetUnquotedField (2);
 			bool found = false;
 			FilterType[] ftv = filter.GetResponseTypes ();
 			foreach (FilterType ft in ftv) {
@@ -749,7 +749,7 @@ namespace Acoustics
 			}
 
 			// Check for coincidences with the defined existent filter shapes.
-			str = reader.Fields.GetString (2);
+			str = reader.Fields.GetUnquotedField (2);
 			found = false;
 			FilterShape[] fsa = filter.GetFamilies ();
 			foreach (FilterShape fs in fsa) {
@@ -799,7 +799,7 @@ namespace Acoustics
 			}
 
 			// Check for coincidences with the defined existent filter alignments.
-			str = reader.Fields.GetString (2);
+			str = reader.Fields.GetUnquotedField (2);
 			found = false;
 			FilterAlignment[] fa = filter.GetValidRipples ();
 			foreach (FilterAlignment f in fa) {
@@ -977,8 +977,8 @@ namespace Acoustics
 				error = globalError + " - " + error;
 				return ReservedMode.Second;
 			}
-			string name = reader.Fields.GetString (2);
-			string label = reader.Fields.GetString (3);
+			string name = reader.Fields.GetUnquotedField (2);
+			string label = reader.Fields.GetUnquotedField (3);
 
 			// Kind of filter
 			FilterKind kind;
@@ -987,7 +987,7 @@ namespace Acoustics
 				error = globalError + " - " + error;
 				return ReservedMode.Second;
 			}
-			String str = reader.Fields.GetString (2);
+			String str = reader.Fields.GetUnquotedField (2);
 			if (str == GetLabel (Label.IirFilter, false)) {
 				kind = FilterKind.IirFilter;
 			} else if (str == GetLabel (Label.ThirdOctaveSpectrum, false)) {
@@ -1007,7 +1007,7 @@ namespace Acoustics
 				error = globalError + " - " + error;
 				return ReservedMode.Second;
 			}
-			bool bypass = reader.Fields.GetString (2).ToLower () == "yes";
+			bool bypass = reader.Fields.GetUnquotedField (2).ToLower () == "yes";
 
 			// Gain
 			if (reader.ExpectKey (GetLabel (Label.Gain, false), 2, out error) == false) {
@@ -1160,12 +1160,12 @@ namespace Acoustics
 
 			// Read the Header
 			if (reader.ExpectKey (GetLabel (Label.Header, false), 1, out error) && reader.ExpectKey (GetLabel (Label.Format, false), 2, out error)) {
-				if (reader.Fields.GetString (2) != "General Lspk") {
+				if (reader.Fields.GetUnquotedField (2) != "General Lspk") {
 					error = "The file uses an unknown format. The format key expected is General Lspk.";
 				} else
 				// Read the format version.
 				if (reader.ExpectKey (GetLabel (Label.FormatVersion, false), 2, out error)) {
-					string version = reader.Fields.GetString (2);
+					string version = reader.Fields.GetUnquotedField (2);
 					// Only the three versions the writer can produce are accepted. A new writer
 					// version needs a matching entry here.
 					if (version != "1.0" && version != "1.01" && version != "1.02") {
@@ -1183,7 +1183,7 @@ namespace Acoustics
 							// Something failed. the gfb header is not correct.
 						} else {
 							// Bypass
-							gli.Bypassed = reader.Fields.GetString (2).ToLower () == "yes";
+							gli.Bypassed = reader.Fields.GetUnquotedField (2).ToLower () == "yes";
 
 							// Read a field that could be "Mute Input" or "Gain"
 							string[] scs = new string[] { GetLabel (Label.MuteInput, false), GetLabel (Label.Gain, false) };
@@ -1205,7 +1205,7 @@ namespace Acoustics
 								// Check if we have been able to read the mute input flag
 								if (ch == 0) {
 									// Put it in memory
-									gli.Reverse = reader.Fields.GetString (2).ToLower () == "yes";
+									gli.Reverse = reader.Fields.GetUnquotedField (2).ToLower () == "yes";
 
 									// If the mute input flag was read, the next to be read should be the Gain. We read it.
 									if (reader.ExpectKey (GetLabel (Label.Gain, false), 2, out error) == false) {
@@ -1232,7 +1232,7 @@ namespace Acoustics
 											error = str + " - " + error;
 										} else {
 											// Put it in memory
-											gli.Inverted = reader.Fields.GetString (2).ToLower () == "yes";
+											gli.Inverted = reader.Fields.GetUnquotedField (2).ToLower () == "yes";
 
 											// Start reading the filter set.
 											debug += "Reading Filter Set\r";
