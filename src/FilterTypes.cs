@@ -77,8 +77,8 @@ namespace Acoustics {
 	/// frequencies.
 	/// </summary>
 	public class ShapedFilterChannel: UnityFilterBase, IValueSource, IDisplayable, IDeserializer, IFilterState, IFilterSettings, ISerializer {
-		private FilterDesign icvd;
-		public ShapedFilterChannel() => icvd=new FilterDesign();
+		private FilterDesign design;
+		public ShapedFilterChannel() => design=new FilterDesign();
 		/// <summary>
 		/// The copy gets the base state and its own design copy, so changes to the clone do not
 		/// touch this channel's design.
@@ -86,11 +86,11 @@ namespace Acoustics {
 		public ShapedFilterChannel Clone() {
 			ShapedFilterChannel copy=new ShapedFilterChannel();
 			CopyStateTo(copy);
-			copy.Design=icvd.CopyDesign();
+			copy.Design=design.CopyDesign();
 			return copy; }
 		public FilterDesign Design {
-			get => icvd;
-			set => icvd=value; }
+			get => design;
+			set => design=value; }
 		public override FilterKind Kind => FilterKind.IirFilter;
 		/// <summary>
 		/// When the base marks the filter as unity, the curve is returned as built from the source,
@@ -103,7 +103,7 @@ namespace Acoustics {
 			double[] frequencies=new double[grid.BandCount];
 			for (var i=0; i<frequencies.Length; i++) frequencies[i]=grid.BandFrequency(i);
 			// One complex response value per band, in the same order as the frequencies.
-			icvd.ComputeResponse(frequencies, out Complex[] response);
+			design.ComputeResponse(frequencies, out Complex[] response);
 			double[] magnitudes=new double[frequencies.Length], phases=new double[frequencies.Length];
 			for (var i=0; i<frequencies.Length; i++) {
 				magnitudes[i]=response[i].PowerDb;
@@ -120,7 +120,7 @@ namespace Acoustics {
 			switch (result) {
 				case UnityFilterBase.IsUnityFilterBaseReturn.Accepted: return true;
 				case UnityFilterBase.IsUnityFilterBaseReturn.Rejected: return false;
-				default: return icvd.IsAttenuationFree(); } }
+				default: return design.IsAttenuationFree(); } }
 		/// <summary>
 		/// Block layout: a 32-bit length, a 16-bit version that must be 0, a 16-bit flag, then
 		/// fields and the design when the flag is not negative.
@@ -136,7 +136,7 @@ namespace Acoustics {
 			var flag=reader.ReadInt16();
 			if (flag>=0) {
 				if (ReadFields(reader)!=0) return -1;
-				if (icvd.Deserialize(reader)!=0) {
+				if (design.Deserialize(reader)!=0) {
 					// On a design failure the reader still skips to the block end so the following
 					// data stays aligned.
 					reader.SetPosition(start+length);
@@ -154,7 +154,7 @@ namespace Acoustics {
 			writer.WriteInt16(0);
 			writer.WriteInt16(0);
 			WriteFields(writer);
-			icvd.Serialize(writer);
+			design.Serialize(writer);
 			marker.BackPatch(); }
 		/// <summary>
 		/// Hands out a clone so callers cannot alter this channel through the returned value.
