@@ -41,7 +41,6 @@ namespace Acoustics
 		// ------------------
 		// interface_methods
 		// ------------------
-		[System.Runtime.CompilerServices.IndexerName("phhp")]
 		public T this[int iIndex]
 		{
 			get 

@@ -51,7 +51,6 @@ namespace Acoustics
 		// ------------------
 		// interface_methods
 		// ------------------
-		[System.Runtime.CompilerServices.IndexerName("gfks")]
 		public T this[int iIndex]
 		{
 			get 
