@@ -13,7 +13,7 @@ namespace Acoustics
         /// <param name="signal">读取的信号, 成功时被替换.</param>
         /// <param name="info">输出处理信息.</param>
         /// <returns>返回处理结果.</returns>
-        public static ReservedMode ReadSettings(ref FourierSignal signal, out VariableInfo info)
+        public static ReservedMode ToFrequencyDomain(ref FourierSignal signal, out VariableInfo info)
         {
             // Only signals marked Time are transformed; any other domain returns unchanged with
             // default info.
@@ -44,7 +44,7 @@ namespace Acoustics
         /// <param name="signal">读取的信号, 成功时被替换.</param>
         /// <param name="info">输出处理信息.</param>
         /// <returns>返回处理结果.</returns>
-        public static ReservedMode ReadSettingsChecked(ref FourierSignal signal, out VariableInfo info)
+        public static ReservedMode ToTimeDomain(ref FourierSignal signal, out VariableInfo info)
         {
             FourierSignal.SignalDomain domain = signal.Domain;
             if (domain != FourierSignal.SignalDomain.Frequency)
@@ -134,7 +134,7 @@ namespace Acoustics
             // parity.
             out_array = new FourierSignal(FourierSignal.SignalDomain.Frequency, true, real, imag, isEven);
             out_array.SampleRate = sampleRate;
-            if (inverse && ReadSettingsChecked(ref out_array, out info) == ReservedMode.Second)
+            if (inverse && ToTimeDomain(ref out_array, out info) == ReservedMode.Second)
             {
                 return info.Kind;
             }
@@ -155,7 +155,7 @@ namespace Acoustics
         {
             // The output is created first so the out parameter is assigned on every path.
             out_array = new SplineCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
-            ReservedMode mode = ReadSettings(ref signal, out info);
+            ReservedMode mode = ToFrequencyDomain(ref signal, out info);
             if (mode == ReservedMode.Second)
             {
                 return info.Kind;
@@ -188,7 +188,7 @@ namespace Acoustics
         public static ReservedMode BuildPhaseResponse(FourierSignal signal, out SplineSurface out_array, out VariableInfo info)
         {
             out_array = new SplineSurface(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
-            ReservedMode mode = ReadSettings(ref signal, out info);
+            ReservedMode mode = ToFrequencyDomain(ref signal, out info);
             if (mode == ReservedMode.Second)
             {
                 return info.Kind;

@@ -211,7 +211,7 @@ namespace Acoustics
 
             curve = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
 
-            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Second)
+            if (FilterDesigner.ToFrequencyDomain(ref spectraResults, out VariableInfo ms) == ReservedMode.Second)
                 return;
 
             spectraResults.GetComponents(out double[] waves,
@@ -260,7 +260,7 @@ namespace Acoustics
             FourierSignal spectraResults = (FourierSignal)data;
 
             curve = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
-            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Second)
+            if (FilterDesigner.ToFrequencyDomain(ref spectraResults, out VariableInfo ms) == ReservedMode.Second)
                 return null;
 
             spectraResults.GetComponents(out double[] waves,

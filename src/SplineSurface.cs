@@ -138,7 +138,7 @@ namespace Acoustics
 
             curve = new SpectralCurve(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
 
-            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo ms) == ReservedMode.Second)
+            if (FilterDesigner.ToFrequencyDomain(ref spectraResults, out VariableInfo ms) == ReservedMode.Second)
                 return;
 
             spectraResults.GetComponents(out double[] waves,

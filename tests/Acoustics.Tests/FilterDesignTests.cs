@@ -198,21 +198,21 @@ namespace Acoustics.Tests
         }
 
         [Fact]
-        public void ReadSettingsTransformsOnlyTheDomainItExpects()
+        public void ToFrequencyDomainTransformsOnlyTheDomainItExpects()
         {
             FourierSignal signal = Impulse();
-            Assert.Equal(ReservedMode.First, FilterDesigner.ReadSettings(ref signal, out VariableInfo info));
+            Assert.Equal(ReservedMode.First, FilterDesigner.ToFrequencyDomain(ref signal, out VariableInfo info));
             Assert.Equal(FourierSignal.SignalDomain.Frequency, signal.Domain);
             signal.GetData(out double[] re, out double[] im);
             Assert.Equal(513, re.Length);
             Assert.Equal(0.5 * Math.Cos(-2 * Math.PI * 7 * Lag / 1024), re[7], 9);
             Assert.Equal(0.5 * Math.Sin(-2 * Math.PI * 7 * Lag / 1024), im[7], 9);
 
-            // A spectrum is left as it is by ReadSettings, and transformed back by the checked form.
+            // A spectrum is left as it is by ToFrequencyDomain, and transformed back by ToTimeDomain.
             FourierSignal same = signal;
-            Assert.Equal(ReservedMode.First, FilterDesigner.ReadSettings(ref same, out info));
+            Assert.Equal(ReservedMode.First, FilterDesigner.ToFrequencyDomain(ref same, out info));
             Assert.Same(signal, same);
-            Assert.Equal(ReservedMode.First, FilterDesigner.ReadSettingsChecked(ref signal, out info));
+            Assert.Equal(ReservedMode.First, FilterDesigner.ToTimeDomain(ref signal, out info));
             Assert.Equal(FourierSignal.SignalDomain.Time, signal.Domain);
             signal.GetData(out double[] samples, out _);
             Assert.Equal(0.5, samples[Lag], 9);
@@ -224,7 +224,7 @@ namespace Acoustics.Tests
         {
             var broken = new FourierSignal(FourierSignal.SignalDomain.Time, true, null, null, true);
             FourierSignal signal = broken;
-            Assert.Equal(ReservedMode.Second, FilterDesigner.ReadSettings(ref signal, out VariableInfo info));
+            Assert.Equal(ReservedMode.Second, FilterDesigner.ToFrequencyDomain(ref signal, out VariableInfo info));
             Assert.Same(broken, signal);
             Assert.StartsWith("Could not run Fourier transform!", info.Label);
             Assert.Equal(ReservedMode.Second, FilterDesigner.BuildPhaseCurve(broken, 1, 0, out SplineCurve curve, out info));
