@@ -403,7 +403,7 @@ namespace Acoustics
 					return ReservedMode.Second;
 				}
 			} else if (filter.Kind == FilterKind.FirFilter) {
-				if (WriteFrequencyResponse (((FilterWrapper)filter).Parameters, indentation + 1, stream) == ReservedMode.Second) {
+				if (WriteFrequencyResponse (((FilterWrapper)filter).Signal, indentation + 1, stream) == ReservedMode.Second) {
 					return ReservedMode.Second;
 				}
 			}
@@ -943,7 +943,7 @@ namespace Acoustics
 				error = globalError + " - " + error;
 				return ReservedMode.Second;
 			}
-			filter.Parameters = fir;
+			filter.Signal = fir;
 
 			// OK
 			return ReservedMode.First;

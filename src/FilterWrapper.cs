@@ -18,10 +18,10 @@ namespace Acoustics
 			    	this.CopyStateTo(result);
 			    	// The signal is cloned so the copy and the original do not share mutable
 			    	// spectrum data.
-			    	result.Parameters=signal.Clone();
+			    	result.Signal=signal.Clone();
 			    	return result;
 			    }
-			public FourierSignal Parameters
+			public FourierSignal Signal
 				{
 					get
 						{

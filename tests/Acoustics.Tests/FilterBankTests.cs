@@ -37,7 +37,7 @@ namespace Acoustics.Tests
                 im[k] = 0.5 * Math.Sin(angle);
             }
             var signal = new FourierSignal(FourierSignal.SignalDomain.Frequency, true, re, im, true) { SamplingRate = 48000 };
-            return new FilterWrapper { Parameters = signal };
+            return new FilterWrapper { Signal = signal };
         }
 
         public static UnityFilterSet ThreeKinds()

@@ -64,10 +64,10 @@ namespace Acoustics.Tests
             Assert.Equal(241, ((GraphicFilter)copy.Filters[3]).Curve.Bands.BandCount);
 
             FilterWrapper fir = (FilterWrapper)bank.Filters[2], firCopy = (FilterWrapper)copy.Filters[2];
-            fir.Parameters.GetData(out double[] re, out double[] im, out bool even);
-            firCopy.Parameters.GetData(out double[] re2, out double[] im2, out bool even2);
+            fir.Signal.GetData(out double[] re, out double[] im, out bool even);
+            firCopy.Signal.GetData(out double[] re2, out double[] im2, out bool even2);
             Assert.Equal(even, even2);
-            Assert.Equal(48000, firCopy.Parameters.SamplingRate);
+            Assert.Equal(48000, firCopy.Signal.SamplingRate);
             for (int k = 0; k < re.Length; k++)
             {
                 Assert.Equal(re[k], re2[k], 1e-9);
