@@ -65,8 +65,7 @@ public class FilterDesign : IValueSource, IDeserializer, IFilterSettings, ISeria
 	/// </summary>
 	public FilterDesign CopyDesign()
 	    {
-	    	FilterDesign result=new FilterDesign(response,family,order,passbandFrequency,attenuation,alignment,sampleRate);
-	    	return result;
+	    	return new FilterDesign(response,family,order,passbandFrequency,attenuation,alignment,sampleRate);
 	    }
 	    
     public FilterType Response
@@ -556,8 +555,7 @@ public class FilterDesign : IValueSource, IDeserializer, IFilterSettings, ISeria
 	/// </summary>
 	private double BesselCoefficient(int filterOrder,int index)
 		{
-        	double coefficient=MathUtil.Factorial(2*filterOrder-index)/(Math.Pow(2,filterOrder-index)*MathUtil.Factorial(index)*MathUtil.Factorial(filterOrder-index));
-        	return coefficient;
+        	return MathUtil.Factorial(2*filterOrder-index)/(Math.Pow(2,filterOrder-index)*MathUtil.Factorial(index)*MathUtil.Factorial(filterOrder-index));
 		}
 	private void BesselCoefficients(int filterOrder,out double[] coefficients)
 		{
@@ -575,8 +573,7 @@ public class FilterDesign : IValueSource, IDeserializer, IFilterSettings, ISeria
 	/// </summary>
 	private double BesselNormalization(int filterOrder,double level)
 		{
-		double requested=level;
-		switch(requested==1/2d)
+		switch(level==1/2d)
 			{
 				case true:
 					switch(filterOrder)
@@ -706,8 +703,7 @@ public class FilterDesign : IValueSource, IDeserializer, IFilterSettings, ISeria
 	/// </summary>
 	private void SecondOrderCoefficients(int filterOrder,double passband,out double[] coefficients)
 		{
-		int requested=filterOrder;
-		while(requested==1)
+		if(filterOrder==1)
 			{
 				coefficients=new double[filterOrder+1];
 				coefficients[0]=1;
