@@ -854,7 +854,7 @@ public class FilterDesign : IValueSource, IDeserializer, IFilterSettings, ISeria
 			{
 				return CopyDesign();
 			}
-    	internal static void TestChebyshevLowpass()
+    	internal static void TestBesselLowPass()
     		{
 			FilterDesign design=new FilterDesign(
 			FilterType.LowPass,FilterShape.Bessel,8,1,10,FilterAlignment.Db3,1000);
@@ -867,7 +867,7 @@ public class FilterDesign : IValueSource, IDeserializer, IFilterSettings, ISeria
 			
 			values[0]=values[0]*new Complex(values[0].Real2,-values[0].Imaginary);
     		}
-    	internal static void TestBesselBandstop()
+    	internal static void TestSallenKeyPeak()
     		{
 			FilterDesign design=new FilterDesign(
 			FilterType.Peak,FilterShape.SallenKey,2,1,10,FilterAlignment.Db3,1000);
