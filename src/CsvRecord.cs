@@ -93,7 +93,7 @@ namespace Acoustics
 				s = s.Replace(",", ".");
 			}
 			// The TryParse result is ignored, so unparsable text returns 0.
-			double.TryParse( s.Trim(), numberStyles, (System.IFormatProvider)numberFormat, out a );
+			double.TryParse( s.Trim(), numberStyles, numberFormat, out a );
 			return a;
 		}
 		/// accessors

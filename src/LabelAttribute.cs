@@ -14,17 +14,16 @@ namespace Acoustics
     /// </summary>
     public static string GetLabel(object value)
     {
-      string va = string.Empty;
-      string text = va;
+      string text = string.Empty;
       if (value != null)
       {
         text = value.ToString();
-      System.Type type = (System.Type) value.GetType();
+      System.Type type = value.GetType();
       try
       {
         text = System.Enum.GetName(type, value);
         System.Reflection.FieldInfo field =
-          (System.Reflection.FieldInfo) type.GetField(text);
+          type.GetField(text);
         object[] attributes =
           field.GetCustomAttributes(typeof(LabelAttribute), false);
         LabelAttribute attribute = null;

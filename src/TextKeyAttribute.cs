@@ -17,18 +17,17 @@ namespace Acoustics
     }
     public static string GetTextKey<T>(T value)
     {
-      string va = string.Empty;
-      string text = va;
+      string text = string.Empty;
       if (value != null)
       {
         text = value.ToString();
-      System.Type type = (System.Type) value.GetType();
+      System.Type type = value.GetType();
       try
       {
         text =
-          System.Enum.GetName(type, (object) value);
+          System.Enum.GetName(type, value);
         System.Reflection.FieldInfo field =
-          (System.Reflection.FieldInfo) type.GetField(text);
+          type.GetField(text);
         object[] attributes =
           field.GetCustomAttributes(typeof(TextKeyAttribute), false);
         TextKeyAttribute attribute = null;
