@@ -73,15 +73,13 @@ namespace Acoustics
 		/// skip_input_lines
 		private bool ReadNextLine()
 		{
-			StreamReader a = reader;
-			if ( a == null )
+			if ( reader == null )
 				return false;
-			int k = reader.Peek();
-			if ( k == -1 )
+			if ( reader.Peek() == -1 )
 				return false;
-			string j = reader.ReadLine();
+			string line = reader.ReadLine();
 			lineNumber++;
-			fields.ParseLine( j );
+			fields.ParseLine( line );
 			return true;
 		}
 		/// access_to_token

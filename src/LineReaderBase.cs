@@ -37,17 +37,15 @@ namespace Acoustics
 		/// skip_input_lines
 		protected bool ReadNextLine()
 		{
-			StreamReader a = reader;
-			if ( a == null )
+			if ( reader == null )
 				return false;
 			// Peek returning -1 means end of input, checked before ReadLine so a null line is
 			// never parsed.
-			int k = reader.Peek();
-			if ( k == -1 )
+			if ( reader.Peek() == -1 )
 				return false;
-			string j = reader.ReadLine();
+			string line = reader.ReadLine();
 			lineNumber++;
-			fields.ParseLine( j );
+			fields.ParseLine( line );
 			return true;
 		}
 		/// accessors

@@ -24,8 +24,7 @@ namespace Acoustics
 		/// </summary>
 		protected UnityFilterBase CopyStateTo(UnityFilterBase target)
 		{
-			UnityFilterBase copy = target;
-			copy.Name = this.name;
+			target.Name = this.name;
 			target.Label = this.label;
 			target.Bypassed = this.bypassed;
 			target.Inverted = this.inverted;
