@@ -52,11 +52,11 @@ namespace Acoustics
             if (path == "")
                 return "";
             int lastDot = path.LastIndexOf(".");
-            int lastWhatever = LastSeparatorOrVolumeIndex(path);
+            int lastSeparator = LastSeparatorOrVolumeIndex(path);
             // A dot at or before the last separator or volume colon belongs to a folder name, so
             // "C:\dir.v2\file" has no extension. A missing dot (-1) is also caught here because
             // the separator index is at least -1.
-            if (lastDot <= lastWhatever)
+            if (lastDot <= lastSeparator)
                 return "";
             if (lastDot >= 0)
             {
