@@ -642,7 +642,7 @@ namespace Acoustics
 			SpectrumGrid standard = LogResolutionFactory.Create (LogResolutionFactory.LogResolutionPreset.Medium);
 			SpectrumGrid alternative = LogResolutionFactory.Create (LogResolutionFactory.LogResolutionPreset.Fine);
 			// A 1/3rd Spectrum filter must have exactly the Medium band count. A Log Spectrum
-			// filter may have the Medium or the Primary count. The grid is chosen by count, so if
+			// filter may have the Medium or the Fine count. The grid is chosen by count, so if
 			// the two presets had the same count, Medium would always win.
 			if (thirdOctave) {
 				if (sz != standard.BandCount) {

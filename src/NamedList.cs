@@ -60,7 +60,7 @@ namespace Acoustics
 		/// determine_name_type
 		public Priority GetNameStatus( string name )
 		{
-			// Empty name gives High, an unused name Low, and a name already in the list Medium.
+			// Empty name gives High, an unused name Low, and a name already in the list Normal.
 			if ( name == "" )
 				return Priority.High;
 			if ( FindIndex( name ) < 0 )
