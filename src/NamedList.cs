@@ -51,9 +51,9 @@ namespace Acoustics
 			// itself is free.
 			for ( number++; number < long.MaxValue; number++ )
 			{
-				string j = baseName + number.ToString();
-				if ( FindIndex( j ) < 0 )
-					return j;
+				string candidate = baseName + number.ToString();
+				if ( FindIndex( candidate ) < 0 )
+					return candidate;
 			}
 			return ""; // never_come_here
 		}
