@@ -48,20 +48,17 @@ namespace Acoustics
 					{
 						case FilterKind.ThirdOctaveSpectrum:
 						{
-							GraphicFilter item = new GraphicFilter();
-							base.AddItem(item);
+							base.AddItem(new GraphicFilter());
 							break;
 						}
 						case FilterKind.IirFilter:
 						{
-							ShapedFilterChannel item2 = new ShapedFilterChannel();
-							base.AddItem(item2);
+							base.AddItem(new ShapedFilterChannel());
 							break;
 						}
 						case FilterKind.FirFilter:
 						{
-							FilterWrapper item3 = new FilterWrapper();
-							base.AddItem(item3);
+							base.AddItem(new FilterWrapper());
 							break;
 						}
 					}
