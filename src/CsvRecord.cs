@@ -70,7 +70,6 @@ namespace Acoustics
 			// Indexes are 1-based: field 1 is the first field.
 			return fields[ index - 1 ];
 		}
-		public string GetString( int index ) => GetUnquotedField( index );
 		public string GetUnquotedField( int index )
 		{
 			return CsvText.TrimDelimiter( fields[ index - 1 ].Trim(), CsvText.CsvChars.DoubleQuote.ToString() );
@@ -94,7 +93,7 @@ namespace Acoustics
 				s = s.Replace(",", ".");
 			}
 			// The TryParse result is ignored, so unparsable text returns 0.
-			double.TryParse( s.Trim(), numberStyles, (System.IFormatProvider)numberFormat, out a );
+			double.TryParse( s.Trim(), numberStyles, numberFormat, out a );
 			return a;
 		}
 		/// accessors

@@ -317,7 +317,7 @@ namespace Acoustics
 			stream.WriteLine (GetIndent (indentation) + str);
 
 			// FilterFrequency.
-			str = GetLabel (Label.Frequency) + ", " + FormatFixed (filter.Frequency);
+			str = GetLabel (Label.Frequency) + ", " + FormatFixed (filter.SampleRate);
 			stream.WriteLine (GetIndent (indentation) + str);
 
 			// Filter Aligment
@@ -380,15 +380,15 @@ namespace Acoustics
 			stream.WriteLine (GetIndent (indentation + 1) + str);
 
 			// Bypass
-			str = GetLabel (Label.Bypass) + ", " + CsvText.Quote (filter.Bypass ? "Yes" : "No");
+			str = GetLabel (Label.Bypass) + ", " + CsvText.Quote (filter.Bypassed ? "Yes" : "No");
 			stream.WriteLine (GetIndent (indentation + 1) + str);
 
 			// Gain
-			str = GetLabel (Label.Gain) + ", " + FormatFixed (filter.Gain);
+			str = GetLabel (Label.Gain) + ", " + FormatFixed (filter.Level);
 			stream.WriteLine (GetIndent (indentation + 1) + str);
 
 			// Time preset
-			str = GetLabel (Label.Delay) + ", " + FormatFixed (filter.Delay * 1e3);
+			str = GetLabel (Label.Delay) + ", " + FormatFixed (filter.Offset * 1e3);
 			// Delay is kept in seconds in memory and written in milliseconds. For example, 0.0025
 			// s is written as 2.50. The readers divide by 1e3.
 			stream.WriteLine (GetIndent (indentation + 1) + str);
@@ -403,7 +403,7 @@ namespace Acoustics
 					return ReservedMode.Second;
 				}
 			} else if (filter.Kind == FilterKind.FirFilter) {
-				if (WriteFrequencyResponse (((FilterWrapper)filter).Parameters, indentation + 1, stream) == ReservedMode.Second) {
+				if (WriteFrequencyResponse (((FilterWrapper)filter).Signal, indentation + 1, stream) == ReservedMode.Second) {
 					return ReservedMode.Second;
 				}
 			}
@@ -476,7 +476,7 @@ namespace Acoustics
 			stream.WriteLine ();
 
 			// Filter Bank.
-			str = GetLabel (Label.Bypass) + ", " + CsvText.Quote (fbk.Bypass ? "Yes" : "No");
+			str = GetLabel (Label.Bypass) + ", " + CsvText.Quote (fbk.Bypassed ? "Yes" : "No");
 			stream.WriteLine (GetIndent (indentation) + str);
 			if (fbk.Reverse) {
 				// Mute Input is written only when set, so files without it keep the 1.0 layout.
@@ -484,11 +484,11 @@ namespace Acoustics
 				str = GetLabel (Label.MuteInput) + ", " + CsvText.Quote (fbk.Reverse ? "Yes" : "No");
 				stream.WriteLine (GetIndent (indentation) + str);
 			}
-			str = GetLabel (Label.Gain) + ", " + FormatFixed (fbk.Gain);
+			str = GetLabel (Label.Gain) + ", " + FormatFixed (fbk.Level);
 			stream.WriteLine (GetIndent (indentation) + str);
-			str = GetLabel (Label.Delay) + ", " + FormatFixed (fbk.Delay * 1e3);
+			str = GetLabel (Label.Delay) + ", " + FormatFixed (fbk.Offset * 1e3);
 			stream.WriteLine (GetIndent (indentation) + str);
-			str = GetLabel (Label.InvertPolarity) + ", " + CsvText.Quote (fbk.InvertPolarity ? "Yes" : "No");
+			str = GetLabel (Label.InvertPolarity) + ", " + CsvText.Quote (fbk.Inverted ? "Yes" : "No");
 			stream.WriteLine (GetIndent (indentation) + str);
 			stream.WriteLine ();
 
@@ -622,11 +622,11 @@ namespace Acoustics
 				error = globalError + " - " + error;
 				return ReservedMode.Second;
 			}
-			if (reader.Fields.GetString (2) != "Log") {
+			if (reader.Fields.GetUnquotedField (2) != "Log") {
 				error = globalError + " - resolution must be <Log>";
 				return ReservedMode.Second;
 			}
-			if (reader.Fields.GetString (3) != "FR") {
+			if (reader.Fields.GetUnquotedField (3) != "FR") {
 				error = globalError + " - resolution must be <FR>";
 				return ReservedMode.Second;
 			}
@@ -642,7 +642,7 @@ namespace Acoustics
 			SpectrumGrid standard = LogResolutionFactory.Create (LogResolutionFactory.LogResolutionPreset.Medium);
 			SpectrumGrid alternative = LogResolutionFactory.Create (LogResolutionFactory.LogResolutionPreset.Fine);
 			// A 1/3rd Spectrum filter must have exactly the Medium band count. A Log Spectrum
-			// filter may have the Medium or the Primary count. The grid is chosen by count, so if
+			// filter may have the Medium or the Fine count. The grid is chosen by count, so if
 			// the two presets had the same count, Medium would always win.
 			if (thirdOctave) {
 				if (sz != standard.BandCount) {
@@ -728,7 +728,7 @@ namespace Acoustics
 			}
 
 			// Check for coincidences with the defined existent filter types.
-			string str = reader.Fields.GetString (2);
+			string str = reader.Fields.GetUnquotedField (2);
 			bool found = false;
 			FilterType[] ftv = filter.GetResponseTypes ();
 			foreach (FilterType ft in ftv) {
@@ -749,7 +749,7 @@ namespace Acoustics
 			}
 
 			// Check for coincidences with the defined existent filter shapes.
-			str = reader.Fields.GetString (2);
+			str = reader.Fields.GetUnquotedField (2);
 			found = false;
 			FilterShape[] fsa = filter.GetFamilies ();
 			foreach (FilterShape fs in fsa) {
@@ -791,7 +791,7 @@ namespace Acoustics
 			}
 			// Frequency and Q are clamped to [1e-6, 1e6] rather than rejected, so out-of-range
 			// files load with altered values.
-			filter.Frequency = MathUtil.Clamp (reader.Fields.GetDouble (2), 1e-6, 1e6);
+			filter.SampleRate = MathUtil.Clamp (reader.Fields.GetDouble (2), 1e-6, 1e6);
 
 			// Filter Aligment.
 			if (reader.ExpectKey (GetLabel (Label.Alignment, false), 2, out error) == false) {
@@ -799,7 +799,7 @@ namespace Acoustics
 			}
 
 			// Check for coincidences with the defined existent filter alignments.
-			str = reader.Fields.GetString (2);
+			str = reader.Fields.GetUnquotedField (2);
 			found = false;
 			FilterAlignment[] fa = filter.GetValidRipples ();
 			foreach (FilterAlignment f in fa) {
@@ -943,7 +943,7 @@ namespace Acoustics
 				error = globalError + " - " + error;
 				return ReservedMode.Second;
 			}
-			filter.Parameters = fir;
+			filter.Signal = fir;
 
 			// OK
 			return ReservedMode.First;
@@ -977,8 +977,8 @@ namespace Acoustics
 				error = globalError + " - " + error;
 				return ReservedMode.Second;
 			}
-			string name = reader.Fields.GetString (2);
-			string label = reader.Fields.GetString (3);
+			string name = reader.Fields.GetUnquotedField (2);
+			string label = reader.Fields.GetUnquotedField (3);
 
 			// Kind of filter
 			FilterKind kind;
@@ -987,7 +987,7 @@ namespace Acoustics
 				error = globalError + " - " + error;
 				return ReservedMode.Second;
 			}
-			String str = reader.Fields.GetString (2);
+			String str = reader.Fields.GetUnquotedField (2);
 			if (str == GetLabel (Label.IirFilter, false)) {
 				kind = FilterKind.IirFilter;
 			} else if (str == GetLabel (Label.ThirdOctaveSpectrum, false)) {
@@ -1007,7 +1007,7 @@ namespace Acoustics
 				error = globalError + " - " + error;
 				return ReservedMode.Second;
 			}
-			bool bypass = reader.Fields.GetString (2).ToLower () == "yes";
+			bool bypass = reader.Fields.GetUnquotedField (2).ToLower () == "yes";
 
 			// Gain
 			if (reader.ExpectKey (GetLabel (Label.Gain, false), 2, out error) == false) {
@@ -1051,9 +1051,9 @@ namespace Acoustics
 			// a new instance.
 			filter.Name = name;
 			filter.Label = label;
-			filter.Gain = gain;
-			filter.Delay = time;
-			filter.Bypass = bypass;
+			filter.Level = gain;
+			filter.Offset = time;
+			filter.Bypassed = bypass;
 
 			// Ok
 			return ReservedMode.First;
@@ -1160,12 +1160,12 @@ namespace Acoustics
 
 			// Read the Header
 			if (reader.ExpectKey (GetLabel (Label.Header, false), 1, out error) && reader.ExpectKey (GetLabel (Label.Format, false), 2, out error)) {
-				if (reader.Fields.GetString (2) != "General Lspk") {
+				if (reader.Fields.GetUnquotedField (2) != "General Lspk") {
 					error = "The file uses an unknown format. The format key expected is General Lspk.";
 				} else
 				// Read the format version.
 				if (reader.ExpectKey (GetLabel (Label.FormatVersion, false), 2, out error)) {
-					string version = reader.Fields.GetString (2);
+					string version = reader.Fields.GetUnquotedField (2);
 					// Only the three versions the writer can produce are accepted. A new writer
 					// version needs a matching entry here.
 					if (version != "1.0" && version != "1.01" && version != "1.02") {
@@ -1183,7 +1183,7 @@ namespace Acoustics
 							// Something failed. the gfb header is not correct.
 						} else {
 							// Bypass
-							gli.Bypass = reader.Fields.GetString (2).ToLower () == "yes";
+							gli.Bypassed = reader.Fields.GetUnquotedField (2).ToLower () == "yes";
 
 							// Read a field that could be "Mute Input" or "Gain"
 							string[] scs = new string[] { GetLabel (Label.MuteInput, false), GetLabel (Label.Gain, false) };
@@ -1205,7 +1205,7 @@ namespace Acoustics
 								// Check if we have been able to read the mute input flag
 								if (ch == 0) {
 									// Put it in memory
-									gli.Reverse = reader.Fields.GetString (2).ToLower () == "yes";
+									gli.Reverse = reader.Fields.GetUnquotedField (2).ToLower () == "yes";
 
 									// If the mute input flag was read, the next to be read should be the Gain. We read it.
 									if (reader.ExpectKey (GetLabel (Label.Gain, false), 2, out error) == false) {
@@ -1216,7 +1216,7 @@ namespace Acoustics
 								}
 								if (gainRead) {
 									// Set the gain.
-									gli.Gain = reader.Fields.GetDouble (2);
+									gli.Level = reader.Fields.GetDouble (2);
 
 									// At this point the gain has been read. Check that everything is ok.
 									if (reader.ExpectKey (GetLabel (Label.Delay, false), 2, out error) == false) {
@@ -1224,7 +1224,7 @@ namespace Acoustics
 										error = str + " - " + error;
 									} else {
 										// Set the time preset.
-										gli.Delay = reader.Fields.GetDouble (2) / 1e3;
+										gli.Offset = reader.Fields.GetDouble (2) / 1e3;
 
 										// Everything went fine so far, get the invert flag.
 										if (reader.ExpectKey (GetLabel (Label.InvertPolarity, false), 2, out error) == false) {
@@ -1232,7 +1232,7 @@ namespace Acoustics
 											error = str + " - " + error;
 										} else {
 											// Put it in memory
-											gli.InvertPolarity = reader.Fields.GetString (2).ToLower () == "yes";
+											gli.Inverted = reader.Fields.GetUnquotedField (2).ToLower () == "yes";
 
 											// Start reading the filter set.
 											debug += "Reading Filter Set\r";

@@ -51,16 +51,16 @@ namespace Acoustics
 			// itself is free.
 			for ( number++; number < long.MaxValue; number++ )
 			{
-				string j = baseName + number.ToString();
-				if ( FindIndex( j ) < 0 )
-					return j;
+				string candidate = baseName + number.ToString();
+				if ( FindIndex( candidate ) < 0 )
+					return candidate;
 			}
 			return ""; // never_come_here
 		}
 		/// determine_name_type
 		public Priority GetNameStatus( string name )
 		{
-			// Empty name gives High, an unused name Low, and a name already in the list Medium.
+			// Empty name gives High, an unused name Low, and a name already in the list Normal.
 			if ( name == "" )
 				return Priority.High;
 			if ( FindIndex( name ) < 0 )

@@ -210,7 +210,7 @@ namespace Acoustics
 
             curve = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
 
-            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo info) == ReservedMode.Second)
+            if (FilterDesigner.ToFrequencyDomain(ref spectraResults, out VariableInfo info) == ReservedMode.Second)
                 return;
 
             spectraResults.GetComponents(out double[] magnitude,
@@ -259,7 +259,7 @@ namespace Acoustics
             FourierSignal spectraResults = (FourierSignal)data;
 
             curve = new FrequencyResponse(LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
-            if (FilterDesigner.ReadSettings(ref spectraResults, out VariableInfo info) == ReservedMode.Second)
+            if (FilterDesigner.ToFrequencyDomain(ref spectraResults, out VariableInfo info) == ReservedMode.Second)
                 return null;
 
             spectraResults.GetComponents(out double[] magnitude,

@@ -24,8 +24,7 @@ namespace Acoustics
 		/// </summary>
 		protected UnityFilterBase CopyStateTo(UnityFilterBase target)
 		{
-			UnityFilterBase copy = target;
-			copy.Name = this.name;
+			target.Name = this.name;
 			target.Label = this.label;
 			target.Bypassed = this.bypassed;
 			target.Inverted = this.inverted;
@@ -97,14 +96,6 @@ namespace Acoustics
 				this.name = value;
 			}
 		}
-
-		public bool Bypass { get => Bypassed; set => Bypassed = value; }
-
-		public bool krcd => Bypassed;
-
-		public double Gain { get => Level; set => Level = value; }
-
-		public double Delay { get => Offset; set => Offset = value; }
 
 		public bool Bypassed
 		{
