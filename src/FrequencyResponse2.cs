@@ -829,7 +829,7 @@ namespace Acoustics
 			if (flag)
 			{
 				fdf = resolution;
-				dff = 1.0 / ((OctaveScale)fargs).fele;
+				dff = 1.0 / fargs.BandsPerOctave;
 				// A grid of the same shape whose step matches the requested resolution needs no
 				// fitting, so a plain copy is enough.
 				if (fdf == dff)

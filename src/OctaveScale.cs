@@ -425,8 +425,6 @@ namespace Acoustics
         /// <summary>
         /// 每倍频程细分数目.
         /// </summary>
-        public int fele => BandsPerOctave;
-
         public int BandsPerOctave
         {
             get

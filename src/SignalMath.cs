@@ -218,10 +218,10 @@ namespace Acoustics
             // Spline knots are the octave positions of the source bands, one per band.
             double[] prevAmp = new double[grid.BandCount];
             for (int ii = 0; ii < grid.BandCount; ii++) { prevAmp[ii] = grid.PositionToOctave((double)ii); }
-            // End slopes come from the first and last pairs of values, scaled by grid.fele. At
+            // End slopes come from the first and last pairs of values, scaled by grid.BandsPerOctave. At
             // least two source bands are required, or the index -2 or 1 is out of range.
-            double preSlope = (values[1] - values[0]) * grid.fele;
-            double postSlope = (values[grid.BandCount - 1] - values[grid.BandCount - 2]) * grid.fele;
+            double preSlope = (values[1] - values[0]) * grid.BandsPerOctave;
+            double postSlope = (values[grid.BandCount - 1] - values[grid.BandCount - 2]) * grid.BandsPerOctave;
             // Arguments -200 and 200 are passed to the spline as bounds.
             CubicSpline buffer = new CubicSpline(grid.BandCount, ref prevAmp, ref values, preSlope, postSlope, -200.0, 200.0);
             // ScaledSplineMap wraps the spline, and its integrals are averaged per band below.
@@ -249,8 +249,8 @@ namespace Acoustics
         {
             double[] prevAmp = new double[grid.BandCount];
             for (int ii = 0; ii < grid.BandCount; ii++) { prevAmp[ii] = grid.PositionToOctave((double)ii); }
-            double preSlope = (values[1] - values[0]) * grid.fele;
-            double postSlope = (values[grid.BandCount - 1] - values[grid.BandCount - 2]) * grid.fele;
+            double preSlope = (values[1] - values[0]) * grid.BandsPerOctave;
+            double postSlope = (values[grid.BandCount - 1] - values[grid.BandCount - 2]) * grid.BandsPerOctave;
             CubicSpline buffer = new CubicSpline(grid.BandCount, ref prevAmp, ref values, preSlope, postSlope, -200.0, 200.0);
             ScaledSplineMap magCalc = new ScaledSplineMap(buffer, 10.0, 1.0 / 10.0, 1.0E-3, 2.0);
             double[] newFreq = newGrid.GetExtendedCurve();
