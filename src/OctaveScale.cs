@@ -25,12 +25,12 @@ namespace Acoustics
         /// <summary>
         /// 1000Hz所对应的离散点.
         /// </summary>
-        private int c_j;
+        private int referenceBand;
 
         /// <summary>
         /// 每十倍频程80级的标称频率比值表, 数组下标从0起.
         /// </summary>
-        private static readonly double[] static7_notes = new double[]
+        private static readonly double[] nominalRatios = new double[]
         {
             1.0,
             1.030,
@@ -155,7 +155,7 @@ namespace Acoustics
                 int num2 = (num % 80 + 80) % 80; //十倍频程内的序号 >=0 && < 80. % 可以得到负值.
                 // Floor moves negative steps into the lower decade. For example, num = -8 gives
                 // table[72] = 8.0, times 1000 times 0.1, which is 800 Hz.
-                return OctaveScale.static7_notes[num2] * 1000.0 * Math.Pow(10.0, Math.Floor((double)num / 80.0));
+                return OctaveScale.nominalRatios[num2] * 1000.0 * Math.Pow(10.0, Math.Floor((double)num / 80.0));
             }
             // Other division counts use the exact power of two, rounded to 0.1 Hz.
             return Math.Round(1000.0 * Math.Pow(2.0, (double)(j - reference) / (double)divisions), 1);
@@ -191,9 +191,9 @@ namespace Acoustics
             this.baseFrequency = fre;
             this.baseOctave = FrequencyToOctave(this.baseFrequency);
             this.bandsPerOctave = div;
-            // c_j is the band nearest 1000 Hz. It must be recomputed whenever the base frequency
+            // referenceBand is the band nearest 1000 Hz. It must be recomputed whenever the base frequency
             // or divisions change, as Deserialize does.
-            this.c_j = this.FrequencyToBand(1000.0);
+            this.referenceBand = this.FrequencyToBand(1000.0);
         }
 
 
@@ -202,13 +202,13 @@ namespace Acoustics
         /// <summary>
         /// 将本对象复制到目标.
         /// </summary>
-        /// <param name="fdf">复制目标.</param>
-        public void CopyFrom(OctaveScale fdf)
+        /// <param name="target">复制目标.</param>
+        public void CopyFrom(OctaveScale target)
         {
-            fdf.baseFrequency = this.baseFrequency;
-            fdf.baseOctave = this.baseOctave;
-            fdf.bandsPerOctave = this.bandsPerOctave;
-            fdf.c_j = this.c_j;
+            target.baseFrequency = this.baseFrequency;
+            target.baseOctave = this.baseOctave;
+            target.bandsPerOctave = this.bandsPerOctave;
+            target.referenceBand = this.referenceBand;
         }
 
         /// <summary>
@@ -338,13 +338,13 @@ namespace Acoustics
         /// 将本刻度上的离散值换算为另一刻度上的离散值.
         /// </summary>
         /// <param name="pos">本刻度上的离散值.</param>
-        /// <param name="fmf">目标刻度.</param>
+        /// <param name="target">目标刻度.</param>
         /// <returns>目标刻度上的离散值.</returns>
-        public double RelativeFrequency(double pos, OctaveScale fmf)
+        public double RelativeFrequency(double pos, OctaveScale target)
         {
             // Converts through the common octave axis, so the two scales may differ in both base
             // and divisions.
-            return fmf.ToBandPosition(this.PositionToOctave(pos));
+            return target.ToBandPosition(this.PositionToOctave(pos));
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace Acoustics
         public double BandCenter(int dpi)
         {
             // Nominal labels are counted from the band nearest 1000 Hz, not from the base band.
-            return OctaveScale.IndexToFrequency(dpi, this.c_j, this.bandsPerOctave);
+            return OctaveScale.IndexToFrequency(dpi, this.referenceBand, this.bandsPerOctave);
         }
 
         /// <summary>
@@ -445,7 +445,7 @@ namespace Acoustics
             this.bandsPerOctave = rd.ReadInt32();
             this.baseFrequency = rd.ReadDouble();
             this.baseOctave = FrequencyToOctave(this.baseFrequency);
-            this.c_j = this.FrequencyToBand(1000.0);
+            this.referenceBand = this.FrequencyToBand(1000.0);
             return 0;
         }
 
