@@ -115,15 +115,15 @@ namespace Acoustics
             // Looks up the shared cache by band count, base frequency and divisions. Base
             // frequency is compared with exact double equality, so values that differ only by
             // rounding get separate entries.
-            for (int i = 0; i < SpectrumGrid.gain_matrix4dsc.Count; i++)
+            for (int i = 0; i < SpectrumGrid.frequencyCache.Count; i++)
             {
-                if (SpectrumGrid.gain_matrix4dsc[i].BandCount == this.bandCount
-                    && SpectrumGrid.gain_matrix4dsc[i].BaseFrequency == this.BaseFrequency
-                    && SpectrumGrid.gain_matrix4dsc[i].BandsPerOctave == this.BandsPerOctave)
+                if (SpectrumGrid.frequencyCache[i].BandCount == this.bandCount
+                    && SpectrumGrid.frequencyCache[i].BaseFrequency == this.BaseFrequency
+                    && SpectrumGrid.frequencyCache[i].BandsPerOctave == this.BandsPerOctave)
                 {
                     // Copies into a fresh array so callers can change the result without altering
                     // the cached table.
-                    SpectrumGrid.gain_matrix4dsc[i].Values.CopyTo(array, 0);
+                    SpectrumGrid.frequencyCache[i].Values.CopyTo(array, 0);
                     return array;
                 }
             }
@@ -140,7 +140,7 @@ namespace Acoustics
             // The cache keeps its own copy, independent of the returned array.
             gain.Values = new double[array.Length];
             array.CopyTo(gain.Values, 0);
-            SpectrumGrid.gain_matrix4dsc.Add(gain);
+            SpectrumGrid.frequencyCache.Add(gain);
             return array;
         }
 
@@ -154,13 +154,13 @@ namespace Acoustics
             // one edge. For base 1000 Hz and div 1, edge 0 is about 707.1 Hz and edge 1 is about
             // 1414.2 Hz.
             double[] array = new double[this.bandCount + 1];
-            for (int i = 0; i < SpectrumGrid.gain_matrix4bnd.Count; i++)
+            for (int i = 0; i < SpectrumGrid.edgeCache.Count; i++)
             {
-                if (SpectrumGrid.gain_matrix4bnd[i].BandCount == this.bandCount
-                    && SpectrumGrid.gain_matrix4bnd[i].BaseFrequency == this.BaseFrequency
-                    && SpectrumGrid.gain_matrix4bnd[i].BandsPerOctave == this.BandsPerOctave)
+                if (SpectrumGrid.edgeCache[i].BandCount == this.bandCount
+                    && SpectrumGrid.edgeCache[i].BaseFrequency == this.BaseFrequency
+                    && SpectrumGrid.edgeCache[i].BandsPerOctave == this.BandsPerOctave)
                 {
-                    SpectrumGrid.gain_matrix4bnd[i].Values.CopyTo(array, 0);
+                    SpectrumGrid.edgeCache[i].Values.CopyTo(array, 0);
                     return array;
                 }
             }
@@ -176,7 +176,7 @@ namespace Acoustics
             gain.BandsPerOctave = this.BandsPerOctave;
             gain.Values = new double[array.Length];
             array.CopyTo(gain.Values, 0);
-            SpectrumGrid.gain_matrix4bnd.Add(gain);
+            SpectrumGrid.edgeCache.Add(gain);
             return array;
         }
 
@@ -207,9 +207,9 @@ namespace Acoustics
         /// These static caches are shared by all instances, only ever grow, and are plain Lists
         /// with no locking.
         /// </summary>
-        private static List<SpectrumGrid.BandGain> gain_matrix4dsc = new List<SpectrumGrid.BandGain>();
+        private static List<SpectrumGrid.BandGain> frequencyCache = new List<SpectrumGrid.BandGain>();
 
-        private static List<SpectrumGrid.BandGain> gain_matrix4bnd = new List<SpectrumGrid.BandGain>();
+        private static List<SpectrumGrid.BandGain> edgeCache = new List<SpectrumGrid.BandGain>();
 
 
         /// <summary>
