@@ -161,8 +161,8 @@ namespace Acoustics
 				// bins still give finite weights.
 				weights[i] = MathUtil.Clamp(1.0 / magnitude[i], 0.000000001, 1000000000.0);
 			}
-			double intercept, slope, e, f, g, h, z;
-			LinearRegression.FitLine(indices, phase, phase.Length, weights, 1, out intercept, out slope, out e, out f, out g, out h);
+			double intercept, slope, interceptError, slopeError, chiSquare, quality, z;
+			LinearRegression.FitLine(indices, phase, phase.Length, weights, 1, out intercept, out slope, out interceptError, out slopeError, out chiSquare, out quality);
 			z = slope / (2.0 * Math.PI * resolution);
 			return -z;
 		}
@@ -198,56 +198,56 @@ namespace Acoustics
 				}
 				SignalMath2.UnwrapPhase(phase);
 			}
-			double lowerEdge = 0, upperEdge = 0, d1 = 0, d2 = 0;
-			int flag;
-			bool lose = false;
-			double[] a1, a2;
-			a1 = new double[bands.BandCount];
-			a2 = new double[bands.BandCount];
-			for (flag = 0; flag < bands.BandCount; flag++)
+			double lowerEdge = 0, upperEdge = 0, power = 0, angle = 0;
+			int band;
+			bool exhausted = false;
+			double[] lower, upper;
+			lower = new double[bands.BandCount];
+			upper = new double[bands.BandCount];
+			for (band = 0; band < bands.BandCount; band++)
 			{
-				// Once an integration reports lose, the remaining bands skip integrating and reuse
-				// the last d1 and d2, so the band edges past the data are never queried again.
-				if (!lose)
+				// Once an integration reports exhausted, the remaining bands skip integrating and reuse
+				// the last power and angle, so the band edges past the data are never queried again.
+				if (!exhausted)
 				{
-					lowerEdge = bands.LowerEdge(flag);
-					upperEdge = bands.UpperEdge(flag);
-					d1 = SignalMath2.Integrate(magnitude, resolution, lowerEdge, upperEdge, SignalMath2.IntegrationMode.Normalized, out lose);
-					d2 = SignalMath2.Integrate(phase, resolution, lowerEdge, upperEdge, SignalMath2.IntegrationMode.Normalized, out lose);
+					lowerEdge = bands.LowerEdge(band);
+					upperEdge = bands.UpperEdge(band);
+					power = SignalMath2.Integrate(magnitude, resolution, lowerEdge, upperEdge, SignalMath2.IntegrationMode.Normalized, out exhausted);
+					angle = SignalMath2.Integrate(phase, resolution, lowerEdge, upperEdge, SignalMath2.IntegrationMode.Normalized, out exhausted);
 				}
 				switch (this.spectrum.Mode)
 				{
 					case SpectrumPhasePair.PhaseMode.Negated:
 						// Power below 1e-20 or above 1e20 is clamped to -200 dB or +200 dB, which
 						// keeps log(0) and overflow out of the stored levels.
-						if (d1 < 1E-20)
+						if (power < 1E-20)
 						{
-							a1[flag] = -200.0;
+							lower[band] = -200.0;
 						}
-						else if (d1 > 1E20)
+						else if (power > 1E20)
 						{
-							a1[flag] = 200.0;
+							lower[band] = 200.0;
 						}
 						else
 						{
-							a1[flag] = SignalMath.PowerToDb(d1);
+							lower[band] = SignalMath.PowerToDb(power);
 						}
-						a2[flag] = d2;
+						upper[band] = angle;
 						break;
 					case SpectrumPhasePair.PhaseMode.Identity:
 						// The band average is power, so Identity mode stores its square root as an
 						// amplitude.
-						a1[flag] = SignalMath.SquareRoot(d1);
-						a2[flag] = d2;
+						lower[band] = SignalMath.SquareRoot(power);
+						upper[band] = angle;
 						break;
 					case SpectrumPhasePair.PhaseMode.Shifted:
-						SignalMath.PowerPolarToRectangular(d1, d2, out a1[flag], out a2[flag]);
+						SignalMath.PowerPolarToRectangular(power, angle, out lower[band], out upper[band]);
 						break;
 				}
 			}
 			// The delay z stays 0 when removeDelay is false, so the stored delay then means no
 			// delay was removed.
-			this.StoreData(bands, a1, a2, z);
+			this.StoreData(bands, lower, upper, z);
 		}
 		//
 		protected void GetBoundsAt(double position, out double lower, out double upper)
@@ -696,46 +696,46 @@ namespace Acoustics
 		protected void ComputeBandAverage(double lowerFrequency, double upperFrequency, SpectrumPhasePair.PhaseMode mode, out double level,
             out double phase)
 		{
-			double fstt, felt;
-			int fir, fer, fi;
-			double fl, fu, w;
-			double sum, power, xj, octave;
+			double lowerPosition, upperPosition;
+			int first, last, band;
+			double low, high, span;
+			double sum, power, weight, octave;
 			//
-			fstt = grid.ToBandPosition(lowerFrequency);
+			lowerPosition = grid.ToBandPosition(lowerFrequency);
             //
-			fir = (int)Math.Round(fstt);
-			felt = grid.ToBandPosition(upperFrequency);
+			first = (int)Math.Round(lowerPosition);
+			upperPosition = grid.ToBandPosition(upperFrequency);
 			//
-			fer = (int)Math.Round(felt);
-			// w is the total width in Hz of the requested span. Each band contributes its overlap
+			last = (int)Math.Round(upperPosition);
+			// span is the total width in Hz of the requested span. Each band contributes its overlap
 			// fraction, for example 20 Hz of overlap in a 100 Hz span gives a weight of 0.2.
-			w = grid.OffsetToFrequency(felt) - grid.OffsetToFrequency(fstt);
+			span = grid.OffsetToFrequency(upperPosition) - grid.OffsetToFrequency(lowerPosition);
 			//
 			sum = 0;
 			power = 0;
 			//
-			for (fi = fir; fi <= fer; fi++)
+			for (band = first; band <= last; band++)
 			{
 				// Bands outside the grid are skipped without renormalizing, so a span reaching
 				// past the grid yields a lower power sum.
-				if ((fi >= 0) && (fi < grid.BandCount))
+				if ((band >= 0) && (band < grid.BandCount))
 				{
 					//
-					fl = grid.LowerEdge(fi);
-					fu = grid.UpperEdge(fi);
+					low = grid.LowerEdge(band);
+					high = grid.UpperEdge(band);
                     //
-					if (fi == fir)
+					if (band == first)
 					{
-						fl = grid.OffsetToFrequency(fstt);
+						low = grid.OffsetToFrequency(lowerPosition);
 					}
-					if (fi == fer)
+					if (band == last)
 					{
-						fu = grid.OffsetToFrequency(felt);
+						high = grid.OffsetToFrequency(upperPosition);
 					}
-					xj = (fu - fl) / w;
-					octave = grid.PositionToOctave((double)fi);
+					weight = (high - low) / span;
+					octave = grid.PositionToOctave(band);
 					power = GetPowerAt(octave);
-					sum += xj * power;
+					sum += weight * power;
 				}
 			}
 			switch (mode)
@@ -748,9 +748,9 @@ namespace Acoustics
 					break;
 				case SpectrumPhasePair.PhaseMode.Shifted:
 					{
-						double fph;
-						fph = GetInterpolatedAt(0.5 * (upperFrequency + lowerFrequency));
-						SignalMath.PowerPolarToRectangular(sum, fph, out level, out phase);
+						double midPhase;
+						midPhase = GetInterpolatedAt(0.5 * (upperFrequency + lowerFrequency));
+						SignalMath.PowerPolarToRectangular(sum, midPhase, out level, out phase);
 						break;
 					}
 				case SpectrumPhasePair.PhaseMode.Identity:
@@ -764,29 +764,29 @@ namespace Acoustics
 		//*********
 		protected void ComputeBandMean(double lowerFrequency, double upperFrequency, SpectrumPhasePair.PhaseMode mode, out double level)
 		{
-			int fir, fer;
-			fir = (int)Math.Round(grid.ToBandPosition(lowerFrequency));
-			fer = (int)Math.Round(grid.ToBandPosition(upperFrequency));
-			double fv = 0;
+			int first, last;
+			first = (int)Math.Round(grid.ToBandPosition(lowerFrequency));
+			last = (int)Math.Round(grid.ToBandPosition(upperFrequency));
+			double mean = 0;
 			// Each band gets an equal share, 1/(count) of the rounded span, and the mean is taken
 			// in dB. Out-of-range bands still count in the denominator.
-			double fn = 1.0 / (1 + fer - fir);
-			for (int fi = fir; fi <= fer; fi++)
+			double weight = 1.0 / (1 + last - first);
+			for (int band = first; band <= last; band++)
 			{
-				if ((fi >= 0) && (fi < grid.BandCount))
+				if ((band >= 0) && (band < grid.BandCount))
 				{
-					fv += fn * GetDbValueAt(grid.PositionToOctave((double)fi));
+					mean += weight * GetDbValueAt(grid.PositionToOctave(band));
 				}
 			}
 			switch (mode)
 			{
 				case SpectrumPhasePair.PhaseMode.Negated:
-					level = fv;
+					level = mean;
 					return;
 				case SpectrumPhasePair.PhaseMode.Identity:
 				case SpectrumPhasePair.PhaseMode.Shifted:
 				default:
-					level = SignalMath.DbToAmplitude(fv);
+					level = SignalMath.DbToAmplitude(mean);
 					return;
 			}
 		}
@@ -819,29 +819,28 @@ namespace Acoustics
 		//*********
 		protected void ResampleInto(ResampleMethod method, double resolution, FrequencyResponse2 target)
 		{
-			SpectrumGrid fargs, flal;
-			double[] fa, fph, fa_res, fph_res;
-			double fi;
-			bool flag;
-			fargs = target.Bands;
-			double fdf, dff;
-			flag = fargs.HasSameShape(this.Bands);
-			if (flag)
+			SpectrumGrid targetBands, sourceBands;
+			double[] magnitude, phase, fittedMagnitude, fittedPhase;
+			double offset;
+			bool sameShape;
+			targetBands = target.Bands;
+			double step;
+			sameShape = targetBands.HasSameShape(this.Bands);
+			if (sameShape)
 			{
-				fdf = resolution;
-				dff = 1.0 / fargs.BandsPerOctave;
+				step = 1.0 / targetBands.BandsPerOctave;
 				// A grid of the same shape whose step matches the requested resolution needs no
 				// fitting, so a plain copy is enough.
-				if (fdf == dff)
+				if (resolution == step)
 				{
 					CopyTo(target);
 					return;
 				}
 			}
-			ExportData(out flal, out fa, out fph, out fi);
-			SignalMath.FitSpectrum(flal, fa, fargs, resolution, out fa_res);
-			SignalMath.ResampleNearest(flal, fph, fargs, out fph_res);
-			target.ApplyData(fargs, fa_res, fph_res, fi);
+			ExportData(out sourceBands, out magnitude, out phase, out offset);
+			SignalMath.FitSpectrum(sourceBands, magnitude, targetBands, resolution, out fittedMagnitude);
+			SignalMath.ResampleNearest(sourceBands, phase, targetBands, out fittedPhase);
+			target.ApplyData(targetBands, fittedMagnitude, fittedPhase, offset);
 		}
 		//
 		public void Resample(SpectrumGrid bands)
@@ -852,222 +851,220 @@ namespace Acoustics
 			{
 				return;
 			}
-			double[] fa, fph, fa_spec, fph_spec;
-			double fa_ang;
-			SpectrumGrid spec_freqs;
-			ExportData(out spec_freqs, out fa, out fph, out fa_ang);
-			SignalMath.FitCurve(spec_freqs, fa, bands, out fa_spec);
-			SignalMath.ResampleNearest(spec_freqs, fph, bands, out fph_spec);
-			this.ApplyData(bands, fa_spec, fph_spec, fa_ang);
+			double[] magnitude, phase, fittedMagnitude, fittedPhase;
+			double offset;
+			SpectrumGrid sourceBands;
+			ExportData(out sourceBands, out magnitude, out phase, out offset);
+			SignalMath.FitCurve(sourceBands, magnitude, bands, out fittedMagnitude);
+			SignalMath.ResampleNearest(sourceBands, phase, bands, out fittedPhase);
+			this.ApplyData(bands, fittedMagnitude, fittedPhase, offset);
 		}
 		//
 		//*********
 		protected void ResampleTo(ResampleMethod method, FrequencyResponse2 target)
 		{
-			SpectrumGrid fargs, flal;
-			double[] fa, fph, fa_res, fph_res;
-			double fi;
-			bool flag;
-			fargs = target.Bands.Clone2();
-			ExportData(out flal, out fa, out fph, out fi);
-			flag = fargs.HasSameShape(Bands);
-			if (flag)
+			SpectrumGrid targetBands, sourceBands;
+			double[] magnitude, phase, fittedMagnitude, fittedPhase;
+			double offset;
+			bool sameShape;
+			targetBands = target.Bands.Clone2();
+			ExportData(out sourceBands, out magnitude, out phase, out offset);
+			sameShape = targetBands.HasSameShape(Bands);
+			if (sameShape)
 			{
-				fa_res = fa;
-				fph_res = fph;
+				fittedMagnitude = magnitude;
+				fittedPhase = phase;
 			}
 			else
 			{
-				SignalMath.FitCurve(flal, fa, fargs, out fa_res);
-				SignalMath.ResampleNearest(flal, fph, fargs, out fph_res);
+				SignalMath.FitCurve(sourceBands, magnitude, targetBands, out fittedMagnitude);
+				SignalMath.ResampleNearest(sourceBands, phase, targetBands, out fittedPhase);
 			}
-			target.ApplyData(fargs, fa_res, fph_res, fi);
+			target.ApplyData(targetBands, fittedMagnitude, fittedPhase, offset);
 		}
 		//
 		protected void AddDbTo(FrequencyResponse2 target)
 		{
-			SpectrumGrid fargs;
-			double[] fa, fph;
-			double fi;
-			FrequencyResponse2 ftemp;
-			ftemp = this.Duplicate();
-			ftemp.ExportData(out fargs, out fa, out fph, out fi);
-			for (int fq = 0; fq < fargs.BandCount; fq++)
+			SpectrumGrid bands;
+			double[] magnitude, phase;
+			double offset;
+			FrequencyResponse2 copy;
+			copy = this.Duplicate();
+			copy.ExportData(out bands, out magnitude, out phase, out offset);
+			for (int band = 0; band < bands.BandCount; band++)
 			{
 				// Subtracting 10·log10(bandwidth) turns band levels into density per Hz before
 				// resampling; line 856 adds the target bandwidths back, so total power is
 				// preserved across different band widths.
-				fa[fq] = fa[fq] - 10 * Math.Log10(fargs.UpperEdge(fq) - fargs.LowerEdge(fq));
+				magnitude[band] = magnitude[band] - 10 * Math.Log10(bands.UpperEdge(band) - bands.LowerEdge(band));
 			}
-			ftemp.ApplyData(fargs, fa, fph, fi);
-			ftemp.ResampleTo(ResampleMethod.Linear, target);
-			target.ExportData(out fargs, out fa, out fph, out fi);
-			for (int fq = 0; fq < fargs.BandCount; fq++)
+			copy.ApplyData(bands, magnitude, phase, offset);
+			copy.ResampleTo(ResampleMethod.Linear, target);
+			target.ExportData(out bands, out magnitude, out phase, out offset);
+			for (int band = 0; band < bands.BandCount; band++)
 			{
-				fa[fq] = fa[fq] + 10 * Math.Log10(fargs.UpperEdge(fq) - fargs.LowerEdge(fq));
+				magnitude[band] = magnitude[band] + 10 * Math.Log10(bands.UpperEdge(band) - bands.LowerEdge(band));
 			}
-			target.ApplyData(fargs, fa, fph, fi);
+			target.ApplyData(bands, magnitude, phase, offset);
 		}
 		protected void CorrectDb(FrequencyResponse2 target)
 		{
-			SpectrumGrid fargs;
-			double[] fa, fph;
-			double fi;
-			ResampleMethod fd;
-			fd = ResampleMethod.Linear;
-			this.ResampleTo(fd, target);
-			target.ExportData(out fargs, out fa, out fph, out fi);
-			for (int fq = 0; fq < fargs.BandCount; fq++)
+			SpectrumGrid bands;
+			double[] magnitude, phase;
+			double offset;
+			this.ResampleTo(ResampleMethod.Linear, target);
+			target.ExportData(out bands, out magnitude, out phase, out offset);
+			for (int band = 0; band < bands.BandCount; band++)
 			{
-				fa[fq] = fa[fq] + 10 * Math.Log10(fargs.UpperEdge(fq) - fargs.LowerEdge(fq));
+				magnitude[band] = magnitude[band] + 10 * Math.Log10(bands.UpperEdge(band) - bands.LowerEdge(band));
 			}
-			target.ApplyData(fargs, fa, fph, fi);
+			target.ApplyData(bands, magnitude, phase, offset);
 		}
 		protected void NormalizeTo(FrequencyResponse2 target)
 		{
-			SpectrumGrid fargs;
-			double[] fa, fph;
-			double fi;
-			FrequencyResponse2 ftemp;
-			ftemp = this.Duplicate();
-			ftemp.ExportData(out fargs, out fa, out fph, out fi);
-			for (int fq = 0; fq < fargs.BandCount; fq++)
+			SpectrumGrid bands;
+			double[] magnitude, phase;
+			double offset;
+			FrequencyResponse2 copy;
+			copy = this.Duplicate();
+			copy.ExportData(out bands, out magnitude, out phase, out offset);
+			for (int band = 0; band < bands.BandCount; band++)
 			{
-				fa[fq] = fa[fq] - 10 * Math.Log10(fargs.UpperEdge(fq) - fargs.LowerEdge(fq));
+				magnitude[band] = magnitude[band] - 10 * Math.Log10(bands.UpperEdge(band) - bands.LowerEdge(band));
 			}
-			ftemp.ApplyData(fargs, fa, fph, fi);
-			ftemp.ResampleTo(ResampleMethod.Linear, target);
+			copy.ApplyData(bands, magnitude, phase, offset);
+			copy.ResampleTo(ResampleMethod.Linear, target);
 		}
 		//
 		//*********
 		public void WriteTo(SpectrumCore target)
 		{
-			SpectrumGrid fargs;
-			double[] fa, fph;
-			double fi;
-			ExportData(out fargs, out fa, out fph, out fi);
-			target.ImportLinear(fargs, fa);
+			SpectrumGrid bands;
+			double[] magnitude, phase;
+			double offset;
+			ExportData(out bands, out magnitude, out phase, out offset);
+			target.ImportLinear(bands, magnitude);
 		}
 		//
 		protected void CombineWith(FrequencyResponse2 other, CombineOperation operation)
 		{
-			SpectrumGrid fargs1;
-			double[] fa1, fph1, fa2, fph2;
-			double fi1, fi2;
-			bool flag;
-			FrequencyResponse2 ftemp;
-			ftemp = other;
+			SpectrumGrid bands;
+			double[] magnitude, phase, otherMagnitude, otherPhase;
+			double offset, otherOffset;
+			bool sameShape;
+			FrequencyResponse2 aligned;
+			aligned = other;
 			// Other is resampled onto a copy of this grid when the shapes differ; other itself is
 			// never modified.
-			flag = this.grid.HasSameShape(other.Bands);
-			if (!flag)
+			sameShape = this.grid.HasSameShape(other.Bands);
+			if (!sameShape)
 			{
-				ftemp = this.Duplicate();
-				other.ResampleTo(ResampleMethod.Linear, ftemp);
+				aligned = this.Duplicate();
+				other.ResampleTo(ResampleMethod.Linear, aligned);
 			}
 			switch (this.spectrum.Mode)
 			{
 				case SpectrumPhasePair.PhaseMode.Identity:
 				case SpectrumPhasePair.PhaseMode.Negated:
-					ExportData(out fargs1, out fa1, out fph1, out fi1);
-					ftemp.ExportData(out fargs1, out fa2, out fph2, out fi2);
+					ExportData(out bands, out magnitude, out phase, out offset);
+					aligned.ExportData(out bands, out otherMagnitude, out otherPhase, out otherOffset);
 					switch (operation)
 					{
 						case CombineOperation.Add:
 							{
-								double fi01, fph0 = 0, fphi2 = 0;
+								double commonOffset, ownLag = 0, otherLag = 0;
 								// For addition the smaller delay becomes the common one. Only the
 								// excess of the other operand is turned into a phase ramp, 2π·Δ·f,
 								// before summing.
-								if (fi1 < fi2)
+								if (offset < otherOffset)
 								{
-									fi01 = fi1;
-									fphi2 = fi2 - fi1;
+									commonOffset = offset;
+									otherLag = otherOffset - offset;
 								}
 								else
 								{
-									fi01 = fi2;
-									fph0 = fi1 - fi2;
+									commonOffset = otherOffset;
+									ownLag = offset - otherOffset;
 								}
-								double[] fpom1;
-								fpom1 = grid.GetCurve();
-								double[] fxx = new double[fpom1.Length];
-								fpom1.CopyTo(fxx, 0);
-								TransformFacade.FillScalar(2 * Math.PI * fph0, fpom1);
-								TransformFacade.MultiplyInto(fpom1, fph1);
-								TransformFacade.FillScalar(2 * Math.PI * fphi2, fxx);
-								TransformFacade.MultiplyInto(fxx, fph2);
+								double[] ownCurve;
+								ownCurve = grid.GetCurve();
+								double[] otherCurve = new double[ownCurve.Length];
+								ownCurve.CopyTo(otherCurve, 0);
+								TransformFacade.FillScalar(2 * Math.PI * ownLag, ownCurve);
+								TransformFacade.MultiplyInto(ownCurve, phase);
+								TransformFacade.FillScalar(2 * Math.PI * otherLag, otherCurve);
+								TransformFacade.MultiplyInto(otherCurve, otherPhase);
 								// Addition is done on linear amplitudes and converted back to dB,
 								// because dB levels cannot simply be added.
-								SignalMath.DbToAmplitude(fa1);
-								SignalMath.DbToAmplitude(fa2);
-								TransformFacade.AddSpectra(fa2, fph2, fa1, fph1);
-								SignalMath.AmplitudeToDb(fa1);
-								fi1 = fi01;
+								SignalMath.DbToAmplitude(magnitude);
+								SignalMath.DbToAmplitude(otherMagnitude);
+								TransformFacade.AddSpectra(otherMagnitude, otherPhase, magnitude, phase);
+								SignalMath.AmplitudeToDb(magnitude);
+								offset = commonOffset;
 								break;
 							}
 						case CombineOperation.Multiply:
 							// Multiply and Divide operate directly on the dB/phase values; the
 							// delays add or subtract to match.
-							TransformFacade.ScaleBy(fa2, fa1);
-							TransformFacade.ScaleBy(fph2, fph1);
-							fi1 += fi2;
+							TransformFacade.ScaleBy(otherMagnitude, magnitude);
+							TransformFacade.ScaleBy(otherPhase, phase);
+							offset += otherOffset;
 							break;
 						case CombineOperation.Divide:
-							TransformFacade.MultiplyInto(fa2, fa1);
-							TransformFacade.MultiplyInto(fph2, fph1);
-							fi1 -= fi2;
+							TransformFacade.MultiplyInto(otherMagnitude, magnitude);
+							TransformFacade.MultiplyInto(otherPhase, phase);
+							offset -= otherOffset;
 							break;
 					}
-					ApplyData(this.grid, fa1, fph1, fi1);
+					ApplyData(this.grid, magnitude, phase, offset);
 					return;
 				case SpectrumPhasePair.PhaseMode.Shifted:
 					break;
 				default:
 					return;
 			}
-			ExportMagnitude(out fargs1, out fa1, out fph1, out fi1);
-			ftemp.ExportMagnitude(out fargs1, out fa2, out fph2, out fi2);
+			ExportMagnitude(out bands, out magnitude, out phase, out offset);
+			aligned.ExportMagnitude(out bands, out otherMagnitude, out otherPhase, out otherOffset);
 			switch (operation)
 			{
 				case CombineOperation.Add:
 					{
-						double[] fpom = grid.GetCurve();
-						double[] fpomph = new double[fpom.Length];
-						double fd1;
-						if (fi1 < fi2)
+						double[] rotationImag = grid.GetCurve();
+						double[] rotationReal = new double[rotationImag.Length];
+						double commonOffset;
+						if (offset < otherOffset)
 						{
-							fd1 = fi1;
-							double fph0 = fi2 - fi1;
-							TransformFacade.FillScalar(-2 * Math.PI * fph0, fpom);
-							SignalMath2.Add(fpomph, 1.0);
-							SignalMath2.ModulateByTables(fpomph, fpom);
-							SignalMath2.RotateComplex(fa2, fph2, fpomph, fpom);
+							commonOffset = offset;
+							double lag = otherOffset - offset;
+							TransformFacade.FillScalar(-2 * Math.PI * lag, rotationImag);
+							SignalMath2.Add(rotationReal, 1.0);
+							SignalMath2.ModulateByTables(rotationReal, rotationImag);
+							SignalMath2.RotateComplex(otherMagnitude, otherPhase, rotationReal, rotationImag);
 						}
 						else
 						{
-							fd1 = fi2;
-							double fphi2 = fi1 - fi2;
-							TransformFacade.FillScalar(-2 * Math.PI * fphi2, fpom);
-							SignalMath2.Add(fpomph, 1.0);
-							SignalMath2.ModulateByTables(fpomph, fpom);
-							SignalMath2.RotateComplex(fa1, fph1, fpomph, fpom);
+							commonOffset = otherOffset;
+							double lag = offset - otherOffset;
+							TransformFacade.FillScalar(-2 * Math.PI * lag, rotationImag);
+							SignalMath2.Add(rotationReal, 1.0);
+							SignalMath2.ModulateByTables(rotationReal, rotationImag);
+							SignalMath2.RotateComplex(magnitude, phase, rotationReal, rotationImag);
 						}
-						SignalMath2.Add(fa1, fa2);
-						SignalMath2.Add(fph1, fph2);
-						fi1 = fd1;
+						SignalMath2.Add(magnitude, otherMagnitude);
+						SignalMath2.Add(phase, otherPhase);
+						offset = commonOffset;
 						break;
 					}
 				case CombineOperation.Multiply:
-					SignalMath2.RotateComplex(fa1, fph1, fa2, fph2);
-					fi1 += fi2;
+					SignalMath2.RotateComplex(magnitude, phase, otherMagnitude, otherPhase);
+					offset += otherOffset;
 					break;
 				case CombineOperation.Divide:
-					SignalMath2.DivideComplex(fa1, fph1, fa2, fph2);
-					fi1 -= fi2;
+					SignalMath2.DivideComplex(magnitude, phase, otherMagnitude, otherPhase);
+					offset -= otherOffset;
 					break;
 			}
-			ApplyMagnitude(this.grid, fa1, fph1, fi1);
+			ApplyMagnitude(this.grid, magnitude, phase, offset);
 		}
 		//
 		//*********
@@ -1079,16 +1076,16 @@ namespace Acoustics
 		public static void CombineAll(FrequencyResponse2[] sources, FrequencyResponse2[] children, SpectrumPhasePair.PhaseMode mode,
             SpectrumGrid bands, FrequencyResponse2 result)
 		{
-			FrequencyResponse2[,] fids = null;
+			FrequencyResponse2[,] childTable = null;
 			if (children != null)
 			{
-				fids = new FrequencyResponse2[children.Length, 1];
-				for (int fi = 0; fi < children.Length; fi++)
+				childTable = new FrequencyResponse2[children.Length, 1];
+				for (int i = 0; i < children.Length; i++)
 				{
-					fids[fi, 0] = children[fi];
+					childTable[i, 0] = children[i];
 				}
 			}
-			CombineCore(sources, fids, null, CombineOperation.Add, mode, bands, result);
+			CombineCore(sources, childTable, null, CombineOperation.Add, mode, bands, result);
 		}
 		protected static void CombineCore(FrequencyResponse2[] sources, FrequencyResponse2[,] children, double[] weights,
             CombineOperation operation, SpectrumPhasePair.PhaseMode mode, SpectrumGrid bands, FrequencyResponse2 result)
@@ -1108,130 +1105,130 @@ namespace Acoustics
 					sources[0].SendTo(result);
 				}
 				result.Resample(bands);
-				for (int fl = 1; fl < sources.Length; fl++)
+				for (int n = 1; n < sources.Length; n++)
 				{
-					result.CombineWith(sources[fl], operation);
+					result.CombineWith(sources[n], operation);
 				}
 				return;
 			}
-			FrequencyResponse2[] fcargs = new FrequencyResponse2[sources.Length];
-			FrequencyResponse2[,] fcids = null;
-			double fii = 0;
-			double[] fii_args = new double[sources.Length];
+			FrequencyResponse2[] alignedSources = new FrequencyResponse2[sources.Length];
+			FrequencyResponse2[,] alignedChildren = null;
+			double commonDelay = 0;
+			double[] pathDelays = new double[sources.Length];
 			// Children and weights whose length does not match sources are ignored rather than
 			// rejected.
 			if ((children != null) && (children.GetLength(0) == sources.Length))
 			{
-				fcids = new FrequencyResponse2[children.GetLength(0), children.GetLength(1)];
+				alignedChildren = new FrequencyResponse2[children.GetLength(0), children.GetLength(1)];
 			}
 			if ((weights != null) && (weights.Length != sources.Length))
 			{
 				weights = null;
 			}
-			int fi, fj;
-			for (fi = 0; fi < sources.Length; fi++)
+			int i, j;
+			for (i = 0; i < sources.Length; i++)
 			{
-				fcargs[fi] = sources[fi];
-				if (!bands.HasSameShape(sources[fi].Bands))
+				alignedSources[i] = sources[i];
+				if (!bands.HasSameShape(sources[i].Bands))
 				{
-					fcargs[fi] = result.Duplicate();
-					sources[fi].ResampleTo(ResampleMethod.Linear, fcargs[fi]);
+					alignedSources[i] = result.Duplicate();
+					sources[i].ResampleTo(ResampleMethod.Linear, alignedSources[i]);
 				}
-				fii_args[fi] = fcargs[fi].Delay;
-				if (fcids != null)
+				pathDelays[i] = alignedSources[i].Delay;
+				if (alignedChildren != null)
 				{
-					for (fj = 0; fj < children.GetLength(1); fj++)
+					for (j = 0; j < children.GetLength(1); j++)
 					{
-						fcids[fi, fj] = children[fi, fj];
-						if (!bands.HasSameShape(children[fi, fj].Bands))
+						alignedChildren[i, j] = children[i, j];
+						if (!bands.HasSameShape(children[i, j].Bands))
 						{
-							fcids[fi, fj] = result.Duplicate();
-							children[fi, fj].ResampleTo(ResampleMethod.Linear, fcids[fi, fj]);
+							alignedChildren[i, j] = result.Duplicate();
+							children[i, j].ResampleTo(ResampleMethod.Linear, alignedChildren[i, j]);
 						}
-						fii_args[fi] += fcids[fi, fj].Delay;
+						pathDelays[i] += alignedChildren[i, j].Delay;
 					}
 				}
-				// fii becomes the smallest total delay, source plus its children. Each path then
+				// commonDelay becomes the smallest total delay, source plus its children. Each path then
 				// keeps only its excess over that minimum, so the common delay is carried once in
 				// the result.
-				if ((fi == 0) || (fii > fii_args[fi]))
+				if ((i == 0) || (commonDelay > pathDelays[i]))
 				{
-					fii = fii_args[fi];
+					commonDelay = pathDelays[i];
 				}
 			}
-			for (fj = 0; fj < fii_args.Length; fj++)
+			for (j = 0; j < pathDelays.Length; j++)
 			{
-				fii_args[fj] = fii_args[fj] - fii;
+				pathDelays[j] = pathDelays[j] - commonDelay;
 			}
-			double[] fspec_freqs;
-			fspec_freqs = bands.GetCurve();
-			double[] fspec = null, fspec_ph = null;
-			double[] fspec_r = null, fspec_ri = null, fspec_phr = null, fspec_phri = null;
-			SpectrumGrid fargs = null;
-			if (fcargs.Length != 0)
+			double[] frequencies;
+			frequencies = bands.GetCurve();
+			double[] sumReal = null, sumImag = null;
+			double[] real = null, childReal = null, imag = null, childImag = null;
+			SpectrumGrid pathBands = null;
+			if (alignedSources.Length != 0)
 			{
-				fargs = fcargs[0].Bands.Clone2();
-				fspec_r = new double[fcargs[0].Bands.BandCount];
-				fspec_phr = new double[fcargs[0].Bands.BandCount];
-				fspec_ri = new double[fcargs[0].Bands.BandCount];
-				fspec_phri = new double[fcargs[0].Bands.BandCount];
+				pathBands = alignedSources[0].Bands.Clone2();
+				real = new double[alignedSources[0].Bands.BandCount];
+				imag = new double[alignedSources[0].Bands.BandCount];
+				childReal = new double[alignedSources[0].Bands.BandCount];
+				childImag = new double[alignedSources[0].Bands.BandCount];
 			}
-			for (int fq = 0; fq < fcargs.Length; fq++)
+			for (int path = 0; path < alignedSources.Length; path++)
 			{
-				double flas = 0;
-				// flas is only a sink for the stored delay; path delays are already collected in
-				// fii_args.
-				fcargs[fq].ApplyDataWithOffset(fargs, fspec_r, fspec_phr, ref flas);
-				if (fcids != null)
+				double ignoredOffset = 0;
+				// ignoredOffset is only a sink for the stored delay; path delays are already collected in
+				// pathDelays.
+				alignedSources[path].ApplyDataWithOffset(pathBands, real, imag, ref ignoredOffset);
+				if (alignedChildren != null)
 				{
-					for (int fw = 0; fw < fcids.GetLength(1); fw++)
+					for (int child = 0; child < alignedChildren.GetLength(1); child++)
 					{
-						fcids[fq, fw].ApplyDataWithOffset(fargs, fspec_ri, fspec_phri, ref flas);
+						alignedChildren[path, child].ApplyDataWithOffset(pathBands, childReal, childImag, ref ignoredOffset);
 						// Each child is applied as a complex multiplication, so a chain of
 						// responses multiplies into its source.
-						SignalMath2.RotateComplex(fspec_r, fspec_phr, fspec_ri, fspec_phri);
+						SignalMath2.RotateComplex(real, imag, childReal, childImag);
 					}
 				}
 				if (weights != null)
 				{
-					SignalMath2.ScaleInPlace(fspec_r, fspec_phr, weights[fq]);
+					SignalMath2.ScaleInPlace(real, imag, weights[path]);
 				}
-				if (fii_args[fq] != 0)
+				if (pathDelays[path] != 0)
 				{
-					SignalMath2.ApplyDispersion(fspec_r, fspec_phr, fspec_freqs, -fii_args[fq]);
+					SignalMath2.ApplyDispersion(real, imag, frequencies, -pathDelays[path]);
 				}
-				// The first path starts the sum by cloning, because fspec_r is reused as scratch
+				// The first path starts the sum by cloning, because real is reused as scratch
 				// on every pass.
-				if (fq == 0)
+				if (path == 0)
 				{
-					fspec = SignalMath2.Clone(fspec_r);
-					fspec_ph = SignalMath2.Clone(fspec_phr);
+					sumReal = SignalMath2.Clone(real);
+					sumImag = SignalMath2.Clone(imag);
 					continue;
 				}
-				SignalMath2.AccumulateTransformed(fspec, fspec_ph, fspec_r, fspec_phr);
+				SignalMath2.AccumulateTransformed(sumReal, sumImag, real, imag);
 			}
-			result.ApplyMagnitude(bands, fspec, fspec_ph, fii);
+			result.ApplyMagnitude(bands, sumReal, sumImag, commonDelay);
 		}
 		//
 		//*********
 		protected void CombineList(FrequencyResponse2[] others, CombineOperation operation)
 		{
-			FrequencyResponse2[] fargs = new FrequencyResponse2[others.Length + 1];
-			fargs[0] = this;
-			for (int fq = 0; fq < others.Length; fq++)
+			FrequencyResponse2[] sources = new FrequencyResponse2[others.Length + 1];
+			sources[0] = this;
+			for (int i = 0; i < others.Length; i++)
 			{
-				fargs[fq + 1] = others[fq];
+				sources[i + 1] = others[i];
 			}
             // This instance is both the first source and the result, so it is combined in place.
-            CombineCore(fargs, null, null, operation, this.spectrum.Mode, this.grid.Clone2(), this);
+            CombineCore(sources, null, null, operation, this.spectrum.Mode, this.grid.Clone2(), this);
 		}
 		//
 		public void Serialize(IDataWriter writer)
 		{
 			// The placeholder is written first and back-patched last, so the size word covers
 			// everything written in between; Deserialize depends on it to find the record end.
-			OffsetMarker fc = new OffsetMarker(writer);
-			fc.WritePlaceholder();
+			OffsetMarker marker = new OffsetMarker(writer);
+			marker.WritePlaceholder();
 			// Version and flag are both written as 0, the only values Deserialize reads back in
 			// full.
 			writer.WriteInt16((short)0);
@@ -1239,53 +1236,53 @@ namespace Acoustics
 			grid.Serialize(writer);
 			spectrum.Serialize(writer);
 			writer.WriteDouble(this.delay);
-			fc.BackPatch();
+			marker.BackPatch();
 		}
 		//
 		//*********
 		public int Deserialize(IDataReader reader)
 		{
 			//
-			long fa0 = reader.GetPosition();
+			long start = reader.GetPosition();
 			// Record layout: Int32 record size, Int16 version, Int16 flag, grid, spectrum pair,
 			// delay. The size lets every exit seek to the record end, so a reader that rejects or
 			// skips a record still stays aligned with whatever follows.
-			int fsps = reader.ReadInt32();
+			int size = reader.ReadInt32();
 			// A size of zero or less gives no end to seek to, so this is the only exit that
 			// returns without repositioning the reader.
-			if (fsps <= 0)
+			if (size <= 0)
 			{
 				return -1;
 			}
 			//
-			short fv = reader.ReadInt16();
+			short version = reader.ReadInt16();
 			// Only version 0 is accepted; any other version is skipped whole using the stored
 			// size.
-			if ((fv < 0) || (fv > 0))
+			if ((version < 0) || (version > 0))
 			{
-				reader.SetPosition(fa0 + fsps);
+				reader.SetPosition(start + size);
 				return -1;
 			}
 			//
-			short fc = reader.ReadInt16();
+			short flag = reader.ReadInt16();
 			// A negative flag leaves grid, spectrum and delay untouched but still counts as
 			// success, because the position is moved past the record either way.
-			if (fc >= 0)
+			if (flag >= 0)
 			{
 				if (this.grid.Deserialize(reader) != 0)
 				{
-					reader.SetPosition(fa0 + fsps);
+					reader.SetPosition(start + size);
 					return -1;
 				}
 				if (this.spectrum.Deserialize(reader) != 0)
 				{
-					reader.SetPosition(fa0 + fsps);
+					reader.SetPosition(start + size);
 					return -1;
 				}
 				this.delay = reader.ReadDouble();
 			}
 			//
-			reader.SetPosition(fa0 + fsps);
+			reader.SetPosition(start + size);
 			return 0;
 		}
 		//
