@@ -1231,8 +1231,8 @@ namespace Acoustics
 			marker.WritePlaceholder();
 			// Version and flag are both written as 0, the only values Deserialize reads back in
 			// full.
-			writer.WriteInt16((short)0);
-			writer.WriteInt16((short)0);
+			writer.WriteInt16(0);
+			writer.WriteInt16(0);
 			grid.Serialize(writer);
 			spectrum.Serialize(writer);
 			writer.WriteDouble(this.delay);

@@ -10,19 +10,19 @@ namespace Acoustics
         /// <summary>
         /// Despite its name, this copies this meter's state into other.
         /// </summary>
-        public void Accumulate(MeterProcessor other) { CopyTo((SpectrumCore)(other)); }
+        public void Accumulate(MeterProcessor other) { CopyTo(other); }
         /// <summary>
         /// Relies on Accumulate copying this meter's state into the new instance.
         /// </summary>
         public MeterProcessor Copy() { MeterProcessor y = new MeterProcessor(); Accumulate(y); return y; }
-        public void Accumulate(SpectrumBase item) { SubtractLog((SpectrumCore)(item)); }
-        public void Combine(MeterProcessor other) { Combine((SpectrumCore)(other), SpectrumCore.CombineOperation.Sum); }
+        public void Accumulate(SpectrumBase item) { SubtractLog(item); }
+        public void Combine(MeterProcessor other) { Combine(other, SpectrumCore.CombineOperation.Sum); }
         /// <summary>
         /// Builds a scratch spectrum with this meter's source, settings and data, lets the buffer
         /// write into it, then sums it in.
         /// </summary>
-        public void Apply(CombinableBuffer buffer) { SpectrumBase y = new SpectrumBase(Meter.Source, Meter.Config.GetSettings(), Data.Clone2()); buffer.WriteTo((SpectrumCore)(y)); Combine(y); }
-        public void Combine(SpectrumBase item) { Combine((SpectrumCore)(item), SpectrumCore.CombineOperation.Difference); }
+        public void Apply(CombinableBuffer buffer) { SpectrumBase y = new SpectrumBase(Meter.Source, Meter.Config.GetSettings(), Data.Clone2()); buffer.WriteTo(y); Combine(y); }
+        public void Combine(SpectrumBase item) { Combine(item, SpectrumCore.CombineOperation.Difference); }
         public void AccumulateInto(MeterProcessor target, SpectrumBase item)
         {
             // The copy is taken before item is changed, so target receives item's original values.
@@ -34,10 +34,10 @@ namespace Acoustics
         public void ApplyCombine(CombinableBuffer buffer)
         {
             SpectrumBase y = new SpectrumBase(Meter.Source, Meter.Config.GetSettings(), Data.Clone2());
-            buffer.WriteTo((SpectrumCore)(y));
+            buffer.WriteTo(y);
             AppendResult(y);
         }
-        public void AppendResult(SpectrumBase item) { Combine((SpectrumCore)(item), SpectrumCore.CombineOperation.Product); }
+        public void AppendResult(SpectrumBase item) { Combine(item, SpectrumCore.CombineOperation.Product); }
         /// <summary>
         /// Calculates the total power of all bands in dB.
         /// </summary>

@@ -155,10 +155,10 @@ namespace Acoustics
                 int num2 = (num % 80 + 80) % 80; //十倍频程内的序号 >=0 && < 80. % 可以得到负值.
                 // Floor moves negative steps into the lower decade. For example, num = -8 gives
                 // table[72] = 8.0, times 1000 times 0.1, which is 800 Hz.
-                return OctaveScale.nominalRatios[num2] * 1000.0 * Math.Pow(10.0, Math.Floor((double)num / 80.0));
+                return OctaveScale.nominalRatios[num2] * 1000.0 * Math.Pow(10.0, Math.Floor(num / 80.0));
             }
             // Other division counts use the exact power of two, rounded to 0.1 Hz.
-            return Math.Round(1000.0 * Math.Pow(2.0, (double)(j - reference) / (double)divisions), 1);
+            return Math.Round(1000.0 * Math.Pow(2.0, (double)(j - reference) / divisions), 1);
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace Acoustics
         {
             // A reference of 0 makes index 0 correspond to 1000 Hz, independent of any base
             // frequency.
-            return OctaveScale.IndexToFrequency((int)Math.Round((double)div * Math.Log(fre / 1000.0, 2.0)), 0, div);
+            return OctaveScale.IndexToFrequency((int)Math.Round(div * Math.Log(fre / 1000.0, 2.0)), 0, div);
         }
 
         /// <summary>
@@ -247,7 +247,7 @@ namespace Acoustics
         /// <returns>频率.</returns>
         public double BandFrequency(int dpi)
         {
-            return this.OffsetToFrequency((double)dpi);
+            return this.OffsetToFrequency(dpi);
         }
 
         /// <summary>
@@ -257,7 +257,7 @@ namespace Acoustics
         /// <returns>频率.</returns>
         public double OffsetToFrequency(double dsi)
         {
-            return this.baseFrequency * Math.Pow(2.0, dsi / (double)this.bandsPerOctave);
+            return this.baseFrequency * Math.Pow(2.0, dsi / this.bandsPerOctave);
         }
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace Acoustics
         {
             // Edges lie half a band from the centre on the log axis, making the centre the
             // geometric mean of its edges.
-            return this.baseFrequency * Math.Pow(2.0, ((double)dpi - 0.5) / (double)this.bandsPerOctave);
+            return this.baseFrequency * Math.Pow(2.0, (dpi - 0.5) / this.bandsPerOctave);
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace Acoustics
         /// <returns>频率.</returns>
         public double UpperEdge(int dpi)
         {
-            return this.baseFrequency * Math.Pow(2.0, ((double)dpi + 0.5) / (double)this.bandsPerOctave);
+            return this.baseFrequency * Math.Pow(2.0, (dpi + 0.5) / this.bandsPerOctave);
         }
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace Acoustics
         /// <returns>离散点(浮点).</returns>
         public double FrequencyToFractionalBand(double fre)
         {
-            return (double)this.bandsPerOctave * Math.Log(fre / this.baseFrequency, 2.0);
+            return this.bandsPerOctave * Math.Log(fre / this.baseFrequency, 2.0);
         }
 
         /// <summary>
@@ -321,7 +321,7 @@ namespace Acoustics
         {
             // Example: with base 250 Hz (octave -2) and 3 divisions, octave 0 maps to band
             // position 6.
-            return (double)this.bandsPerOctave * (octave - this.baseOctave);
+            return this.bandsPerOctave * (octave - this.baseOctave);
         }
 
         /// <summary>
@@ -331,7 +331,7 @@ namespace Acoustics
         /// <returns>相对1000Hz的倍频程值.</returns>
         public double PositionToOctave(double dpi)
         {
-            return dpi / (double)this.bandsPerOctave + this.baseOctave;
+            return dpi / this.bandsPerOctave + this.baseOctave;
         }
 
         /// <summary>

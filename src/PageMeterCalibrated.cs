@@ -17,7 +17,7 @@ namespace Acoustics
         /// <summary>
         /// Copies this meter's state into target through MeterProcessor.Accumulate.
         /// </summary>
-        public void CopyTo(PageMeterCalibrated target) { Accumulate((MeterProcessor)(target)); }
+        public void CopyTo(PageMeterCalibrated target) { Accumulate(target); }
         public PageMeterCalibrated Clone() { PageMeterCalibrated y = new PageMeterCalibrated(); CopyTo(y); return y; }
 
 
@@ -25,7 +25,7 @@ namespace Acoustics
         /// Builds a new meter on grid and passes it to AccumulateDb from this meter before
         /// returning it.
         /// </summary>
-        public PageMeterCalibrated FromSource(SpectrumGrid grid) { var z = new PageMeterCalibrated(grid); AccumulateDb((SpectrumCore)(z)); return z; }
+        public PageMeterCalibrated FromSource(SpectrumGrid grid) { var z = new PageMeterCalibrated(grid); AccumulateDb(z); return z; }
 
         public ChannelRole Mode { get { return ChannelRole.Secondary; } }
 

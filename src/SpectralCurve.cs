@@ -162,7 +162,7 @@ public class SpectralCurve : IDeserializer, ISerializer {
     if (band==first) { low = axis.OffsetToFrequency(start); }
     if (band==last) { high = axis.OffsetToFrequency(end); }
     double weight = (high-low)/span;
-    double position = axis.PositionToOctave((double) band);
+    double position = axis.PositionToOctave(band);
     amplitude = AmplitudeAt(position);
     sum += weight*amplitude*amplitude;
    }
@@ -176,10 +176,9 @@ public class SpectralCurve : IDeserializer, ISerializer {
   double[] levels = new double[target.BandCount], times = new double[target.BandCount];
   SpectralCurve result;
   for (int band=0; band<target.BandCount; band++) {
-   double position = target.PositionToOctave((double) band);
-   // The window is one band of the target grid wide; the cast throws if target is not an
-   // OctaveScale.
-   GetBandRms(position,1.0/((OctaveScale) target).BandsPerOctave,out levels[band],out times[band]);
+   double position = target.PositionToOctave(band);
+   // The window is one band of the target grid wide.
+   GetBandRms(position,1.0/target.BandsPerOctave,out levels[band],out times[band]);
   }
   result = new SpectralCurve(target);
   result.Load(target,levels,times,referenceValue);

@@ -294,7 +294,7 @@ namespace Acoustics
 					high		= bands.OffsetToFrequency(upperPosition);
 
 				double weight		= (high - low) / span;
-				double frequency	= bands.PositionToOctave((double)band);
+				double frequency	= bands.PositionToOctave(band);
 
 				double value	= ValueAtScaled(frequency);
 				sum				+= weight * value;
@@ -470,8 +470,8 @@ namespace Acoustics
 			OffsetMarker marker = new OffsetMarker(writer);
 			marker.WritePlaceholder();
 
-			writer.WriteInt16((short)0);
-			writer.WriteInt16((short)0);
+			writer.WriteInt16(0);
+			writer.WriteInt16(0);
 			grid.Serialize(writer);
 			meter.Serialize(writer);
 

@@ -126,8 +126,8 @@ namespace Acoustics
 			OffsetMarker marker = new OffsetMarker(writer);
 			marker.WritePlaceholder();
 
-			writer.WriteInt16((short)0);
-			writer.WriteInt16((short)0);
+			writer.WriteInt16(0);
+			writer.WriteInt16(0);
 			lower.Serialize(writer);
 			upper.Serialize(writer);
 
