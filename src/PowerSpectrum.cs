@@ -13,7 +13,7 @@ namespace Acoustics
 		/// <summary>
 		/// Values are stored as floats with step 1.0 and clamped to the float range.
 		/// </summary>
-		private static			QuantizedBuffer.QuantizationSettings		defaultSettings	= new QuantizedBuffer.QuantizationSettings(QuantizedBuffer.ElementKind.Float, 1.0, -3.4028234663852886E+38, 3.4028234663852886E+38);
+		private static			QuantizedBuffer.QuantizationSettings		defaultSettings	= new QuantizedBuffer.QuantizationSettings(QuantizedBuffer.ElementKind.Float, 1.0, float.MinValue, float.MaxValue);
 
 		private PowerSpectrum()
 		{

@@ -69,7 +69,7 @@ namespace Acoustics
 
 			double otherOffset			= 0.0;
 			double[] otherMagnitudes	= new double[1];
-			double[] otherPhases		= new double[]{3.141592653589793};
+			double[] otherPhases		= new double[]{Math.PI};
 
 			SmoothingFilterChecker second	= new SmoothingFilterChecker(grid);
 			second.ApplyData(grid.Clone2(), otherMagnitudes, otherPhases, otherOffset);
