@@ -21,7 +21,7 @@ namespace Acoustics
         /// Builds a scratch spectrum with this meter's source, settings and data, lets the buffer
         /// write into it, then sums it in.
         /// </summary>
-        public void Apply(CombinableBuffer buffer) { SpectrumBase y = new SpectrumBase(Meter.Source, Meter.Config.GetSettings(), Data.Clone2()); buffer.WriteTo(y); Combine(y); }
+        public void Apply(CombinableBuffer buffer) { SpectrumBase y = new SpectrumBase(Meter.Source, Meter.Values.GetSettings(), Data.Clone2()); buffer.WriteTo(y); Combine(y); }
         public void Combine(SpectrumBase item) { Combine(item, SpectrumCore.CombineOperation.Difference); }
         public void AccumulateInto(MeterProcessor target, SpectrumBase item)
         {
@@ -33,7 +33,7 @@ namespace Acoustics
         }
         public void ApplyCombine(CombinableBuffer buffer)
         {
-            SpectrumBase y = new SpectrumBase(Meter.Source, Meter.Config.GetSettings(), Data.Clone2());
+            SpectrumBase y = new SpectrumBase(Meter.Source, Meter.Values.GetSettings(), Data.Clone2());
             buffer.WriteTo(y);
             AppendResult(y);
         }

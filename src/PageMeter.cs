@@ -13,17 +13,17 @@ namespace Acoustics
 
         public PageMeter(PageMeter.SourceKind kind, QuantizedBuffer.QuantizationSettings settings, int count) { Initialize(kind, settings, count); }
 
-        public void Initialize(PageMeter.SourceKind kind, QuantizedBuffer.QuantizationSettings settings, int count) { source = kind; config = new QuantizedBuffer(settings, count); }
+        public void Initialize(PageMeter.SourceKind kind, QuantizedBuffer.QuantizationSettings settings, int count) { source = kind; values = new QuantizedBuffer(settings, count); }
 
         /// <summary>
-        /// Config is duplicated, so the target does not share the buffer. Source is copied as a
+        /// Values is duplicated, so the target does not share the buffer. Source is copied as a
         /// value.
         /// </summary>
-        public void CopyTo(PageMeter target) { target.Source = source; target.Config = config.Duplicate(); }
+        public void CopyTo(PageMeter target) { target.Source = source; target.Values = values.Duplicate(); }
         public PageMeter Duplicate() { PageMeter z = new PageMeter(); CopyTo(z); return z; }
 
         public PageMeter.SourceKind Source { get { return source; } set { source = value; } } PageMeter.SourceKind source;
-        public QuantizedBuffer Config { get { return config; } set { config = value; } } QuantizedBuffer config;
+        public QuantizedBuffer Values { get { return values; } set { values = value; } } QuantizedBuffer values;
 
         public enum SourceKind { Off, On }
 
@@ -35,7 +35,7 @@ namespace Acoustics
             // Writes version 0, then flags 0. Deserialize rejects any other version.
             writer.WriteInt16(0);
             writer.WriteInt16(0);
-            config.Serialize(writer);
+            values.Serialize(writer);
             marker.BackPatch();
         }
 
@@ -50,9 +50,9 @@ namespace Acoustics
             // for the next record.
             if (version != 0) { reader.SetPosition(start + length); return -1; }
             short flags = reader.ReadInt16();
-            // A negative flags value skips the config payload entirely. On every path the reader
+            // A negative flags value skips the values payload entirely. On every path the reader
             // ends at start + length.
-            if (flags >= 0 && config.Deserialize(reader) != 0) { reader.SetPosition(start + length); return -1; }
+            if (flags >= 0 && values.Deserialize(reader) != 0) { reader.SetPosition(start + length); return -1; }
             reader.SetPosition(start + length);
             return 0;
         }

@@ -70,12 +70,12 @@ namespace Acoustics
 		protected void 						Export(out SpectrumGrid bands, out double[] values)
 		{
 			bands = grid.Clone2();
-			meter.Config.ToScaledArray(out values);
+			meter.Values.ToScaledArray(out values);
 		}
 		protected void 						Import(SpectrumGrid bands, double[] values)
 		{
 			grid	= bands;
-			meter.Config.SetValues(values);
+			meter.Values.SetValues(values);
 		}
 		/// <summary>
 		/// Squares samples in place, so the caller's array is changed. Once Integrate reports done,
@@ -125,11 +125,11 @@ namespace Acoustics
 		protected double					ValueAt(double frequency)
 		{
 			int index = grid.ClampedIndex(frequency);
-			return meter.Config.GetValue(index);
+			return meter.Values.GetValue(index);
 		}
 		protected double					PeakValue()
 		{
-			return meter.Config.GetMaximum();
+			return meter.Values.GetMaximum();
 		}
 		/// <summary>
 		/// This returns the buffer minimum, not a sum, so Power and PowerScaled report the lowest
@@ -137,7 +137,7 @@ namespace Acoustics
 		/// </summary>
 		protected double					SumValue()
 		{
-			return meter.Config.GetMinimum();
+			return meter.Values.GetMinimum();
 		}
 		/// <summary>
 		/// The conversion runs only in mode Off. In mode On, values come out exactly as stored.
@@ -257,9 +257,9 @@ namespace Acoustics
 		{
 			switch (meter.Source)
 			{
-				case PageMeter.SourceKind.Off:		meter.Config.Scale(SignalMath.DbToAmplitude(level));
+				case PageMeter.SourceKind.Off:		meter.Values.Scale(SignalMath.DbToAmplitude(level));
 					return;
-				default:							meter.Config.Offset(level);
+				default:							meter.Values.Offset(level);
 					return;
 			}
 		}
