@@ -166,10 +166,8 @@ namespace Acoustics
 		{
 			if (mVectorInfo.Format == ElementKind.Double)
 			{
-				double[] dblptr;
-				dblptr = SignalMath2.Clone(mDoubles);
+				vector = SignalMath2.Clone(mDoubles);
 
-				vector = dblptr;
 				// Scaling is skipped at 1.0 because multiplying by 1.0 would leave the clone
 				// unchanged.
 				if (mVectorInfo.ValueRange != 1.0) 
@@ -538,16 +536,14 @@ namespace Acoustics
 		/**
 		 * <P>Saving routine for the buffer.</P>
 		 */
-		public void Serialize(IDataWriter exporter)
+		public void Serialize(IDataWriter dest)
 		{
 			// The placeholder reserves room for the block size, and BackPatch fills it in after
 			// the payload, so reading starts from a size word.
-			OffsetMarker zip = new OffsetMarker(exporter);
+			OffsetMarker marker = new OffsetMarker(dest);
 
-			zip.WritePlaceholder();		// Begin file block.
+			marker.WritePlaceholder();		// Begin file block.
 			{
-				IDataWriter dest = exporter;
-
 				// These two zero shorts are the header that Deserialize checks: the first must be
 				// 0, and a negative second ends the read with no data.
 				dest.WriteInt16(0);
@@ -602,7 +598,7 @@ namespace Acoustics
 				}
 			}
 
-			zip.BackPatch();		// End file block terminator.
+			marker.BackPatch();		// End file block terminator.
 		}
 
 		/**
@@ -618,14 +614,11 @@ namespace Acoustics
 			if (blocksize <= 0)		// No block return error.
 				return -1;
 		
-			long block_marker;
 			int i;
-
-			block_marker = file_marker;
 
 			if (reader.ReadInt16() != 0)
 			{
-				reader.SetPosition (block_marker+blocksize);
+				reader.SetPosition (file_marker+blocksize);
 				return (-1);
 			}
 			short simp_type = reader.ReadInt16();
