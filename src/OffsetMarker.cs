@@ -25,13 +25,13 @@ namespace Acoustics
 		}
 		public void BackPatch()
 		{
-			long k = writer.GetPosition();
+			long endPosition = writer.GetPosition();
 			writer.SetPosition( startPosition );
 			// The stored value is the chunk length counted from the start of the length field, so
 			// it includes those 4 bytes.
-			writer.WriteInt32( (int)( k - startPosition ) );
+			writer.WriteInt32( (int)( endPosition - startPosition ) );
 			// Returns to the end so writing continues after the chunk.
-			writer.SetPosition( k );
+			writer.SetPosition( endPosition );
 		}
 	}
 }
