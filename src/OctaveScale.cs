@@ -25,12 +25,12 @@ namespace Acoustics
         /// <summary>
         /// 1000Hz所对应的离散点.
         /// </summary>
-        private int c_j;
+        private int referenceBand;
 
         /// <summary>
         /// 每十倍频程80级的标称频率比值表, 数组下标从0起.
         /// </summary>
-        private static readonly double[] static7_notes = new double[]
+        private static readonly double[] nominalRatios = new double[]
         {
             1.0,
             1.030,
@@ -155,10 +155,10 @@ namespace Acoustics
                 int num2 = (num % 80 + 80) % 80; //十倍频程内的序号 >=0 && < 80. % 可以得到负值.
                 // Floor moves negative steps into the lower decade. For example, num = -8 gives
                 // table[72] = 8.0, times 1000 times 0.1, which is 800 Hz.
-                return OctaveScale.static7_notes[num2] * 1000.0 * Math.Pow(10.0, Math.Floor((double)num / 80.0));
+                return OctaveScale.nominalRatios[num2] * 1000.0 * Math.Pow(10.0, Math.Floor(num / 80.0));
             }
             // Other division counts use the exact power of two, rounded to 0.1 Hz.
-            return Math.Round(1000.0 * Math.Pow(2.0, (double)(j - reference) / (double)divisions), 1);
+            return Math.Round(1000.0 * Math.Pow(2.0, (double)(j - reference) / divisions), 1);
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace Acoustics
         {
             // A reference of 0 makes index 0 correspond to 1000 Hz, independent of any base
             // frequency.
-            return OctaveScale.IndexToFrequency((int)Math.Round((double)div * Math.Log(fre / 1000.0, 2.0)), 0, div);
+            return OctaveScale.IndexToFrequency((int)Math.Round(div * Math.Log(fre / 1000.0, 2.0)), 0, div);
         }
 
         /// <summary>
@@ -191,9 +191,9 @@ namespace Acoustics
             this.baseFrequency = fre;
             this.baseOctave = FrequencyToOctave(this.baseFrequency);
             this.bandsPerOctave = div;
-            // c_j is the band nearest 1000 Hz. It must be recomputed whenever the base frequency
+            // referenceBand is the band nearest 1000 Hz. It must be recomputed whenever the base frequency
             // or divisions change, as Deserialize does.
-            this.c_j = this.FrequencyToBand(1000.0);
+            this.referenceBand = this.FrequencyToBand(1000.0);
         }
 
 
@@ -202,13 +202,13 @@ namespace Acoustics
         /// <summary>
         /// 将本对象复制到目标.
         /// </summary>
-        /// <param name="fdf">复制目标.</param>
-        public void CopyFrom(OctaveScale fdf)
+        /// <param name="target">复制目标.</param>
+        public void CopyFrom(OctaveScale target)
         {
-            fdf.baseFrequency = this.baseFrequency;
-            fdf.baseOctave = this.baseOctave;
-            fdf.bandsPerOctave = this.bandsPerOctave;
-            fdf.c_j = this.c_j;
+            target.baseFrequency = this.baseFrequency;
+            target.baseOctave = this.baseOctave;
+            target.bandsPerOctave = this.bandsPerOctave;
+            target.referenceBand = this.referenceBand;
         }
 
         /// <summary>
@@ -247,7 +247,7 @@ namespace Acoustics
         /// <returns>频率.</returns>
         public double BandFrequency(int dpi)
         {
-            return this.OffsetToFrequency((double)dpi);
+            return this.OffsetToFrequency(dpi);
         }
 
         /// <summary>
@@ -257,7 +257,7 @@ namespace Acoustics
         /// <returns>频率.</returns>
         public double OffsetToFrequency(double dsi)
         {
-            return this.baseFrequency * Math.Pow(2.0, dsi / (double)this.bandsPerOctave);
+            return this.baseFrequency * Math.Pow(2.0, dsi / this.bandsPerOctave);
         }
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace Acoustics
         {
             // Edges lie half a band from the centre on the log axis, making the centre the
             // geometric mean of its edges.
-            return this.baseFrequency * Math.Pow(2.0, ((double)dpi - 0.5) / (double)this.bandsPerOctave);
+            return this.baseFrequency * Math.Pow(2.0, (dpi - 0.5) / this.bandsPerOctave);
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace Acoustics
         /// <returns>频率.</returns>
         public double UpperEdge(int dpi)
         {
-            return this.baseFrequency * Math.Pow(2.0, ((double)dpi + 0.5) / (double)this.bandsPerOctave);
+            return this.baseFrequency * Math.Pow(2.0, (dpi + 0.5) / this.bandsPerOctave);
         }
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace Acoustics
         /// <returns>离散点(浮点).</returns>
         public double FrequencyToFractionalBand(double fre)
         {
-            return (double)this.bandsPerOctave * Math.Log(fre / this.baseFrequency, 2.0);
+            return this.bandsPerOctave * Math.Log(fre / this.baseFrequency, 2.0);
         }
 
         /// <summary>
@@ -321,7 +321,7 @@ namespace Acoustics
         {
             // Example: with base 250 Hz (octave -2) and 3 divisions, octave 0 maps to band
             // position 6.
-            return (double)this.bandsPerOctave * (octave - this.baseOctave);
+            return this.bandsPerOctave * (octave - this.baseOctave);
         }
 
         /// <summary>
@@ -331,20 +331,20 @@ namespace Acoustics
         /// <returns>相对1000Hz的倍频程值.</returns>
         public double PositionToOctave(double dpi)
         {
-            return dpi / (double)this.bandsPerOctave + this.baseOctave;
+            return dpi / this.bandsPerOctave + this.baseOctave;
         }
 
         /// <summary>
         /// 将本刻度上的离散值换算为另一刻度上的离散值.
         /// </summary>
         /// <param name="pos">本刻度上的离散值.</param>
-        /// <param name="fmf">目标刻度.</param>
+        /// <param name="target">目标刻度.</param>
         /// <returns>目标刻度上的离散值.</returns>
-        public double RelativeFrequency(double pos, OctaveScale fmf)
+        public double RelativeFrequency(double pos, OctaveScale target)
         {
             // Converts through the common octave axis, so the two scales may differ in both base
             // and divisions.
-            return fmf.ToBandPosition(this.PositionToOctave(pos));
+            return target.ToBandPosition(this.PositionToOctave(pos));
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace Acoustics
         public double BandCenter(int dpi)
         {
             // Nominal labels are counted from the band nearest 1000 Hz, not from the base band.
-            return OctaveScale.IndexToFrequency(dpi, this.c_j, this.bandsPerOctave);
+            return OctaveScale.IndexToFrequency(dpi, this.referenceBand, this.bandsPerOctave);
         }
 
         /// <summary>
@@ -425,8 +425,6 @@ namespace Acoustics
         /// <summary>
         /// 每倍频程细分数目.
         /// </summary>
-        public int fele => BandsPerOctave;
-
         public int BandsPerOctave
         {
             get
@@ -447,7 +445,7 @@ namespace Acoustics
             this.bandsPerOctave = rd.ReadInt32();
             this.baseFrequency = rd.ReadDouble();
             this.baseOctave = FrequencyToOctave(this.baseFrequency);
-            this.c_j = this.FrequencyToBand(1000.0);
+            this.referenceBand = this.FrequencyToBand(1000.0);
             return 0;
         }
 
