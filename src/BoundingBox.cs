@@ -35,8 +35,8 @@ namespace Acoustics
         {
             // Both bounds start equal to the given point, so the box has zero size until it is
             // changed.
-            min = orig.bdax();
-            max = orig.bdax();
+            min = orig.Clone();
+            max = orig.Clone();
         }
         /// <summary>
         /// sets both minimum and maximum box values to the supplied point
@@ -45,8 +45,8 @@ namespace Acoustics
         public void SetBounds(Point3 orig)
         {
             // Resets the box to a single point and leaves State as it was.
-            min = orig.bdax();
-            max = orig.bdax();
+            min = orig.Clone();
+            max = orig.Clone();
         }
 
         /// <summary>

@@ -171,10 +171,6 @@ namespace Acoustics
 			// are seen by every holder; ToArray gives an independent copy.
 			return m_vec;
 		}    
-
-		public Point3 bdax() => Clone();
-
-		public double[] bday() => AsArray();
 	
 		/// <summary>
 		/// Reads the vector components from a data reader.

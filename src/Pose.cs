@@ -27,11 +27,11 @@ namespace Acoustics
         /// </summary>
         public Pose Clone()
         {
-            // Origin is copied through bdax and Orientation through Clone before being assigned to
+            // Origin is copied through Clone and Orientation through Clone before being assigned to
             // the new pose.
             var cs = new Pose();
 
-            cs.Origin = origin.bdax();
+            cs.Origin = origin.Clone();
             cs.Orientation = orientation.Clone();
             return cs;
         }
@@ -99,7 +99,7 @@ namespace Acoustics
             }
             // Rotate writes its result into the array it is given; the clockwise flag applies the
             // transposed matrix.
-            temp.Rotate(origin.bday(), true);
+            temp.Rotate(origin.AsArray(), true);
 
             //' Do another inverse transformation on unit z
             //' axis using the inverse of the rotation
@@ -121,7 +121,7 @@ namespace Acoustics
             // Rotation is applied before the offset, so the stored origin is first expressed in
             // the axes of bcs and then shifted by its origin.
             temp.SetAngles(bcs.Orientation[0], bcs.Orientation[1], bcs.Orientation[2]);
-            temp.Rotate(origin.bday(), false);
+            temp.Rotate(origin.AsArray(), false);
             for (int i = 0; i <= 2; i++)
             {
                 origin[i] = origin[i] + bcs.Origin[i];

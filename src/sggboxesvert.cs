@@ -57,7 +57,7 @@ namespace Acoustics
                     ("Bad array size.");
 
             for (int i = 0; i < 8; ++i)
-                corners[i] = verts[i].bdax();
+                corners[i] = verts[i].Clone();
         }
         #endregion
         #endregion
@@ -81,7 +81,7 @@ namespace Acoustics
             EulerRotation line = new EulerRotation(dest.ToArray());
 
             for (int i = 0; i < cornerTotal; ++i)
-            { line.Rotate(corners[i].bday(), true); }
+            { line.Rotate(corners[i].AsArray(), true); }
         }
         #endregion
 
@@ -127,8 +127,8 @@ namespace Acoustics
 
         public Segment(Point3 extent_pos, Point3 extent_neg)
         {
-            endpoints[0] = extent_pos.bdax();
-            endpoints[1] = extent_neg.bdax();
+            endpoints[0] = extent_pos.Clone();
+            endpoints[1] = extent_neg.Clone();
         }
         #endregion
         #endregion
@@ -152,7 +152,7 @@ namespace Acoustics
 
             // Both endpoints are rotated in order, first then second.
             for (int i = 0; i < 2; ++i)
-            { line.Rotate(endpoints[i].bday(), true); }
+            { line.Rotate(endpoints[i].AsArray(), true); }
         }
         #endregion
 

@@ -47,10 +47,10 @@ namespace Acoustics
         {
             // The origin is rotated first, then the x, y and z axis points, in that order.
             EulerRotation line = new EulerRotation(dest.ToArray());
-            line.Rotate(_O.bday(), true);
-            line.Rotate(_apex_x.bday(), true);
-            line.Rotate(_apex_y.bday(), true);
-            line.Rotate(_apex_z.bday(), true);
+            line.Rotate(_O.AsArray(), true);
+            line.Rotate(_apex_x.AsArray(), true);
+            line.Rotate(_apex_y.AsArray(), true);
+            line.Rotate(_apex_z.AsArray(), true);
         }
     }
     /// <summary>
@@ -261,7 +261,7 @@ namespace Acoustics
             for (int w = 0; w < Zwidth; ++w)
                 for (int h = 0; h < Zheight; ++h)
                 {
-                    line.Rotate(_points[w, h].bday(),true);
+                    line.Rotate(_points[w, h].AsArray(),true);
                 }
         }
         #endregion
