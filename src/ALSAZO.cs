@@ -883,12 +883,6 @@ namespace Acoustics {
         }
         ColorValue brush = new ColorValue(Color.Black);
 
-        Int32 PointCount => SegmentCount;
-        Point3[] Points => Vertices;
-        Boolean IsOpen => IsArc;
-        Int32 RayCount => MarkerCount;
-        Point3[] RayPoints => Markers;
-
         #endregion
 
         #region Метод интерфейса
@@ -899,22 +893,22 @@ namespace Acoustics {
         public void RenderPlot(IPlotCanvas canvas, IPlotContext context) {
             // This links points one by one without closing. Closing is done separately and only
             // when the contour is not open.
-            for (Int32 a = 0; a < PointCount - 1; a++) { // Строим контур
-                canvas.DrawMarker(brush, Points[a][0], Points[a][2], Points[a + 1][0], Points[a + 1][2]);
-            } // for (Int32 a = 0; a < PointCount - 1; a++)
+            for (Int32 a = 0; a < SegmentCount - 1; a++) { // Строим контур
+                canvas.DrawMarker(brush, Vertices[a][0], Vertices[a][2], Vertices[a + 1][0], Vertices[a + 1][2]);
+            } // for (Int32 a = 0; a < SegmentCount - 1; a++)
 
-            if (!IsOpen) { // Замыкаем контур
-                canvas.DrawMarker(brush, Points[PointCount - 1][0], Points[PointCount - 1][2], Points[0][0], Points[0][2]);
-            } // if (!IsOpen)
+            if (!IsArc) { // Замыкаем контур
+                canvas.DrawMarker(brush, Vertices[SegmentCount - 1][0], Vertices[SegmentCount - 1][2], Vertices[0][0], Vertices[0][2]);
+            } // if (!IsArc)
 
-            if (RayCount > 0) { // Радиальные линии
-                for (Int32 b = 0; b < RayCount; b++) {
+            if (MarkerCount > 0) { // Радиальные линии
+                for (Int32 b = 0; b < MarkerCount; b++) {
                     // Filled draws full lines from the centre. Otherwise a short tick is drawn
                     // across the circle at each ray point.
                     if (Filled) { // Линия от центра до точки
-                        canvas.DrawMarker(brush, Center[0], Center[2], RayPoints[b][0], RayPoints[b][2]);
+                        canvas.DrawMarker(brush, Center[0], Center[2], Markers[b][0], Markers[b][2]);
                     } else { // Засечка около точки
-                        Point3 offset = RayPoints[b] - Center;
+                        Point3 offset = Markers[b] - Center;
 
                         // The tick runs from 95 % to 105 % of the centre-to-point vector. Example:
                         // with radius 10 it spans 9.5 to 10.5 from the centre.
@@ -924,8 +918,8 @@ namespace Acoustics {
 
                         canvas.DrawMarker(brush, inner[0], inner[2], outer[0], outer[2]);
                     } // else
-                } // for (Int32 b = 0; b < RayCount; b++)
-            } // if (RayCount > 0)
+                } // for (Int32 b = 0; b < MarkerCount; b++)
+            } // if (MarkerCount > 0)
         } // public void RenderPlot(IPlotCanvas canvas, IPlotContext context)
         
         #endregion
