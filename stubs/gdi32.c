@@ -1,5 +1,5 @@
 /* Plain stand-in for the two GDI32 entry points the library calls (GdiNative.SelectObject and
-   DeleteObject in Slam.om.cs), which Mono does not have. There is no device context here: it draws
+   DeleteObject in TextGeometryAndMathHelpers.cs), which Mono does not have. There is no device context here: it draws
    nothing. SelectObject keeps the object last selected, one for all contexts, and returns the one
    selected before, as the real call returns the previous object's handle. DeleteObject frees
    nothing (Mono's font handle belongs to its Font) and answers whether an object was handed in. */
