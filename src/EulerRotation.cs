@@ -198,7 +198,7 @@ namespace Acoustics
                 theta1 = -MathUtil.SafeAsin(-mtxF[1, 0]);
                 if (-mtxF[0, 0] > 0.0)
                 {
-                    theta1 = 3.141592653589793 - theta1;
+                    theta1 = Math.PI - theta1;
                 }
             }
             else
@@ -208,18 +208,18 @@ namespace Acoustics
                 // other branch, pi minus the angle.
                 if (-mtxF[1, 1] / c1 > 0.0)
                 {
-                    theta1 = 3.141592653589793 - theta1;
+                    theta1 = Math.PI - theta1;
                 }
                 theta3 = -MathUtil.SafeAsin(-mtxF[2, 0] / c1);
                 if (mtxF[2, 2] / c1 < 0.0)
                 {
-                    theta3 = 3.141592653589793 - theta3;
+                    theta3 = Math.PI - theta3;
                 }
             }
             // All three results are brought into [-pi, pi) by WrapAngle.
-            thetaz = MathUtil.WrapAngle(theta1, 3.141592653589793);
-            thetay = MathUtil.WrapAngle(theta2, 3.141592653589793);
-            thetax = MathUtil.WrapAngle(theta3, 3.141592653589793);
+            thetaz = MathUtil.WrapAngle(theta1, Math.PI);
+            thetay = MathUtil.WrapAngle(theta2, Math.PI);
+            thetax = MathUtil.WrapAngle(theta3, Math.PI);
         }
 
         /// <summary>
@@ -227,13 +227,9 @@ namespace Acoustics
         /// </summary>
         public void Update()
         {
-            double t1 = this.angles[0];
-            double t2 = this.angles[1];
-            double t3 = this.angles[2];
-            double[,] Rot = this.matrix;
             // Both the forward matrix and its transpose are rebuilt together, so they always come
             // from the same angles.
-            EulerRotation.ComputeMatrix(t1, t2, t3, Rot);
+            EulerRotation.ComputeMatrix(this.angles[0], this.angles[1], this.angles[2], this.matrix);
             EulerRotation.ComputeTransposedMatrix(this.angles[0], this.angles[1], this.angles[2], this.inverseMatrix);
             this.isValid = true;
         }
