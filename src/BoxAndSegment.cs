@@ -52,11 +52,11 @@ namespace Acoustics
         public Box(Point3[] verts)
         {
             // Exactly eight points are required; any other length throws.
-            if (verts.Length != 8)
+            if (verts.Length != cornerTotal)
                 throw new System.ArgumentOutOfRangeException
                     ("Bad array size.");
 
-            for (int i = 0; i < 8; ++i)
+            for (int i = 0; i < cornerTotal; ++i)
                 corners[i] = verts[i].Clone();
         }
         #endregion
@@ -75,13 +75,13 @@ namespace Acoustics
         }
         #endregion
 
-        #region SGG_Printable
-        public void Receive(Vector3 dest)
+        #region IDataSink
+        public void Receive(Vector3 orientation)
         {
-            EulerRotation line = new EulerRotation(dest.ToArray());
+            EulerRotation rotation = new EulerRotation(orientation.ToArray());
 
             for (int i = 0; i < cornerTotal; ++i)
-            { line.Rotate(corners[i].AsArray(), true); }
+            { rotation.Rotate(corners[i].AsArray(), true); }
         }
         #endregion
 
@@ -145,14 +145,14 @@ namespace Acoustics
         }
         #endregion
 
-        #region SGG_Printable
-        public void Receive(Vector3 dest)
+        #region IDataSink
+        public void Receive(Vector3 orientation)
         {
-            EulerRotation line = new EulerRotation(dest.ToArray());
+            EulerRotation rotation = new EulerRotation(orientation.ToArray());
 
             // Both endpoints are rotated in order, first then second.
-            for (int i = 0; i < 2; ++i)
-            { line.Rotate(endpoints[i].AsArray(), true); }
+            for (int i = 0; i < endpointTotal; ++i)
+            { rotation.Rotate(endpoints[i].AsArray(), true); }
         }
         #endregion
 

@@ -43,14 +43,14 @@ namespace Acoustics
             get { return _apex_z; }
             set { _apex_z = value; }
         }
-        public void Receive(Vector3 dest)
+        public void Receive(Vector3 orientation)
         {
             // The origin is rotated first, then the x, y and z axis points, in that order.
-            EulerRotation line = new EulerRotation(dest.ToArray());
-            line.Rotate(_O.AsArray(), true);
-            line.Rotate(_apex_x.AsArray(), true);
-            line.Rotate(_apex_y.AsArray(), true);
-            line.Rotate(_apex_z.AsArray(), true);
+            EulerRotation rotation = new EulerRotation(orientation.ToArray());
+            rotation.Rotate(_O.AsArray(), true);
+            rotation.Rotate(_apex_x.AsArray(), true);
+            rotation.Rotate(_apex_y.AsArray(), true);
+            rotation.Rotate(_apex_z.AsArray(), true);
         }
     }
     /// <summary>
@@ -246,9 +246,9 @@ namespace Acoustics
             _dirty = true;
         }
         #endregion
-        #region SGG_Printable
+        #region IDataSink
 
-        public void Receive(Vector3 dest)
+        public void Receive(Vector3 orientation)
         {
             // Rebuilds the sphere points first if the values changed since the last call.
             UpdateVectors();
@@ -256,12 +256,12 @@ namespace Acoustics
             int Zwidth = _Z.GetLength(0);
             int Zheight = _Z.GetLength(1);
 
-            EulerRotation line = new EulerRotation(dest.ToArray());
+            EulerRotation rotation = new EulerRotation(orientation.ToArray());
 
             for (int w = 0; w < Zwidth; ++w)
                 for (int h = 0; h < Zheight; ++h)
                 {
-                    line.Rotate(_points[w, h].AsArray(),true);
+                    rotation.Rotate(_points[w, h].AsArray(),true);
                 }
         }
         #endregion
