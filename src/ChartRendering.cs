@@ -126,46 +126,46 @@ namespace Acoustics
 		public void RenderPlot(IPlotCanvas canvas, IPlotContext context)
 		{
 			// Area where we should draw the coloured area
-			double l = this.area.Left;
+			double left = this.area.Left;
 			// The height of the text "Att" sets the margins. Half of it is left above the bar and
 			// two of it are removed from the bar height in total.
-			double m = this.area.Top + 0.5*canvas.MeasureTextWidth("Att", this.font);
-			double n = this.barWidth;
-			double o = this.area.Height - 2*canvas.MeasureTextWidth("Att", this.font);
+			double top = this.area.Top + 0.5*canvas.MeasureTextWidth("Att", this.font);
+			double width = this.barWidth;
+			double height = this.area.Height - 2*canvas.MeasureTextWidth("Att", this.font);
 
 			// Outline
-			RectF b = new RectF(l, m, n, o);
+			RectF bar = new RectF(left, top, width, height);
 			// The GDI and GL canvases both draw DrawEllipse as a rectangle outline, so this call
 			// frames the bar.
-			canvas.DrawEllipse(new ColorValue(Color.Black), b.Left, b.Top, b.Right, b.Bottom);
+			canvas.DrawEllipse(new ColorValue(Color.Black), bar.Left, bar.Top, bar.Right, bar.Bottom);
 			// Colors drawn in a series of banded rectangles
-			int bandCount = (int)(b.Height + 1.0);
+			int bandCount = (int)(bar.Height + 1.0);
 			for (int i = 0; i < bandCount; i++)
 			{
 				ColorValue color = this.colorRamp.ToColor(this.colorRamp.StartHue + (double)i/((double)bandCount - 1.0)*(this.colorRamp.EndHue - this.colorRamp.StartHue));
 				// Each band extends half a step either side of its own position, so neighbouring
 				// bands meet without gaps.
-				double d = ((double)i - 0.5)/(double)(bandCount - 1)*b.Height + b.Top;
-				double d2 = ((double)i + 0.5)/(double)(bandCount - 1)*b.Height + b.Top;
-				canvas.DrawEllipse(color, b.Left, d, b.Right, d2);
+				double bandTop = ((double)i - 0.5)/(double)(bandCount - 1)*bar.Height + bar.Top;
+				double bandBottom = ((double)i + 0.5)/(double)(bandCount - 1)*bar.Height + bar.Top;
+				canvas.DrawEllipse(color, bar.Left, bandTop, bar.Right, bandBottom);
 			}
 			// The outline is drawn a second time after the bands so that it stays on top of them.
-			canvas.DrawEllipse(new ColorValue(Color.Black), b.Left, b.Top, b.Right, b.Bottom);
+			canvas.DrawEllipse(new ColorValue(Color.Black), bar.Left, bar.Top, bar.Right, bar.Bottom);
 			// Legend values and labels
-			ColorValue c = new ColorValue(Color.Black);
-			canvas.DrawLabel(c, this.area.Left, this.area.Bottom, this.colorRamp.Title, this.font, HorizontalAlignment.Left, VerticalAlignment.Top);
+			ColorValue textColor = new ColorValue(Color.Black);
+			canvas.DrawLabel(textColor, this.area.Left, this.area.Bottom, this.colorRamp.Title, this.font, HorizontalAlignment.Left, VerticalAlignment.Top);
 			// The subtitle is placed one title extent above the title, using the same bottom
 			// anchor.
-			canvas.DrawLabel(c, this.area.Left, this.area.Bottom - canvas.MeasureTextWidth(this.colorRamp.Title, this.font), this.colorRamp.Subtitle, this.font, HorizontalAlignment.Left, VerticalAlignment.Top);
+			canvas.DrawLabel(textColor, this.area.Left, this.area.Bottom - canvas.MeasureTextWidth(this.colorRamp.Title, this.font), this.colorRamp.Subtitle, this.font, HorizontalAlignment.Left, VerticalAlignment.Top);
 			// Value labels along the map
 			int labelCount = 9;
 			for (int i = 0; i < labelCount; i++)
 			{
-				double d3 = (double)i/(double)(labelCount - 1)*b.Height + b.Top;
+				double labelY = (double)i/(double)(labelCount - 1)*bar.Height + bar.Top;
 				double value = this.colorRamp.StartHue + (double)i/(double)(labelCount - 1)*(this.colorRamp.EndHue - this.colorRamp.StartHue);
 				// The labels start at the bar's right edge, area.Left + barWidth. The leading space
 				// separates the text from that edge.
-				canvas.DrawLabel(c, this.area.Left + this.barWidth, d3, " " + value.ToString(), this.font, HorizontalAlignment.Left, VerticalAlignment.Middle);
+				canvas.DrawLabel(textColor, this.area.Left + this.barWidth, labelY, " " + value.ToString(), this.font, HorizontalAlignment.Left, VerticalAlignment.Middle);
 			}
 		}
 		#endregion

@@ -30,19 +30,19 @@ namespace Acoustics
 		public void CopyValues(out double[] copy) { copy = new double[this.values.Length]; this.values.CopyTo(copy, 0); }
 		public double Minimum()
 		{
-			double d = this.values[0];
+			double minimum = this.values[0];
 			for (int i = 0; i < this.values.Length; i++)
-				if (this.values[i] < d)
-					d = this.values[i];
-			return d;
+				if (this.values[i] < minimum)
+					minimum = this.values[i];
+			return minimum;
 		}
 		public double Maximum()
 		{
-			double d = this.values[0];
+			double maximum = this.values[0];
 			for (int i = 0; i < this.values.Length; i++)
-				if (this.values[i] > d)
-					d = this.values[i];
-			return d;
+				if (this.values[i] > maximum)
+					maximum = this.values[i];
+			return maximum;
 		}
 		public void Normalize(double level, double range)
 		{
@@ -50,12 +50,12 @@ namespace Acoustics
 			{
 				// Values below level - range are raised to that floor, so they map to exactly 0.
 				// Values above level map above 1, because there is no upper clamp.
-				double d = level - range;
-				if (this.values[i] < d)
-					this.values[i] = d;
+				double floor = level - range;
+				if (this.values[i] < floor)
+					this.values[i] = floor;
 				// Example: level 10, range 20 gives a floor of -10. A value of 0 becomes (0 + 10)
 				// / 20 = 0.5, and a value of 10 becomes 1. A range of zero divides by zero.
-				this.values[i] = (this.values[i] - d)/range;
+				this.values[i] = (this.values[i] - floor)/range;
 			}
 			this.isDirty = true;
 		}
@@ -64,12 +64,12 @@ namespace Acoustics
 			for (int i = 0; i < this.values.Length; i++)
 			{
 				// Linear map from the source interval onto the target interval. Example: source
-				// 0..100 onto target 0..1 turns 50 into 0.5. Equal source bounds make d zero, and
+				// 0..100 onto target 0..1 turns 50 into 0.5. Equal source bounds make sourceRange zero, and
 				// the scale becomes infinite or NaN.
-				double d = sourceMax - sourceMin;
-				double d2 = targetMax - targetMin;
-				double d3 = d2/d;
-				this.values[i] = (this.values[i] - sourceMin)*d3 + targetMin;
+				double sourceRange = sourceMax - sourceMin;
+				double targetRange = targetMax - targetMin;
+				double scale = targetRange/sourceRange;
+				this.values[i] = (this.values[i] - sourceMin)*scale + targetMin;
 				// Clamping happens after the mapping, so each flag only limits the mapped result
 				// and never the input.
 				if (clampHigh && this.values[i] > targetMax)
@@ -96,11 +96,11 @@ namespace Acoustics
 				// The angles are evenly spaced over a full turn without repeating the start. With
 				// 4 values they are 0, π/2, π and 3π/2. Index 0 lies on +z, because sin 0 = 0 and
 				// cos 0 = 1.
-				double d = (double)i*2*Math.PI/(double)this.values.Length;
-				this.points[i][0] = this.values[i]*Math.Sin(d);
+				double angle = (double)i*2*Math.PI/(double)this.values.Length;
+				this.points[i][0] = this.values[i]*Math.Sin(angle);
 				// Points lie in the x-z plane, with the value as the radius.
 				this.points[i][1] = 0.0;
-				this.points[i][2] = this.values[i]*Math.Cos(d);
+				this.points[i][2] = this.values[i]*Math.Cos(angle);
 			}
 			this.isDirty = false;
 		}
@@ -164,10 +164,10 @@ namespace Acoustics
 			{
 				// This reduces to startAngle + i / (segmentCount - 1) * (endAngle - startAngle).
 				// With 0 segments, segmentCount - 1 is zero and the division yields NaN.
-				double d = startAngle + (double)i/(double)(this.segmentCount - 1)*2.0*Math.PI*(endAngle - startAngle)/(2.0*Math.PI);
+				double angle = startAngle + (double)i/(double)(this.segmentCount - 1)*2.0*Math.PI*(endAngle - startAngle)/(2.0*Math.PI);
 				// The circle lies in the x-z plane, with y fixed at 0, and is centred on the
 				// origin before any Visit offset.
-				this.vertices[i] = new Point3(this.radius*Math.Cos(d), 0.0, this.radius*Math.Sin(d));
+				this.vertices[i] = new Point3(this.radius*Math.Cos(angle), 0.0, this.radius*Math.Sin(angle));
 			}
 			// With zero or negative markers, the markers array stays null. Receive and Visit test
 			// markerCount before touching it.
@@ -176,7 +176,7 @@ namespace Acoustics
 				this.markers = new Point3[this.markerCount];
 				for (int j = 0; j < this.markerCount; j++)
 				{
-					double d2 = startAngle;
+					double markerAngle = startAngle;
 					switch (this.markerCount)
 					{
 					// A single marker stays at startAngle. This avoids dividing by markerCount -
@@ -186,10 +186,10 @@ namespace Acoustics
 					default:
 						// Markers are spread inclusively from start to end. Example: 3 markers on
 						// a full circle sit at 0, π and 2π.
-						d2 += (double)j/(double)(this.markerCount - 1)*2.0*Math.PI*(endAngle - startAngle)/(2.0*Math.PI);
+						markerAngle += (double)j/(double)(this.markerCount - 1)*2.0*Math.PI*(endAngle - startAngle)/(2.0*Math.PI);
 						break;
 					}
-					this.markers[j] = new Point3(this.radius*Math.Cos(d2), 0.0, this.radius*Math.Sin(d2));
+					this.markers[j] = new Point3(this.radius*Math.Cos(markerAngle), 0.0, this.radius*Math.Sin(markerAngle));
 				}
 			}
 		}
