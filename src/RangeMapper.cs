@@ -22,27 +22,26 @@ namespace Acoustics
         /// <summary>
         /// constructor
         /// </summary>
-        public RangeMapper(double aLength, double aVelocity0, double aVelocity1, double aLinkLength)
+        public RangeMapper(double inStart, double inLength, double outStart, double outLength)
         {
-            // Argument order: input start, input length, output start, output length. The
-            // parameter names do not follow this order.
-            Configure(aLength, aVelocity0, aVelocity1, aLinkLength);
+            // Argument order: input start, input length, output start, output length.
+            Configure(inStart, inLength, outStart, outLength);
         }
 
         /// <summary>
         /// PUBLIC
         /// Setup the straight line parameters
         /// </summary>
-        /// <param name="aLength">start of the input range</param>
-        /// <param name="aVelocity0">length of the input range</param>
-        /// <param name="aVelocity1">start of the output range</param>
-        /// <param name="aLinkLength">length of the output range</param>
-        public void Configure(double aLength, double aVelocity0, double aVelocity1, double aLinkLength)
+        /// <param name="inStart">start of the input range</param>
+        /// <param name="inLength">length of the input range</param>
+        /// <param name="outStart">start of the output range</param>
+        /// <param name="outLength">length of the output range</param>
+        public void Configure(double inStart, double inLength, double outStart, double outLength)
         {
-            outputRange = aLinkLength;
-            outputStart = aVelocity1;
-            inputRange = aVelocity0;
-            inputStart = aLength;
+            outputRange = outLength;
+            outputStart = outStart;
+            inputRange = inLength;
+            inputStart = inStart;
             // Both ratios are computed once here. A zero length gives infinity or NaN rather than
             // an exception. Example: an input of 0 over 10 and an output of 100 over 50 give a
             // scale of 5 and an inverse scale of 0.2.
