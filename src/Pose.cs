@@ -58,25 +58,25 @@ namespace Acoustics
         /// PUBLIC
         /// required for IDeserializer
         /// </summary>
-        /// <param name="OSnap"></param>
-        public int Deserialize(IDataReader OSnap)
+        /// <param name="reader"></param>
+        public int Deserialize(IDataReader reader)
         {
             // The read order must match Serialize, origin then orientation. The return value is
             // always 0.
-            origin.Deserialize(OSnap);
-            orientation.Deserialize(OSnap);
+            origin.Deserialize(reader);
+            orientation.Deserialize(reader);
             return 0;
         }
 
         /// <summary>
         /// PUBLIC
         /// </summary>
-        /// <param name="b"></param>
-        public void Serialize(IDataWriter b)
+        /// <param name="writer"></param>
+        public void Serialize(IDataWriter writer)
         {
             // This write order is the data format that Deserialize expects.
-            origin.Serialize(b);
-            orientation.Serialize(b);
+            origin.Serialize(writer);
+            orientation.Serialize(writer);
         }
 
         /// <summary>
