@@ -249,8 +249,8 @@ namespace Acoustics
 		{
 			this.context.SetLineStyle(LineStyle.Dash);
 			this.context.SetColorArray(color.RgbArray);
-			this.context.SetColorPrecise(x1, y1, 0.0);
-			this.context.SetColorPrecise(x2, y2, 0.0);
+			this.context.SetVertex(x1, y1, 0.0);
+			this.context.SetVertex(x2, y2, 0.0);
 			// Each primitive is flushed on its own, so nothing is batched across calls.
 			this.context.Flush();
 		}
@@ -262,7 +262,7 @@ namespace Acoustics
 		{
 			this.context.SetLineStyle(LineStyle.Solid);
 			this.context.SetColorArray(color.RgbArray);
-			this.context.SetColorPrecise(x, y, 0.0);
+			this.context.SetVertex(x, y, 0.0);
 			this.context.Flush();
 		}
 		public void DrawPoint(Pen pen, double x, double y) { this.DrawPoint(new ColorValue(pen.Color), x, y); }
@@ -270,7 +270,7 @@ namespace Acoustics
 		{
 			this.context.SetLineStyle(LineStyle.Solid);
 			this.context.SetColorArray(color.RgbArray);
-			this.context.SetColorPrecise(x, y, 0.0);
+			this.context.SetVertex(x, y, 0.0);
 			this.context.Flush();
 		}
 		public void DrawEllipse(ColorValue color, double x1, double y1, double x2, double y2)
@@ -279,10 +279,10 @@ namespace Acoustics
 			// y1) to (x2, y2).
 			this.context.SetLineStyle(LineStyle.Dot);
 			this.context.SetColorArray(color.RgbArray);
-			this.context.SetColorPrecise(x1, y1, 0.0);
-			this.context.SetColorPrecise(x1, y2, 0.0);
-			this.context.SetColorPrecise(x2, y2, 0.0);
-			this.context.SetColorPrecise(x2, y1, 0.0);
+			this.context.SetVertex(x1, y1, 0.0);
+			this.context.SetVertex(x1, y2, 0.0);
+			this.context.SetVertex(x2, y2, 0.0);
+			this.context.SetVertex(x2, y1, 0.0);
 			this.context.Flush();
 		}
 		public void DrawEllipse(Pen pen, double x1, double y1, double x2, double y2)

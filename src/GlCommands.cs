@@ -41,7 +41,7 @@ namespace Acoustics
         }
 
         /// <summary>
-        /// Float components pick the goql overload. SetColorPrecise passes doubles to a goqo
+        /// Float components pick the goql overload. SetVertex passes doubles to a goqo
         /// overload instead. Converting these arguments between float and double would route the
         /// call to another binding.
         /// </summary>
@@ -50,9 +50,9 @@ namespace Acoustics
             gl.goql(red, green, blue);
         }
 
-        public void SetColorPrecise(double red, double green, double blue)
+        public void SetVertex(double x, double y, double z)
         {
-            gl.goqo(red, green, blue);
+            gl.goqo(x, y, z);
         }
 
         public void SetFillColor(float red, float green, float blue)

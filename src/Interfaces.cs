@@ -53,7 +53,7 @@ namespace Acoustics {
 		void SetLineStyle(LineStyle style);
 		void Flush();
 		void SetColor(float red, float green, float blue);
-		void SetColorPrecise(double red, double green, double blue);
+		void SetVertex(double x, double y, double z);
 		void SetFillColor(float red, float green, float blue);
 		void SetColorArray(float[] color);
 		void SetLineWidth(float width);
