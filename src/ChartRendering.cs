@@ -129,9 +129,9 @@ namespace Acoustics
 			double left = this.area.Left;
 			// The height of the text "Att" sets the margins. Half of it is left above the bar and
 			// two of it are removed from the bar height in total.
-			double top = this.area.Top + 0.5*canvas.MeasureTextWidth("Att", this.font);
+			double top = this.area.Top + 0.5*canvas.MeasureTextHeight("Att", this.font);
 			double width = this.barWidth;
-			double height = this.area.Height - 2*canvas.MeasureTextWidth("Att", this.font);
+			double height = this.area.Height - 2*canvas.MeasureTextHeight("Att", this.font);
 
 			// Outline
 			RectF bar = new RectF(left, top, width, height);
@@ -156,7 +156,7 @@ namespace Acoustics
 			canvas.DrawLabel(textColor, this.area.Left, this.area.Bottom, this.colorRamp.Title, this.font, HorizontalAlignment.Left, VerticalAlignment.Top);
 			// The subtitle is placed one title extent above the title, using the same bottom
 			// anchor.
-			canvas.DrawLabel(textColor, this.area.Left, this.area.Bottom - canvas.MeasureTextWidth(this.colorRamp.Title, this.font), this.colorRamp.Subtitle, this.font, HorizontalAlignment.Left, VerticalAlignment.Top);
+			canvas.DrawLabel(textColor, this.area.Left, this.area.Bottom - canvas.MeasureTextHeight(this.colorRamp.Title, this.font), this.colorRamp.Subtitle, this.font, HorizontalAlignment.Left, VerticalAlignment.Top);
 			// Value labels along the map
 			int labelCount = 9;
 			for (int i = 0; i < labelCount; i++)
@@ -345,11 +345,11 @@ namespace Acoustics
 			this.DrawLabel(new ColorValue(pen.Color), x, y, text, font, horizontal, vertical);
 		}
 		// String utilities
-		public double MeasureTextWidth(string text, Font font) { return this.yMapper.ScaleBack(TextGeometry.MeasureTextHeight(text, font)); }
+		public double MeasureTextHeight(string text, Font font) { return this.yMapper.ScaleBack(TextGeometry.MeasureTextHeight(text, font)); }
 		/// <summary>
 		/// Measures text width and returns it converted into the world units of the x mapper.
 		/// </summary>
-		public double MeasureTextHeight(string text, Font font) { return this.xMapper.ScaleBack(TextGeometry.MeasureTextWidth(text, font)); }
+		public double MeasureTextWidth(string text, Font font) { return this.xMapper.ScaleBack(TextGeometry.MeasureTextWidth(text, font)); }
 	}
 	// Screen interface based on GDI
 	public class GdiRenderer : IPlotCanvas
@@ -443,11 +443,11 @@ namespace Acoustics
 			this.graphics.DrawString(text, font, pen.Brush, (float)(this.xTransform.Map(x) - offsetX), (float)(this.yTransform.Map(y) - offsetY));
 		}
 		// String utilities
-		public double MeasureTextWidth(string text, Font font) { return -this.yTransform.ScaleBack(TextGeometry.MeasureTextHeight(text, font)); }
+		public double MeasureTextHeight(string text, Font font) { return -this.yTransform.ScaleBack(TextGeometry.MeasureTextHeight(text, font)); }
 		/// <summary>
 		/// Text width in screen units converted back through the x transform.
 		/// </summary>
-		public double MeasureTextHeight(string text, Font font) { return this.xTransform.ScaleBack(TextGeometry.MeasureTextWidth(text, font)); }
+		public double MeasureTextWidth(string text, Font font) { return this.xTransform.ScaleBack(TextGeometry.MeasureTextWidth(text, font)); }
 	}
 	// Screen interface used by viewports
 	public class ChartScene : IPlotContext

@@ -37,8 +37,8 @@ namespace Acoustics {
 		/// </summary>
 		void DrawLabel(ColorValue color, double x, double y, string text, Font font, HorizontalAlignment horizontal, VerticalAlignment vertical);
 		void DrawLabel(Pen pen, double x, double y, string text, Font font, HorizontalAlignment horizontal, VerticalAlignment vertical);
-		double MeasureTextWidth(string text, Font font);
-		double MeasureTextHeight(string text, Font font); }
+		double MeasureTextHeight(string text, Font font);
+		double MeasureTextWidth(string text, Font font); }
 	public interface IGraphFactory {
 		BoundingBox CreateGraph(); }
 	public interface IResampler {
