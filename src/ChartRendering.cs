@@ -232,7 +232,7 @@ namespace Acoustics
 		#endregion
 		#region Specialized Rendering Operations
 		// Map the world area onto the screen area
-		public void DrawLine(RectF screen, RectF world)
+		public void SetMapping(RectF screen, RectF world)
 		{
 			// The mappers are configured before SetupView so that later label offsets are scaled
 			// back with the current mapping.
@@ -371,7 +371,7 @@ namespace Acoustics
 		#endregion
 		#region Core Rendering Operations
 		// Map the world area onto the screen area
-		public void DrawLine(RectF screen, RectF world)
+		public void SetMapping(RectF screen, RectF world)
 		{
 			this.xTransform.Configure(world.Left, world.Width, screen.Left, screen.Width);
 			this.yTransform.Configure(world.Top, world.Height, screen.Top, screen.Height);
@@ -480,7 +480,7 @@ namespace Acoustics
 		{
 			// The world-to-screen mapping is configured first, so every element is drawn with the
 			// current bounds.
-			canvas.DrawLine(this.screenArea, this.worldArea);
+			canvas.SetMapping(this.screenArea, this.worldArea);
 			this.RenderElements(canvas);
 		}
 		#endregion

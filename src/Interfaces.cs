@@ -20,7 +20,7 @@ namespace Acoustics {
 	/// Drawing surface for plots; each shape is drawn either with a color value or a Pen.
 	/// </summary>
 	public interface IPlotCanvas {
-		void DrawLine(RectF from, RectF to);
+		void SetMapping(RectF screen, RectF world);
 		bool IsVisible { get; }
 		bool IsEnabled { get; }
 		void DrawPoint(ColorValue color, double x, double y);

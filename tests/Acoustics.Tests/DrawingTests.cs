@@ -353,7 +353,7 @@ namespace Acoustics.Tests
         {
             GlCommands gl = new GlCommands();
             GlRenderer renderer = new GlRenderer(gl);
-            renderer.DrawLine(Screen, World);
+            renderer.SetMapping(Screen, World);
             using (Font font = new Font(FontFamily.GenericSansSerif, 10))
             {
                 IntPtr before = GdiNative.SelectObject(gl.Handle, (IntPtr)7);
