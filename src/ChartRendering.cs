@@ -245,7 +245,7 @@ namespace Acoustics
 		public bool IsVisible { get { return false; } }
 		public bool IsEnabled { get { return false; } }
 		// Rendering operations
-		public void DrawMarker(ColorValue color, double x1, double y1, double x2, double y2)
+		public void DrawLine(ColorValue color, double x1, double y1, double x2, double y2)
 		{
 			this.context.SetLineStyle(LineStyle.Dash);
 			this.context.SetColorArray(color.RgbArray);
@@ -254,9 +254,9 @@ namespace Acoustics
 			// Each primitive is flushed on its own, so nothing is batched across calls.
 			this.context.Flush();
 		}
-		public void DrawMarker(Pen pen, double x1, double y1, double x2, double y2)
+		public void DrawLine(Pen pen, double x1, double y1, double x2, double y2)
 		{
-			this.DrawMarker(new ColorValue(pen.Color), x1, y1, x2, y2);
+			this.DrawLine(new ColorValue(pen.Color), x1, y1, x2, y2);
 		}
 		public void DrawPoint(ColorValue color, double x, double y)
 		{
@@ -387,8 +387,8 @@ namespace Acoustics
 			// Draws a 2×2 pixel box centred on the mapped point.
 			this.graphics.DrawRectangle(pen, (float)this.xTransform.Map(x) - 1f, (float)this.yTransform.Map(y) - 1f, 2f, 2f);
 		}
-		public void DrawMarker(ColorValue color, double x1, double y1, double x2, double y2) { using (Pen pen = new Pen(color.Color)) this.DrawMarker(pen, x1, y1, x2, y2); }
-		public void DrawMarker(Pen pen, double x1, double y1, double x2, double y2)
+		public void DrawLine(ColorValue color, double x1, double y1, double x2, double y2) { using (Pen pen = new Pen(color.Color)) this.DrawLine(pen, x1, y1, x2, y2); }
+		public void DrawLine(Pen pen, double x1, double y1, double x2, double y2)
 		{
 			this.graphics.DrawLine(pen, (float)this.xTransform.Map(x1), (float)this.yTransform.Map(y1), (float)this.xTransform.Map(x2), (float)this.yTransform.Map(y2));
 		}

@@ -716,9 +716,9 @@ namespace Acoustics {
         public void RenderPlot(IPlotCanvas canvas, IPlotContext context) {
             // Only components 0 and 2 are passed to the canvas, so the axes are drawn projected
             // onto the X–Z plane.
-            canvas.DrawMarker(new ColorValue(Color.Red), Origin[0], Origin[2], AxisX[0], AxisX[2]);
-            canvas.DrawMarker(new ColorValue(Color.Green), Origin[0], Origin[2], AxisY[0], AxisY[2]);
-            canvas.DrawMarker(new ColorValue(Color.Blue), Origin[0], Origin[2], AxisZ[0], AxisZ[2]);
+            canvas.DrawLine(new ColorValue(Color.Red), Origin[0], Origin[2], AxisX[0], AxisX[2]);
+            canvas.DrawLine(new ColorValue(Color.Green), Origin[0], Origin[2], AxisY[0], AxisY[2]);
+            canvas.DrawLine(new ColorValue(Color.Blue), Origin[0], Origin[2], AxisZ[0], AxisZ[2]);
         } // public void RenderPlot(...)
 
         #endregion
@@ -769,7 +769,7 @@ namespace Acoustics {
         /// </summary>
         public void RenderPlot(IPlotCanvas canvas, IPlotContext context) {
             // The two ends are drawn in the same X–Z projection as the other shapes.
-            canvas.DrawMarker(brush, Endpoints[0][0], Endpoints[0][2], Endpoints[1][0], Endpoints[1][2]);
+            canvas.DrawLine(brush, Endpoints[0][0], Endpoints[0][2], Endpoints[1][0], Endpoints[1][2]);
         } // public void RenderPlot(IPlotCanvas canvas, IPlotContext context)
 
         #endregion
@@ -831,7 +831,7 @@ namespace Acoustics {
                 // points the loop does not run.
                 Int32 previous = (count + d - 1) % count;
 
-                canvas.DrawMarker(pen, Points[d][0], Points[d][2], Points[previous][0], Points[previous][2]);
+                canvas.DrawLine(pen, Points[d][0], Points[d][2], Points[previous][0], Points[previous][2]);
             } // for (Int32 d = 0; d < count; d++)
         } // public void RenderPlot(IPlotCanvas canvas, IPlotContext context)
         
@@ -894,11 +894,11 @@ namespace Acoustics {
             // This links points one by one without closing. Closing is done separately and only
             // when the contour is not open.
             for (Int32 a = 0; a < SegmentCount - 1; a++) { // Строим контур
-                canvas.DrawMarker(brush, Vertices[a][0], Vertices[a][2], Vertices[a + 1][0], Vertices[a + 1][2]);
+                canvas.DrawLine(brush, Vertices[a][0], Vertices[a][2], Vertices[a + 1][0], Vertices[a + 1][2]);
             } // for (Int32 a = 0; a < SegmentCount - 1; a++)
 
             if (!IsArc) { // Замыкаем контур
-                canvas.DrawMarker(brush, Vertices[SegmentCount - 1][0], Vertices[SegmentCount - 1][2], Vertices[0][0], Vertices[0][2]);
+                canvas.DrawLine(brush, Vertices[SegmentCount - 1][0], Vertices[SegmentCount - 1][2], Vertices[0][0], Vertices[0][2]);
             } // if (!IsArc)
 
             if (MarkerCount > 0) { // Радиальные линии
@@ -906,7 +906,7 @@ namespace Acoustics {
                     // Filled draws full lines from the centre. Otherwise a short tick is drawn
                     // across the circle at each ray point.
                     if (Filled) { // Линия от центра до точки
-                        canvas.DrawMarker(brush, Center[0], Center[2], Markers[b][0], Markers[b][2]);
+                        canvas.DrawLine(brush, Center[0], Center[2], Markers[b][0], Markers[b][2]);
                     } else { // Засечка около точки
                         Point3 offset = Markers[b] - Center;
 
@@ -916,7 +916,7 @@ namespace Acoustics {
 
                         Point3 outer = Center + (offset * 1.05);
 
-                        canvas.DrawMarker(brush, inner[0], inner[2], outer[0], outer[2]);
+                        canvas.DrawLine(brush, inner[0], inner[2], outer[0], outer[2]);
                     } // else
                 } // for (Int32 b = 0; b < MarkerCount; b++)
             } // if (MarkerCount > 0)
@@ -1007,7 +1007,7 @@ namespace Acoustics {
                     for (Int32 h = 1; h < columns; h++) {
                         Int32 i = (columns + h - 1) % columns;
 
-                        canvas.DrawMarker(brush, Points[g, h][0], Points[g, h][2], Points[g, i][0], Points[g, i][2]);
+                        canvas.DrawLine(brush, Points[g, h][0], Points[g, h][2], Points[g, i][0], Points[g, i][2]);
                         
                     }
                 }
@@ -1021,7 +1021,7 @@ namespace Acoustics {
                         // Example: with rows = 5 and j = 0, l = 4.
                         Int32 l = (rows + j - 1) % rows;
 
-                        canvas.DrawMarker(brush, Points[j, k][0], Points[j, k][2], Points[l, k][0], Points[l, k][2]);
+                        canvas.DrawLine(brush, Points[j, k][0], Points[j, k][2], Points[l, k][0], Points[l, k][2]);
                     } // for (Int32 k = 0; k < columns; k++)
                 } // for (Int32 j = 0; j < rows; j++)
 
@@ -1078,31 +1078,31 @@ namespace Acoustics {
         /// </summary>
         public void RenderPlot(IPlotCanvas canvas, IPlotContext context) {
             // Верх
-            canvas.DrawMarker(brush, Corners[0][0], Corners[0][2], Corners[1][0], Corners[1][2]);
+            canvas.DrawLine(brush, Corners[0][0], Corners[0][2], Corners[1][0], Corners[1][2]);
 
-            canvas.DrawMarker(brush, Corners[1][0], Corners[1][2], Corners[2][0], Corners[2][2]);
+            canvas.DrawLine(brush, Corners[1][0], Corners[1][2], Corners[2][0], Corners[2][2]);
 
-            canvas.DrawMarker(brush, Corners[2][0], Corners[2][2], Corners[3][0], Corners[3][2]);
+            canvas.DrawLine(brush, Corners[2][0], Corners[2][2], Corners[3][0], Corners[3][2]);
 
-            canvas.DrawMarker(brush, Corners[3][0], Corners[3][2], Corners[0][0], Corners[0][2]);
+            canvas.DrawLine(brush, Corners[3][0], Corners[3][2], Corners[0][0], Corners[0][2]);
 
             // Низ
-            canvas.DrawMarker(brush, Corners[4][0], Corners[4][2], Corners[5][0], Corners[5][2]);
+            canvas.DrawLine(brush, Corners[4][0], Corners[4][2], Corners[5][0], Corners[5][2]);
 
-            canvas.DrawMarker(brush, Corners[5][0], Corners[5][2], Corners[6][0], Corners[6][2]);
+            canvas.DrawLine(brush, Corners[5][0], Corners[5][2], Corners[6][0], Corners[6][2]);
 
-            canvas.DrawMarker(brush, Corners[6][0], Corners[6][2], Corners[7][0], Corners[7][2]);
+            canvas.DrawLine(brush, Corners[6][0], Corners[6][2], Corners[7][0], Corners[7][2]);
 
-            canvas.DrawMarker(brush, Corners[7][0], Corners[7][2], Corners[4][0], Corners[4][2]);
+            canvas.DrawLine(brush, Corners[7][0], Corners[7][2], Corners[4][0], Corners[4][2]);
 
             // Бока
-            canvas.DrawMarker(brush, Corners[0][0], Corners[0][2], Corners[4][0], Corners[4][2]);
+            canvas.DrawLine(brush, Corners[0][0], Corners[0][2], Corners[4][0], Corners[4][2]);
 
-            canvas.DrawMarker(brush, Corners[1][0], Corners[1][2], Corners[5][0], Corners[5][2]);
+            canvas.DrawLine(brush, Corners[1][0], Corners[1][2], Corners[5][0], Corners[5][2]);
 
-            canvas.DrawMarker(brush, Corners[2][0], Corners[2][2], Corners[6][0], Corners[6][2]);
+            canvas.DrawLine(brush, Corners[2][0], Corners[2][2], Corners[6][0], Corners[6][2]);
 
-            canvas.DrawMarker(brush, Corners[3][0], Corners[3][2], Corners[7][0], Corners[7][2]);
+            canvas.DrawLine(brush, Corners[3][0], Corners[3][2], Corners[7][0], Corners[7][2]);
         } // public void RenderPlot(IPlotCanvas canvas, IPlotContext context)
         
         #endregion

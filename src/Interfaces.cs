@@ -25,8 +25,8 @@ namespace Acoustics {
 		bool IsEnabled { get; }
 		void DrawPoint(ColorValue color, double x, double y);
 		void DrawPoint(Pen pen, double x, double y);
-		void DrawMarker(ColorValue color, double x, double y, double width, double height);
-		void DrawMarker(Pen pen, double x, double y, double width, double height);
+		void DrawLine(ColorValue color, double x1, double y1, double x2, double y2);
+		void DrawLine(Pen pen, double x1, double y1, double x2, double y2);
 		void DrawRectangle(ColorValue color, double x, double y, double size);
 		void DrawEllipse(ColorValue color, double x, double y, double width, double height);
 		void DrawEllipse(Pen pen, double x, double y, double width, double height);
