@@ -135,9 +135,9 @@ namespace Acoustics
 
 			// Outline
 			RectF bar = new RectF(left, top, width, height);
-			// The GDI and GL canvases both draw DrawEllipse as a rectangle outline, so this call
+			// The GDI and GL canvases both draw DrawRectangle as a rectangle outline, so this call
 			// frames the bar.
-			canvas.DrawEllipse(new ColorValue(Color.Black), bar.Left, bar.Top, bar.Right, bar.Bottom);
+			canvas.DrawRectangle(new ColorValue(Color.Black), bar.Left, bar.Top, bar.Right, bar.Bottom);
 			// Colors drawn in a series of banded rectangles
 			int bandCount = (int)(bar.Height + 1.0);
 			for (int i = 0; i < bandCount; i++)
@@ -147,10 +147,10 @@ namespace Acoustics
 				// bands meet without gaps.
 				double bandTop = ((double)i - 0.5)/(double)(bandCount - 1)*bar.Height + bar.Top;
 				double bandBottom = ((double)i + 0.5)/(double)(bandCount - 1)*bar.Height + bar.Top;
-				canvas.DrawEllipse(color, bar.Left, bandTop, bar.Right, bandBottom);
+				canvas.DrawRectangle(color, bar.Left, bandTop, bar.Right, bandBottom);
 			}
 			// The outline is drawn a second time after the bands so that it stays on top of them.
-			canvas.DrawEllipse(new ColorValue(Color.Black), bar.Left, bar.Top, bar.Right, bar.Bottom);
+			canvas.DrawRectangle(new ColorValue(Color.Black), bar.Left, bar.Top, bar.Right, bar.Bottom);
 			// Legend values and labels
 			ColorValue textColor = new ColorValue(Color.Black);
 			canvas.DrawLabel(textColor, this.area.Left, this.area.Bottom, this.colorRamp.Title, this.font, HorizontalAlignment.Left, VerticalAlignment.Top);
@@ -266,14 +266,14 @@ namespace Acoustics
 			this.context.Flush();
 		}
 		public void DrawPoint(Pen pen, double x, double y) { this.DrawPoint(new ColorValue(pen.Color), x, y); }
-		public void DrawRectangle(ColorValue color, double x, double y, double radius)
+		public void DrawCircle(ColorValue color, double x, double y, double radius)
 		{
 			this.context.SetLineStyle(LineStyle.Solid);
 			this.context.SetColorArray(color.RgbArray);
 			this.context.SetVertex(x, y, 0.0);
 			this.context.Flush();
 		}
-		public void DrawEllipse(ColorValue color, double x1, double y1, double x2, double y2)
+		public void DrawRectangle(ColorValue color, double x1, double y1, double x2, double y2)
 		{
 			// A line loop through the four corners outlines an axis-aligned rectangle from (x1,
 			// y1) to (x2, y2).
@@ -285,13 +285,13 @@ namespace Acoustics
 			this.context.SetVertex(x2, y1, 0.0);
 			this.context.Flush();
 		}
-		public void DrawEllipse(Pen pen, double x1, double y1, double x2, double y2)
+		public void DrawRectangle(Pen pen, double x1, double y1, double x2, double y2)
 		{
-			this.DrawEllipse(new ColorValue(pen.Color), x1, y1, x2, y2);
+			this.DrawRectangle(new ColorValue(pen.Color), x1, y1, x2, y2);
 		}
 		public void FillRectangle(Brush brush, double x1, double y1, double x2, double y2)
 		{
-			this.DrawEllipse(new ColorValue(Color.Black), x1, y1, x2, y2);
+			this.DrawRectangle(new ColorValue(Color.Black), x1, y1, x2, y2);
 		}
 		public void DrawLabel(ColorValue color, double x, double y, string text, Font font)
 		{
@@ -392,15 +392,15 @@ namespace Acoustics
 		{
 			this.graphics.DrawLine(pen, (float)this.xTransform.Map(x1), (float)this.yTransform.Map(y1), (float)this.xTransform.Map(x2), (float)this.yTransform.Map(y2));
 		}
-		public void DrawRectangle(ColorValue color, double x, double y, double radius)
+		public void DrawCircle(ColorValue color, double x, double y, double radius)
 		{
 			Pen pen = new Pen(color.Color);
 			// The radius is applied after mapping, so it is in pixels rather than world units.
 			this.graphics.DrawEllipse(pen, (float)(this.xTransform.Map(x) - radius), (float)(this.yTransform.Map(y) - radius), (float)(2.0*radius), (float)(2.0*radius));
 			pen.Dispose();
 		}
-		public void DrawEllipse(ColorValue color, double x1, double y1, double x2, double y2) { using (Pen pen = new Pen(color.Color)) this.DrawEllipse(pen, x1, y1, x2, y2); }
-		public void DrawEllipse(Pen pen, double x1, double y1, double x2, double y2)
+		public void DrawRectangle(ColorValue color, double x1, double y1, double x2, double y2) { using (Pen pen = new Pen(color.Color)) this.DrawRectangle(pen, x1, y1, x2, y2); }
+		public void DrawRectangle(Pen pen, double x1, double y1, double x2, double y2)
 		{
 			// The top-left corner comes from y2 and the height from y1 - y2. This gives a positive
 			// size when world y grows upward while screen y grows downward.

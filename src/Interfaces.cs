@@ -27,9 +27,9 @@ namespace Acoustics {
 		void DrawPoint(Pen pen, double x, double y);
 		void DrawLine(ColorValue color, double x1, double y1, double x2, double y2);
 		void DrawLine(Pen pen, double x1, double y1, double x2, double y2);
-		void DrawRectangle(ColorValue color, double x, double y, double size);
-		void DrawEllipse(ColorValue color, double x, double y, double width, double height);
-		void DrawEllipse(Pen pen, double x, double y, double width, double height);
+		void DrawCircle(ColorValue color, double x, double y, double radius);
+		void DrawRectangle(ColorValue color, double x1, double y1, double x2, double y2);
+		void DrawRectangle(Pen pen, double x1, double y1, double x2, double y2);
 		void FillRectangle(Brush brush, double x, double y, double width, double height);
 		void DrawLabel(ColorValue color, double x, double y, string text, Font font);
 		/// <summary>

@@ -344,7 +344,7 @@ namespace Acoustics.Tests
         public void GlRendererDrawsRectangleOutlineAsLineLoop()
         {
             GlCommands gl = new GlCommands();
-            new GlRenderer(gl).DrawEllipse(new ColorValue(Color.Blue), 1, 2, 3, 4);
+            new GlRenderer(gl).DrawRectangle(new ColorValue(Color.Blue), 1, 2, 3, 4);
             Assert.Equal(new[] { "goqq(2)", "goqn(0)", "goqo(1,2,0)", "goqo(1,4,0)", "goqo(3,4,0)", "goqo(3,2,0)", "goqo()" }, Calls(gl));
         }
 
