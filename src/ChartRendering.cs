@@ -23,14 +23,14 @@ namespace Acoustics
 		#region Properties
 		public int ArgbValue { get { return this.color.ToArgb(); } set { this.color = Color.FromArgb(value); } }
 		public Color Color { get { return this.color; } set { this.color = value; } }
-		public double Red { get { return (double)this.color.R/255.0; } }
-		public double Green { get { return (double)this.color.G/255.0; } }
-		public double Blue { get { return (double)this.color.B/255.0; } }
-		public double Alpha { get { return (double)this.color.A/255.0; } }
+		public double Red { get { return this.color.R/255.0; } }
+		public double Green { get { return this.color.G/255.0; } }
+		public double Blue { get { return this.color.B/255.0; } }
+		public double Alpha { get { return this.color.A/255.0; } }
 		/// <summary>
 		/// Alpha is left out, so consumers of this array always get an opaque colour.
 		/// </summary>
-		public float[] RgbArray { get { return new float[] { (float)this.color.R/255f, (float)this.color.G/255f, (float)this.color.B/255f }; } }
+		public float[] RgbArray { get { return new float[] { this.color.R/255f, this.color.G/255f, this.color.B/255f }; } }
 		#endregion
 	}
 	// Color map that converts a numerical value to a color
@@ -415,17 +415,17 @@ namespace Acoustics
 			double offsetY = 0.0;
 			// The size is in screen units and is subtracted after Map, so the alignment does not
 			// depend on the world scale.
-			SizeF size = (SizeF)TextGeometry.MeasureTextSize(text, font);
+			SizeF size = TextGeometry.MeasureTextSize(text, font);
 			switch (horizontal)
 			{
 			case HorizontalAlignment.Left:
 				offsetX = 0.0;
 				break;
 			case HorizontalAlignment.Center:
-				offsetX = 0.5*(double)size.Width;
+				offsetX = 0.5*size.Width;
 				break;
 			case HorizontalAlignment.Right:
-				offsetX = (double)size.Width;
+				offsetX = size.Width;
 				break;
 			}
 			switch (vertical)
@@ -434,10 +434,10 @@ namespace Acoustics
 				offsetY = 0.0;
 				break;
 			case VerticalAlignment.Middle:
-				offsetY = 0.5*(double)size.Height;
+				offsetY = 0.5*size.Height;
 				break;
 			case VerticalAlignment.Bottom:
-				offsetY = (double)size.Height;
+				offsetY = size.Height;
 				break;
 			}
 			this.graphics.DrawString(text, font, pen.Brush, (float)(this.xTransform.Map(x) - offsetX), (float)(this.yTransform.Map(y) - offsetY));

@@ -496,8 +496,8 @@ namespace Acoustics
                 longitudes = new short[count];
                 for (int i = 0; i < count; i++)
                 {
-                    latitudes[i] = (short)latitudeIndices[i];
-                    longitudes[i] = (short)longitudeIndices[i];
+                    latitudes[i] = latitudeIndices[i];
+                    longitudes[i] = longitudeIndices[i];
                 }
             }
 
@@ -509,13 +509,13 @@ namespace Acoustics
                 longitudeAngles = new double[count];
                 for (int i = 0; i < count; i++)
                 {
-                    latitudeAngles[i] = (Math.PI / 180) * (double)latitudeIndices[i] * LatitudeStep;
+                    latitudeAngles[i] = (Math.PI / 180) * latitudeIndices[i] * LatitudeStep;
                     // Horizontal grids start their longitudes at 90 degrees. GetInterpolation
                     // subtracts the same offset before indexing.
                     if (mode == SphericalMath.GridMode.Horizontal)
-                        longitudeAngles[i] = (Math.PI / 2) + (Math.PI / 180) * (double)longitudeIndices[i] * LongitudeStep;
+                        longitudeAngles[i] = (Math.PI / 2) + (Math.PI / 180) * longitudeIndices[i] * LongitudeStep;
                     else
-                        longitudeAngles[i] = (Math.PI / 180) * (double)longitudeIndices[i] * LongitudeStep;
+                        longitudeAngles[i] = (Math.PI / 180) * longitudeIndices[i] * LongitudeStep;
                 }
             }
 
@@ -644,8 +644,8 @@ namespace Acoustics
                 marker.WritePlaceholder();
                 // Version and revision are both written as 0. Deserialize rejects any version
                 // other than 0.
-                writer.WriteInt16((short)0);
-                writer.WriteInt16((short)0);
+                writer.WriteInt16(0);
+                writer.WriteInt16(0);
                 // The file codes differ from the GridMode enum values (for example, Axial is 0 on
                 // file but 4 in the enum), so this mapping and the one in Deserialize must be
                 // changed together.
