@@ -33,9 +33,7 @@ namespace Acoustics {
 
             switch (order) {
                 case 3:
-                    Double first = curve.Evaluate(start + GaussRuleTables.Nodes3[0] * length);
-
-                    sum = sum + GaussRuleTables.Weights3[0] * first;
+                    sum = sum + GaussRuleTables.Weights3[0] * curve.Evaluate(start + GaussRuleTables.Nodes3[0] * length);
                     sum = sum + GaussRuleTables.Weights3[1] * curve.Evaluate(start + GaussRuleTables.Nodes3[1] * length);
                     sum = sum + GaussRuleTables.Weights3[2] * curve.Evaluate(start + GaussRuleTables.Nodes3[2] * length);
 
