@@ -146,19 +146,19 @@ namespace Acoustics
         /// </summary>
         public void SetDrawMode(DrawMode mode)
         {
-            int final = 0;
+            int glMatrixMode = 0;
             switch (mode)
             {
-                case DrawMode.DrawOutline: final = GlConstants.Value5888;
+                case DrawMode.DrawOutline: glMatrixMode = GlConstants.Value5888;
                     break;
-                case DrawMode.DrawShaded: final = GlConstants.Value5889;
+                case DrawMode.DrawShaded: glMatrixMode = GlConstants.Value5889;
                     break;
-                case DrawMode.DrawFilled: final = GlConstants.Value5890;
+                case DrawMode.DrawFilled: glMatrixMode = GlConstants.Value5890;
                     break;
                 // Modes without a mapping throw here, and goqw is not called.
                 default: throw new System.ApplicationException("Unknown parameter value: eMatrixMode");
             }
-            gl.goqw(final);
+            gl.goqw(glMatrixMode);
         }
 
         /// <summary>
