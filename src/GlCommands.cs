@@ -41,7 +41,7 @@ namespace Acoustics
         }
 
         /// <summary>
-        /// Float components pick the goql overload. SetColorPrecise passes doubles to a goqo
+        /// Float components pick the goql overload. SetVertex passes doubles to a goqo
         /// overload instead. Converting these arguments between float and double would route the
         /// call to another binding.
         /// </summary>
@@ -50,9 +50,9 @@ namespace Acoustics
             gl.goql(red, green, blue);
         }
 
-        public void SetColorPrecise(double red, double green, double blue)
+        public void SetVertex(double x, double y, double z)
         {
-            gl.goqo(red, green, blue);
+            gl.goqo(x, y, z);
         }
 
         public void SetFillColor(float red, float green, float blue)
@@ -146,19 +146,19 @@ namespace Acoustics
         /// </summary>
         public void SetDrawMode(DrawMode mode)
         {
-            int final = 0;
+            int glMatrixMode = 0;
             switch (mode)
             {
-                case DrawMode.DrawOutline: final = GlConstants.Value5888;
+                case DrawMode.DrawOutline: glMatrixMode = GlConstants.Value5888;
                     break;
-                case DrawMode.DrawShaded: final = GlConstants.Value5889;
+                case DrawMode.DrawShaded: glMatrixMode = GlConstants.Value5889;
                     break;
-                case DrawMode.DrawFilled: final = GlConstants.Value5890;
+                case DrawMode.DrawFilled: glMatrixMode = GlConstants.Value5890;
                     break;
                 // Modes without a mapping throw here, and goqw is not called.
                 default: throw new System.ApplicationException("Unknown parameter value: eMatrixMode");
             }
-            gl.goqw(final);
+            gl.goqw(glMatrixMode);
         }
 
         /// <summary>

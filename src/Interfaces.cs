@@ -20,16 +20,16 @@ namespace Acoustics {
 	/// Drawing surface for plots; each shape is drawn either with a color value or a Pen.
 	/// </summary>
 	public interface IPlotCanvas {
-		void DrawLine(RectF from, RectF to);
+		void SetMapping(RectF screen, RectF world);
 		bool IsVisible { get; }
 		bool IsEnabled { get; }
 		void DrawPoint(ColorValue color, double x, double y);
 		void DrawPoint(Pen pen, double x, double y);
-		void DrawMarker(ColorValue color, double x, double y, double width, double height);
-		void DrawMarker(Pen pen, double x, double y, double width, double height);
-		void DrawRectangle(ColorValue color, double x, double y, double size);
-		void DrawEllipse(ColorValue color, double x, double y, double width, double height);
-		void DrawEllipse(Pen pen, double x, double y, double width, double height);
+		void DrawLine(ColorValue color, double x1, double y1, double x2, double y2);
+		void DrawLine(Pen pen, double x1, double y1, double x2, double y2);
+		void DrawCircle(ColorValue color, double x, double y, double radius);
+		void DrawRectangle(ColorValue color, double x1, double y1, double x2, double y2);
+		void DrawRectangle(Pen pen, double x1, double y1, double x2, double y2);
 		void FillRectangle(Brush brush, double x, double y, double width, double height);
 		void DrawLabel(ColorValue color, double x, double y, string text, Font font);
 		/// <summary>
@@ -37,8 +37,8 @@ namespace Acoustics {
 		/// </summary>
 		void DrawLabel(ColorValue color, double x, double y, string text, Font font, HorizontalAlignment horizontal, VerticalAlignment vertical);
 		void DrawLabel(Pen pen, double x, double y, string text, Font font, HorizontalAlignment horizontal, VerticalAlignment vertical);
-		double MeasureTextWidth(string text, Font font);
-		double MeasureTextHeight(string text, Font font); }
+		double MeasureTextHeight(string text, Font font);
+		double MeasureTextWidth(string text, Font font); }
 	public interface IGraphFactory {
 		BoundingBox CreateGraph(); }
 	public interface IResampler {
@@ -53,7 +53,7 @@ namespace Acoustics {
 		void SetLineStyle(LineStyle style);
 		void Flush();
 		void SetColor(float red, float green, float blue);
-		void SetColorPrecise(double red, double green, double blue);
+		void SetVertex(double x, double y, double z);
 		void SetFillColor(float red, float green, float blue);
 		void SetColorArray(float[] color);
 		void SetLineWidth(float width);

@@ -23,14 +23,14 @@ namespace Acoustics
 		#region Properties
 		public int ArgbValue { get { return this.color.ToArgb(); } set { this.color = Color.FromArgb(value); } }
 		public Color Color { get { return this.color; } set { this.color = value; } }
-		public double Red { get { return (double)this.color.R/255.0; } }
-		public double Green { get { return (double)this.color.G/255.0; } }
-		public double Blue { get { return (double)this.color.B/255.0; } }
-		public double Alpha { get { return (double)this.color.A/255.0; } }
+		public double Red { get { return this.color.R/255.0; } }
+		public double Green { get { return this.color.G/255.0; } }
+		public double Blue { get { return this.color.B/255.0; } }
+		public double Alpha { get { return this.color.A/255.0; } }
 		/// <summary>
 		/// Alpha is left out, so consumers of this array always get an opaque colour.
 		/// </summary>
-		public float[] RgbArray { get { return new float[] { (float)this.color.R/255f, (float)this.color.G/255f, (float)this.color.B/255f }; } }
+		public float[] RgbArray { get { return new float[] { this.color.R/255f, this.color.G/255f, this.color.B/255f }; } }
 		#endregion
 	}
 	// Color map that converts a numerical value to a color
@@ -126,46 +126,46 @@ namespace Acoustics
 		public void RenderPlot(IPlotCanvas canvas, IPlotContext context)
 		{
 			// Area where we should draw the coloured area
-			double l = this.area.Left;
+			double left = this.area.Left;
 			// The height of the text "Att" sets the margins. Half of it is left above the bar and
 			// two of it are removed from the bar height in total.
-			double m = this.area.Top + 0.5*canvas.MeasureTextWidth("Att", this.font);
-			double n = this.barWidth;
-			double o = this.area.Height - 2*canvas.MeasureTextWidth("Att", this.font);
+			double top = this.area.Top + 0.5*canvas.MeasureTextHeight("Att", this.font);
+			double width = this.barWidth;
+			double height = this.area.Height - 2*canvas.MeasureTextHeight("Att", this.font);
 
 			// Outline
-			RectF b = new RectF(l, m, n, o);
-			// The GDI and GL canvases both draw DrawEllipse as a rectangle outline, so this call
+			RectF bar = new RectF(left, top, width, height);
+			// The GDI and GL canvases both draw DrawRectangle as a rectangle outline, so this call
 			// frames the bar.
-			canvas.DrawEllipse(new ColorValue(Color.Black), b.Left, b.Top, b.Right, b.Bottom);
+			canvas.DrawRectangle(new ColorValue(Color.Black), bar.Left, bar.Top, bar.Right, bar.Bottom);
 			// Colors drawn in a series of banded rectangles
-			int bandCount = (int)(b.Height + 1.0);
+			int bandCount = (int)(bar.Height + 1.0);
 			for (int i = 0; i < bandCount; i++)
 			{
 				ColorValue color = this.colorRamp.ToColor(this.colorRamp.StartHue + (double)i/((double)bandCount - 1.0)*(this.colorRamp.EndHue - this.colorRamp.StartHue));
 				// Each band extends half a step either side of its own position, so neighbouring
 				// bands meet without gaps.
-				double d = ((double)i - 0.5)/(double)(bandCount - 1)*b.Height + b.Top;
-				double d2 = ((double)i + 0.5)/(double)(bandCount - 1)*b.Height + b.Top;
-				canvas.DrawEllipse(color, b.Left, d, b.Right, d2);
+				double bandTop = ((double)i - 0.5)/(double)(bandCount - 1)*bar.Height + bar.Top;
+				double bandBottom = ((double)i + 0.5)/(double)(bandCount - 1)*bar.Height + bar.Top;
+				canvas.DrawRectangle(color, bar.Left, bandTop, bar.Right, bandBottom);
 			}
 			// The outline is drawn a second time after the bands so that it stays on top of them.
-			canvas.DrawEllipse(new ColorValue(Color.Black), b.Left, b.Top, b.Right, b.Bottom);
+			canvas.DrawRectangle(new ColorValue(Color.Black), bar.Left, bar.Top, bar.Right, bar.Bottom);
 			// Legend values and labels
-			ColorValue c = new ColorValue(Color.Black);
-			canvas.DrawLabel(c, this.area.Left, this.area.Bottom, this.colorRamp.Title, this.font, HorizontalAlignment.Left, VerticalAlignment.Top);
+			ColorValue textColor = new ColorValue(Color.Black);
+			canvas.DrawLabel(textColor, this.area.Left, this.area.Bottom, this.colorRamp.Title, this.font, HorizontalAlignment.Left, VerticalAlignment.Top);
 			// The subtitle is placed one title extent above the title, using the same bottom
 			// anchor.
-			canvas.DrawLabel(c, this.area.Left, this.area.Bottom - canvas.MeasureTextWidth(this.colorRamp.Title, this.font), this.colorRamp.Subtitle, this.font, HorizontalAlignment.Left, VerticalAlignment.Top);
+			canvas.DrawLabel(textColor, this.area.Left, this.area.Bottom - canvas.MeasureTextHeight(this.colorRamp.Title, this.font), this.colorRamp.Subtitle, this.font, HorizontalAlignment.Left, VerticalAlignment.Top);
 			// Value labels along the map
 			int labelCount = 9;
 			for (int i = 0; i < labelCount; i++)
 			{
-				double d3 = (double)i/(double)(labelCount - 1)*b.Height + b.Top;
+				double labelY = (double)i/(double)(labelCount - 1)*bar.Height + bar.Top;
 				double value = this.colorRamp.StartHue + (double)i/(double)(labelCount - 1)*(this.colorRamp.EndHue - this.colorRamp.StartHue);
 				// The labels start at the bar's right edge, area.Left + barWidth. The leading space
 				// separates the text from that edge.
-				canvas.DrawLabel(c, this.area.Left + this.barWidth, d3, " " + value.ToString(), this.font, HorizontalAlignment.Left, VerticalAlignment.Middle);
+				canvas.DrawLabel(textColor, this.area.Left + this.barWidth, labelY, " " + value.ToString(), this.font, HorizontalAlignment.Left, VerticalAlignment.Middle);
 			}
 		}
 		#endregion
@@ -232,7 +232,7 @@ namespace Acoustics
 		#endregion
 		#region Specialized Rendering Operations
 		// Map the world area onto the screen area
-		public void DrawLine(RectF screen, RectF world)
+		public void SetMapping(RectF screen, RectF world)
 		{
 			// The mappers are configured before SetupView so that later label offsets are scaled
 			// back with the current mapping.
@@ -245,53 +245,53 @@ namespace Acoustics
 		public bool IsVisible { get { return false; } }
 		public bool IsEnabled { get { return false; } }
 		// Rendering operations
-		public void DrawMarker(ColorValue color, double x1, double y1, double x2, double y2)
+		public void DrawLine(ColorValue color, double x1, double y1, double x2, double y2)
 		{
 			this.context.SetLineStyle(LineStyle.Dash);
 			this.context.SetColorArray(color.RgbArray);
-			this.context.SetColorPrecise(x1, y1, 0.0);
-			this.context.SetColorPrecise(x2, y2, 0.0);
+			this.context.SetVertex(x1, y1, 0.0);
+			this.context.SetVertex(x2, y2, 0.0);
 			// Each primitive is flushed on its own, so nothing is batched across calls.
 			this.context.Flush();
 		}
-		public void DrawMarker(Pen pen, double x1, double y1, double x2, double y2)
+		public void DrawLine(Pen pen, double x1, double y1, double x2, double y2)
 		{
-			this.DrawMarker(new ColorValue(pen.Color), x1, y1, x2, y2);
+			this.DrawLine(new ColorValue(pen.Color), x1, y1, x2, y2);
 		}
 		public void DrawPoint(ColorValue color, double x, double y)
 		{
 			this.context.SetLineStyle(LineStyle.Solid);
 			this.context.SetColorArray(color.RgbArray);
-			this.context.SetColorPrecise(x, y, 0.0);
+			this.context.SetVertex(x, y, 0.0);
 			this.context.Flush();
 		}
 		public void DrawPoint(Pen pen, double x, double y) { this.DrawPoint(new ColorValue(pen.Color), x, y); }
-		public void DrawRectangle(ColorValue color, double x, double y, double radius)
+		public void DrawCircle(ColorValue color, double x, double y, double radius)
 		{
 			this.context.SetLineStyle(LineStyle.Solid);
 			this.context.SetColorArray(color.RgbArray);
-			this.context.SetColorPrecise(x, y, 0.0);
+			this.context.SetVertex(x, y, 0.0);
 			this.context.Flush();
 		}
-		public void DrawEllipse(ColorValue color, double x1, double y1, double x2, double y2)
+		public void DrawRectangle(ColorValue color, double x1, double y1, double x2, double y2)
 		{
 			// A line loop through the four corners outlines an axis-aligned rectangle from (x1,
 			// y1) to (x2, y2).
 			this.context.SetLineStyle(LineStyle.Dot);
 			this.context.SetColorArray(color.RgbArray);
-			this.context.SetColorPrecise(x1, y1, 0.0);
-			this.context.SetColorPrecise(x1, y2, 0.0);
-			this.context.SetColorPrecise(x2, y2, 0.0);
-			this.context.SetColorPrecise(x2, y1, 0.0);
+			this.context.SetVertex(x1, y1, 0.0);
+			this.context.SetVertex(x1, y2, 0.0);
+			this.context.SetVertex(x2, y2, 0.0);
+			this.context.SetVertex(x2, y1, 0.0);
 			this.context.Flush();
 		}
-		public void DrawEllipse(Pen pen, double x1, double y1, double x2, double y2)
+		public void DrawRectangle(Pen pen, double x1, double y1, double x2, double y2)
 		{
-			this.DrawEllipse(new ColorValue(pen.Color), x1, y1, x2, y2);
+			this.DrawRectangle(new ColorValue(pen.Color), x1, y1, x2, y2);
 		}
 		public void FillRectangle(Brush brush, double x1, double y1, double x2, double y2)
 		{
-			this.DrawEllipse(new ColorValue(Color.Black), x1, y1, x2, y2);
+			this.DrawRectangle(new ColorValue(Color.Black), x1, y1, x2, y2);
 		}
 		public void DrawLabel(ColorValue color, double x, double y, string text, Font font)
 		{
@@ -345,11 +345,11 @@ namespace Acoustics
 			this.DrawLabel(new ColorValue(pen.Color), x, y, text, font, horizontal, vertical);
 		}
 		// String utilities
-		public double MeasureTextWidth(string text, Font font) { return this.yMapper.ScaleBack(TextGeometry.MeasureTextHeight(text, font)); }
+		public double MeasureTextHeight(string text, Font font) { return this.yMapper.ScaleBack(TextGeometry.MeasureTextHeight(text, font)); }
 		/// <summary>
 		/// Measures text width and returns it converted into the world units of the x mapper.
 		/// </summary>
-		public double MeasureTextHeight(string text, Font font) { return this.xMapper.ScaleBack(TextGeometry.MeasureTextWidth(text, font)); }
+		public double MeasureTextWidth(string text, Font font) { return this.xMapper.ScaleBack(TextGeometry.MeasureTextWidth(text, font)); }
 	}
 	// Screen interface based on GDI
 	public class GdiRenderer : IPlotCanvas
@@ -371,7 +371,7 @@ namespace Acoustics
 		#endregion
 		#region Core Rendering Operations
 		// Map the world area onto the screen area
-		public void DrawLine(RectF screen, RectF world)
+		public void SetMapping(RectF screen, RectF world)
 		{
 			this.xTransform.Configure(world.Left, world.Width, screen.Left, screen.Width);
 			this.yTransform.Configure(world.Top, world.Height, screen.Top, screen.Height);
@@ -387,20 +387,20 @@ namespace Acoustics
 			// Draws a 2×2 pixel box centred on the mapped point.
 			this.graphics.DrawRectangle(pen, (float)this.xTransform.Map(x) - 1f, (float)this.yTransform.Map(y) - 1f, 2f, 2f);
 		}
-		public void DrawMarker(ColorValue color, double x1, double y1, double x2, double y2) { using (Pen pen = new Pen(color.Color)) this.DrawMarker(pen, x1, y1, x2, y2); }
-		public void DrawMarker(Pen pen, double x1, double y1, double x2, double y2)
+		public void DrawLine(ColorValue color, double x1, double y1, double x2, double y2) { using (Pen pen = new Pen(color.Color)) this.DrawLine(pen, x1, y1, x2, y2); }
+		public void DrawLine(Pen pen, double x1, double y1, double x2, double y2)
 		{
 			this.graphics.DrawLine(pen, (float)this.xTransform.Map(x1), (float)this.yTransform.Map(y1), (float)this.xTransform.Map(x2), (float)this.yTransform.Map(y2));
 		}
-		public void DrawRectangle(ColorValue color, double x, double y, double radius)
+		public void DrawCircle(ColorValue color, double x, double y, double radius)
 		{
 			Pen pen = new Pen(color.Color);
 			// The radius is applied after mapping, so it is in pixels rather than world units.
 			this.graphics.DrawEllipse(pen, (float)(this.xTransform.Map(x) - radius), (float)(this.yTransform.Map(y) - radius), (float)(2.0*radius), (float)(2.0*radius));
 			pen.Dispose();
 		}
-		public void DrawEllipse(ColorValue color, double x1, double y1, double x2, double y2) { using (Pen pen = new Pen(color.Color)) this.DrawEllipse(pen, x1, y1, x2, y2); }
-		public void DrawEllipse(Pen pen, double x1, double y1, double x2, double y2)
+		public void DrawRectangle(ColorValue color, double x1, double y1, double x2, double y2) { using (Pen pen = new Pen(color.Color)) this.DrawRectangle(pen, x1, y1, x2, y2); }
+		public void DrawRectangle(Pen pen, double x1, double y1, double x2, double y2)
 		{
 			// The top-left corner comes from y2 and the height from y1 - y2. This gives a positive
 			// size when world y grows upward while screen y grows downward.
@@ -415,17 +415,17 @@ namespace Acoustics
 			double offsetY = 0.0;
 			// The size is in screen units and is subtracted after Map, so the alignment does not
 			// depend on the world scale.
-			SizeF size = (SizeF)TextGeometry.MeasureTextSize(text, font);
+			SizeF size = TextGeometry.MeasureTextSize(text, font);
 			switch (horizontal)
 			{
 			case HorizontalAlignment.Left:
 				offsetX = 0.0;
 				break;
 			case HorizontalAlignment.Center:
-				offsetX = 0.5*(double)size.Width;
+				offsetX = 0.5*size.Width;
 				break;
 			case HorizontalAlignment.Right:
-				offsetX = (double)size.Width;
+				offsetX = size.Width;
 				break;
 			}
 			switch (vertical)
@@ -434,20 +434,20 @@ namespace Acoustics
 				offsetY = 0.0;
 				break;
 			case VerticalAlignment.Middle:
-				offsetY = 0.5*(double)size.Height;
+				offsetY = 0.5*size.Height;
 				break;
 			case VerticalAlignment.Bottom:
-				offsetY = (double)size.Height;
+				offsetY = size.Height;
 				break;
 			}
 			this.graphics.DrawString(text, font, pen.Brush, (float)(this.xTransform.Map(x) - offsetX), (float)(this.yTransform.Map(y) - offsetY));
 		}
 		// String utilities
-		public double MeasureTextWidth(string text, Font font) { return -this.yTransform.ScaleBack(TextGeometry.MeasureTextHeight(text, font)); }
+		public double MeasureTextHeight(string text, Font font) { return -this.yTransform.ScaleBack(TextGeometry.MeasureTextHeight(text, font)); }
 		/// <summary>
 		/// Text width in screen units converted back through the x transform.
 		/// </summary>
-		public double MeasureTextHeight(string text, Font font) { return this.xTransform.ScaleBack(TextGeometry.MeasureTextWidth(text, font)); }
+		public double MeasureTextWidth(string text, Font font) { return this.xTransform.ScaleBack(TextGeometry.MeasureTextWidth(text, font)); }
 	}
 	// Screen interface used by viewports
 	public class ChartScene : IPlotContext
@@ -480,7 +480,7 @@ namespace Acoustics
 		{
 			// The world-to-screen mapping is configured first, so every element is drawn with the
 			// current bounds.
-			canvas.DrawLine(this.screenArea, this.worldArea);
+			canvas.SetMapping(this.screenArea, this.worldArea);
 			this.RenderElements(canvas);
 		}
 		#endregion

@@ -52,12 +52,12 @@ namespace Acoustics
         public Box(Point3[] verts)
         {
             // Exactly eight points are required; any other length throws.
-            if (verts.Length != 8)
+            if (verts.Length != cornerTotal)
                 throw new System.ArgumentOutOfRangeException
                     ("Bad array size.");
 
-            for (int i = 0; i < 8; ++i)
-                corners[i] = verts[i].bdax();
+            for (int i = 0; i < cornerTotal; ++i)
+                corners[i] = verts[i].Clone();
         }
         #endregion
         #endregion
@@ -75,13 +75,13 @@ namespace Acoustics
         }
         #endregion
 
-        #region SGG_Printable
-        public void Receive(Vector3 dest)
+        #region IDataSink
+        public void Receive(Vector3 orientation)
         {
-            EulerRotation line = new EulerRotation(dest.ToArray());
+            EulerRotation rotation = new EulerRotation(orientation.ToArray());
 
             for (int i = 0; i < cornerTotal; ++i)
-            { line.Rotate(corners[i].bday(), true); }
+            { rotation.Rotate(corners[i].AsArray(), true); }
         }
         #endregion
 
@@ -127,8 +127,8 @@ namespace Acoustics
 
         public Segment(Point3 extent_pos, Point3 extent_neg)
         {
-            endpoints[0] = extent_pos.bdax();
-            endpoints[1] = extent_neg.bdax();
+            endpoints[0] = extent_pos.Clone();
+            endpoints[1] = extent_neg.Clone();
         }
         #endregion
         #endregion
@@ -145,14 +145,14 @@ namespace Acoustics
         }
         #endregion
 
-        #region SGG_Printable
-        public void Receive(Vector3 dest)
+        #region IDataSink
+        public void Receive(Vector3 orientation)
         {
-            EulerRotation line = new EulerRotation(dest.ToArray());
+            EulerRotation rotation = new EulerRotation(orientation.ToArray());
 
             // Both endpoints are rotated in order, first then second.
-            for (int i = 0; i < 2; ++i)
-            { line.Rotate(endpoints[i].bday(), true); }
+            for (int i = 0; i < endpointTotal; ++i)
+            { rotation.Rotate(endpoints[i].AsArray(), true); }
         }
         #endregion
 

@@ -33,9 +33,7 @@ namespace Acoustics {
 
             switch (order) {
                 case 3:
-                    Double first = curve.Evaluate(start + GaussRuleTables.Nodes3[0] * length);
-
-                    sum = sum + GaussRuleTables.Weights3[0] * first;
+                    sum = sum + GaussRuleTables.Weights3[0] * curve.Evaluate(start + GaussRuleTables.Nodes3[0] * length);
                     sum = sum + GaussRuleTables.Weights3[1] * curve.Evaluate(start + GaussRuleTables.Nodes3[1] * length);
                     sum = sum + GaussRuleTables.Weights3[2] * curve.Evaluate(start + GaussRuleTables.Nodes3[2] * length);
 
@@ -716,9 +714,9 @@ namespace Acoustics {
         public void RenderPlot(IPlotCanvas canvas, IPlotContext context) {
             // Only components 0 and 2 are passed to the canvas, so the axes are drawn projected
             // onto the X–Z plane.
-            canvas.DrawMarker(new ColorValue(Color.Red), Origin[0], Origin[2], AxisX[0], AxisX[2]);
-            canvas.DrawMarker(new ColorValue(Color.Green), Origin[0], Origin[2], AxisY[0], AxisY[2]);
-            canvas.DrawMarker(new ColorValue(Color.Blue), Origin[0], Origin[2], AxisZ[0], AxisZ[2]);
+            canvas.DrawLine(new ColorValue(Color.Red), Origin[0], Origin[2], AxisX[0], AxisX[2]);
+            canvas.DrawLine(new ColorValue(Color.Green), Origin[0], Origin[2], AxisY[0], AxisY[2]);
+            canvas.DrawLine(new ColorValue(Color.Blue), Origin[0], Origin[2], AxisZ[0], AxisZ[2]);
         } // public void RenderPlot(...)
 
         #endregion
@@ -769,7 +767,7 @@ namespace Acoustics {
         /// </summary>
         public void RenderPlot(IPlotCanvas canvas, IPlotContext context) {
             // The two ends are drawn in the same X–Z projection as the other shapes.
-            canvas.DrawMarker(brush, Endpoints[0][0], Endpoints[0][2], Endpoints[1][0], Endpoints[1][2]);
+            canvas.DrawLine(brush, Endpoints[0][0], Endpoints[0][2], Endpoints[1][0], Endpoints[1][2]);
         } // public void RenderPlot(IPlotCanvas canvas, IPlotContext context)
 
         #endregion
@@ -831,7 +829,7 @@ namespace Acoustics {
                 // points the loop does not run.
                 Int32 previous = (count + d - 1) % count;
 
-                canvas.DrawMarker(pen, Points[d][0], Points[d][2], Points[previous][0], Points[previous][2]);
+                canvas.DrawLine(pen, Points[d][0], Points[d][2], Points[previous][0], Points[previous][2]);
             } // for (Int32 d = 0; d < count; d++)
         } // public void RenderPlot(IPlotCanvas canvas, IPlotContext context)
         
@@ -883,12 +881,6 @@ namespace Acoustics {
         }
         ColorValue brush = new ColorValue(Color.Black);
 
-        Int32 PointCount => SegmentCount;
-        Point3[] Points => Vertices;
-        Boolean IsOpen => IsArc;
-        Int32 RayCount => MarkerCount;
-        Point3[] RayPoints => Markers;
-
         #endregion
 
         #region Метод интерфейса
@@ -899,22 +891,22 @@ namespace Acoustics {
         public void RenderPlot(IPlotCanvas canvas, IPlotContext context) {
             // This links points one by one without closing. Closing is done separately and only
             // when the contour is not open.
-            for (Int32 a = 0; a < PointCount - 1; a++) { // Строим контур
-                canvas.DrawMarker(brush, Points[a][0], Points[a][2], Points[a + 1][0], Points[a + 1][2]);
-            } // for (Int32 a = 0; a < PointCount - 1; a++)
+            for (Int32 a = 0; a < SegmentCount - 1; a++) { // Строим контур
+                canvas.DrawLine(brush, Vertices[a][0], Vertices[a][2], Vertices[a + 1][0], Vertices[a + 1][2]);
+            } // for (Int32 a = 0; a < SegmentCount - 1; a++)
 
-            if (!IsOpen) { // Замыкаем контур
-                canvas.DrawMarker(brush, Points[PointCount - 1][0], Points[PointCount - 1][2], Points[0][0], Points[0][2]);
-            } // if (!IsOpen)
+            if (!IsArc) { // Замыкаем контур
+                canvas.DrawLine(brush, Vertices[SegmentCount - 1][0], Vertices[SegmentCount - 1][2], Vertices[0][0], Vertices[0][2]);
+            } // if (!IsArc)
 
-            if (RayCount > 0) { // Радиальные линии
-                for (Int32 b = 0; b < RayCount; b++) {
+            if (MarkerCount > 0) { // Радиальные линии
+                for (Int32 b = 0; b < MarkerCount; b++) {
                     // Filled draws full lines from the centre. Otherwise a short tick is drawn
                     // across the circle at each ray point.
                     if (Filled) { // Линия от центра до точки
-                        canvas.DrawMarker(brush, Center[0], Center[2], RayPoints[b][0], RayPoints[b][2]);
+                        canvas.DrawLine(brush, Center[0], Center[2], Markers[b][0], Markers[b][2]);
                     } else { // Засечка около точки
-                        Point3 offset = RayPoints[b] - Center;
+                        Point3 offset = Markers[b] - Center;
 
                         // The tick runs from 95 % to 105 % of the centre-to-point vector. Example:
                         // with radius 10 it spans 9.5 to 10.5 from the centre.
@@ -922,10 +914,10 @@ namespace Acoustics {
 
                         Point3 outer = Center + (offset * 1.05);
 
-                        canvas.DrawMarker(brush, inner[0], inner[2], outer[0], outer[2]);
+                        canvas.DrawLine(brush, inner[0], inner[2], outer[0], outer[2]);
                     } // else
-                } // for (Int32 b = 0; b < RayCount; b++)
-            } // if (RayCount > 0)
+                } // for (Int32 b = 0; b < MarkerCount; b++)
+            } // if (MarkerCount > 0)
         } // public void RenderPlot(IPlotCanvas canvas, IPlotContext context)
         
         #endregion
@@ -1013,7 +1005,7 @@ namespace Acoustics {
                     for (Int32 h = 1; h < columns; h++) {
                         Int32 i = (columns + h - 1) % columns;
 
-                        canvas.DrawMarker(brush, Points[g, h][0], Points[g, h][2], Points[g, i][0], Points[g, i][2]);
+                        canvas.DrawLine(brush, Points[g, h][0], Points[g, h][2], Points[g, i][0], Points[g, i][2]);
                         
                     }
                 }
@@ -1027,7 +1019,7 @@ namespace Acoustics {
                         // Example: with rows = 5 and j = 0, l = 4.
                         Int32 l = (rows + j - 1) % rows;
 
-                        canvas.DrawMarker(brush, Points[j, k][0], Points[j, k][2], Points[l, k][0], Points[l, k][2]);
+                        canvas.DrawLine(brush, Points[j, k][0], Points[j, k][2], Points[l, k][0], Points[l, k][2]);
                     } // for (Int32 k = 0; k < columns; k++)
                 } // for (Int32 j = 0; j < rows; j++)
 
@@ -1084,31 +1076,31 @@ namespace Acoustics {
         /// </summary>
         public void RenderPlot(IPlotCanvas canvas, IPlotContext context) {
             // Верх
-            canvas.DrawMarker(brush, Corners[0][0], Corners[0][2], Corners[1][0], Corners[1][2]);
+            canvas.DrawLine(brush, Corners[0][0], Corners[0][2], Corners[1][0], Corners[1][2]);
 
-            canvas.DrawMarker(brush, Corners[1][0], Corners[1][2], Corners[2][0], Corners[2][2]);
+            canvas.DrawLine(brush, Corners[1][0], Corners[1][2], Corners[2][0], Corners[2][2]);
 
-            canvas.DrawMarker(brush, Corners[2][0], Corners[2][2], Corners[3][0], Corners[3][2]);
+            canvas.DrawLine(brush, Corners[2][0], Corners[2][2], Corners[3][0], Corners[3][2]);
 
-            canvas.DrawMarker(brush, Corners[3][0], Corners[3][2], Corners[0][0], Corners[0][2]);
+            canvas.DrawLine(brush, Corners[3][0], Corners[3][2], Corners[0][0], Corners[0][2]);
 
             // Низ
-            canvas.DrawMarker(brush, Corners[4][0], Corners[4][2], Corners[5][0], Corners[5][2]);
+            canvas.DrawLine(brush, Corners[4][0], Corners[4][2], Corners[5][0], Corners[5][2]);
 
-            canvas.DrawMarker(brush, Corners[5][0], Corners[5][2], Corners[6][0], Corners[6][2]);
+            canvas.DrawLine(brush, Corners[5][0], Corners[5][2], Corners[6][0], Corners[6][2]);
 
-            canvas.DrawMarker(brush, Corners[6][0], Corners[6][2], Corners[7][0], Corners[7][2]);
+            canvas.DrawLine(brush, Corners[6][0], Corners[6][2], Corners[7][0], Corners[7][2]);
 
-            canvas.DrawMarker(brush, Corners[7][0], Corners[7][2], Corners[4][0], Corners[4][2]);
+            canvas.DrawLine(brush, Corners[7][0], Corners[7][2], Corners[4][0], Corners[4][2]);
 
             // Бока
-            canvas.DrawMarker(brush, Corners[0][0], Corners[0][2], Corners[4][0], Corners[4][2]);
+            canvas.DrawLine(brush, Corners[0][0], Corners[0][2], Corners[4][0], Corners[4][2]);
 
-            canvas.DrawMarker(brush, Corners[1][0], Corners[1][2], Corners[5][0], Corners[5][2]);
+            canvas.DrawLine(brush, Corners[1][0], Corners[1][2], Corners[5][0], Corners[5][2]);
 
-            canvas.DrawMarker(brush, Corners[2][0], Corners[2][2], Corners[6][0], Corners[6][2]);
+            canvas.DrawLine(brush, Corners[2][0], Corners[2][2], Corners[6][0], Corners[6][2]);
 
-            canvas.DrawMarker(brush, Corners[3][0], Corners[3][2], Corners[7][0], Corners[7][2]);
+            canvas.DrawLine(brush, Corners[3][0], Corners[3][2], Corners[7][0], Corners[7][2]);
         } // public void RenderPlot(IPlotCanvas canvas, IPlotContext context)
         
         #endregion
