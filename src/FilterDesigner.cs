@@ -133,7 +133,7 @@ namespace Acoustics
             // isEven is passed along so the bin count can be mapped back to the original length
             // parity.
             out_array = new FourierSignal(FourierSignal.SignalDomain.Frequency, true, real, imag, isEven);
-            out_array.SampleRate = sampleRate;
+            out_array.SamplingRate = sampleRate;
             if (inverse && ReadSettingsChecked(ref out_array, out info) == ReservedMode.Second)
             {
                 return info.Kind;
@@ -166,7 +166,7 @@ namespace Acoustics
             int count = magnitude.Length;
             // The count bins span 0 to Nyquist. For example, 513 bins at 48 kHz are 46.875 Hz
             // apart.
-            double step = signal.SampleRate / 2.0 / (double)(count - 1);
+            double step = signal.SamplingRate / 2.0 / (double)(count - 1);
             SignalMath2.Multiply(magnitude, gain);
             for (int i = 0; i < phase.Length; i++)
             {
@@ -197,7 +197,7 @@ namespace Acoustics
             double[] phase;
             signal.GetComponents(out magnitude, out phase);
             int count = magnitude.Length;
-            double step = signal.SampleRate / 2.0 / (double)(count - 1);
+            double step = signal.SamplingRate / 2.0 / (double)(count - 1);
             out_array.ComputeResponse(magnitude, phase, step, false, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
             info = VariableInfo.CreateDefault();
             return info.Kind;

@@ -152,8 +152,6 @@ namespace Acoustics
             }
         }
 
-        public double SampleRate { get => SamplingRate; set => SamplingRate = value; }
-
         /// <summary>Gets or sets the sampling rate in Hz</summary>
         public double SamplingRate
         {
