@@ -45,7 +45,7 @@ namespace Acoustics
         /// <summary>
         /// Real part property.
         /// </summary>
-        public double Real2
+        public double Real
         {
             get { return m_real; }
             set { m_real = value; }

@@ -870,7 +870,7 @@ public class FilterDesign : IValueSource, IDeserializer, IFilterSettings, ISeria
 			
 			design.ComputeResponse(frequencies,out values);
 			
-			values[0]=values[0]*new Complex(values[0].Real2,-values[0].Imaginary);
+			values[0]=values[0]*new Complex(values[0].Real,-values[0].Imaginary);
     		}
     	internal static void TestBesselBandstop()
     		{
@@ -883,7 +883,7 @@ public class FilterDesign : IValueSource, IDeserializer, IFilterSettings, ISeria
 			
 			design.ComputeResponse(frequencies,out values);
 			
-			values[0]=values[0]*new Complex(values[0].Real2,-values[0].Imaginary);
+			values[0]=values[0]*new Complex(values[0].Real,-values[0].Imaginary);
     		}
     	internal static void TestConstructors
     		(

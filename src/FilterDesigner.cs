@@ -127,7 +127,7 @@ namespace Acoustics
                 // ±π.
                 double angle = MathUtil.WrapAngle(sampledPhase[j] - curve.Delay * frequency * 2.0 * Math.PI, Math.PI);
                 value.SetPolarDb(sampledMagnitude[j], MathUtil.WrapAngle(angle, Math.PI));
-                real[j] = value.Real2;
+                real[j] = value.Real;
                 imag[j] = value.Imaginary;
             }
             // isEven is passed along so the bin count can be mapped back to the original length

@@ -273,7 +273,7 @@ public class SignalTransformTests
 
     private static void AssertComplex(double re, double im, Complex c)
     {
-        Assert.Equal(re, c.Real2, 12);
+        Assert.Equal(re, c.Real, 12);
         Assert.Equal(im, c.Imaginary, 12);
     }
 
