@@ -651,13 +651,13 @@ namespace Acoustics
             // jump is the axis value where the phase 2*pi*|factor|*axis reaches the edge of the
             // table. Below it, the phase indexes the table directly, with no reduction.
             double jump = tableRange / (2.0 * Math.PI * Math.Abs(factor));
-            double amp = 2.0 * Math.PI * factor * tableScale;
+            double stepsPerAxisUnit = 2.0 * Math.PI * factor * tableScale;
             // The loop relies on axis being ascending. Once one sample passes jump, every later
             // sample takes the reducing branch. The bound of Length-1 leaves at least the last
             // sample for the second loop.
             for (; axis[nt] < jump && nt < imag.Length - 1; ++nt)
             {
-                index = tableOffset + (int)Math.Round(amp * axis[nt]);
+                index = tableOffset + (int)Math.Round(stepsPerAxisUnit * axis[nt]);
 
                 double c = cosineTable[index];
                 double s = sineTable[index];
@@ -669,14 +669,14 @@ namespace Acoustics
                 imag[nt] = t2 * c - t1 * s;
             }
 
-            double irdt = 2.0 * Math.PI * tableScale;
+            double stepsPerCycle = 2.0 * Math.PI * tableScale;
             for (; nt < imag.Length; ++nt)
             {
                 double cycles = axis[nt] * factor;
                 // Taking off the nearest whole cycle leaves a fraction in [-0.5, 0.5]. For
                 // example, 3.7 cycles becomes -0.3, which is the same rotation within the table
                 // range.
-                index = tableOffset + (int)Math.Round(irdt * (cycles - Math.Round(cycles)));
+                index = tableOffset + (int)Math.Round(stepsPerCycle * (cycles - Math.Round(cycles)));
 
                 double c = cosineTable[index];
                 double s = sineTable[index];
