@@ -110,12 +110,12 @@ namespace Acoustics
       // OR followed by XOR clears the bit whether or not it was set before.
       if (set == 0x00)
       {
-        word = (short)((int) word | bitValues[bit]);
-        word = (short)((int) word ^ bitValues[bit]);
+        word = (short)(word | bitValues[bit]);
+        word = (short)(word ^ bitValues[bit]);
       }
       else
       {
-        word = (short)((int) word | bitValues[bit]);
+        word = (short)(word | bitValues[bit]);
       }
       
       return 0;
@@ -149,11 +149,11 @@ namespace Acoustics
       {
         if ((value & bitValues[bitCount - 0x01]) == 0x00)
         {
-          word = (short)((int) (word | highBits[0x10 - bitCount]) ^ highBits[0x10 - bitCount]);
+          word = (short)((word | highBits[0x10 - bitCount]) ^ highBits[0x10 - bitCount]);
         }
         else
         {
-          word = (short)((int) word | highBits[0x10 - bitCount]);
+          word = (short)(word | highBits[0x10 - bitCount]);
         }
       }
       
@@ -167,17 +167,17 @@ namespace Acoustics
     public static int WriteBits(ref short[] words, short value, int count, int bitOffset)
     {
       int bitInWord = bitOffset % 0x10;
-      int wordIndex = ((int) (bitOffset - bitInWord)) / 0x10;
+      int wordIndex = (bitOffset - bitInWord) / 0x10;
       for (int bit = 0x00; bit < count; ++bit)
       {
         int position = bitInWord + bit;
         if (position <= 0x0f)
         {
-          ApplyBitMask(ref words[wordIndex], position, (int) TestBit(value, bit));
+          ApplyBitMask(ref words[wordIndex], position, TestBit(value, bit));
         }
         else
         {
-          ApplyBitMask(ref words[wordIndex + 0x01], position - 0x10, (int) TestBit(value, bit));
+          ApplyBitMask(ref words[wordIndex + 0x01], position - 0x10, TestBit(value, bit));
         }
       }
       return 0;
@@ -189,22 +189,22 @@ namespace Acoustics
     public static int ReadBits(ref short[] words, ref short value, int count, int bitOffset)
     {
       int bitInWord = bitOffset % 0x10;
-      int wordIndex = ((int) (bitOffset - bitInWord)) / 0x10;
-      value = (short) 0x00;
+      int wordIndex = (bitOffset - bitInWord) / 0x10;
+      value = 0x00;
       for (int bit = 0x00; bit < count; ++bit)
       {
         if (bitInWord + bit > 0x0f)
         {
-          if (((int) (words[wordIndex + 0x01] & bitValues[bitInWord + bit - 0x10])) != 0x00)
+          if ((words[wordIndex + 0x01] & bitValues[bitInWord + bit - 0x10]) != 0x00)
           {
-            value = (short)((int) value | (int) bitValues[bit]);
+            value = (short)(value | bitValues[bit]);
           }
         }
         else
         {
-          if (((int) (words[wordIndex] & bitValues[bitInWord + bit])) != 0x00)
+          if ((words[wordIndex] & bitValues[bitInWord + bit]) != 0x00)
           {
-            value = (short)((int) value | (int) bitValues[bit]);
+            value = (short)(value | bitValues[bit]);
           }
         }
       }
@@ -212,9 +212,8 @@ namespace Acoustics
     }
     public static void RunSample()
     {
-      short value = (short) 0x00;
-      short[] sample = { (short) -2233, (short) 0x00};
-      short[] words = sample;
+      short value = 0x00;
+      short[] words = { -2233, 0x00};
       ReadBits(ref words, ref value, 0x02, 0x00);
     }
     /// <summary>
@@ -226,16 +225,15 @@ namespace Acoustics
     {
       int[] encoded = new int[blockSize];
       int bitOffset = 0x00;
-      int blockLength = blockSize;
       int inputLength = input.Length;
       short[] buffer = new short[0x02 * inputLength];
       int bitLength = 0x00;
-      for (int blockStart = 0x00; blockStart < inputLength; blockStart += blockLength)
+      for (int blockStart = 0x00; blockStart < inputLength; blockStart += blockSize)
       {
         // lastIndex is the last offset inside this block, so a final short block stops at the
         // input's end.
-        int lastIndex = (blockStart + blockLength) - 0x01 <= (inputLength - 0x01) ? blockLength - 0x01 : inputLength - 0x01 - blockStart;
-        short maxLength = (short) 0x00;
+        int lastIndex = (blockStart + blockSize) - 0x01 <= (inputLength - 0x01) ? blockSize - 0x01 : inputLength - 0x01 - blockStart;
+        short maxLength = 0x00;
         for (int i = 0x00; i <= lastIndex; ++i)
         {
           EncodeValue(input[blockStart + i], ref bitLength, ref encoded[i]);
@@ -250,9 +248,8 @@ namespace Acoustics
         bitOffset += 0x04;
         for (int i = 0x00; i <= lastIndex; ++i)
         {
-          int code = encoded[i];
-          short value = (short) code;
-          WriteBits(ref buffer, value, (int) maxLength, bitOffset);
+          short value = (short) encoded[i];
+          WriteBits(ref buffer, value, maxLength, bitOffset);
           bitOffset += maxLength;
         }
       }
@@ -273,15 +270,15 @@ namespace Acoustics
     public static void Expand
       (short[] packed, int count, int blockSize, out short[] output)
     {
-      short header = (short) 0x00;
-      short value = (short) 0x00;
+      short header = 0x00;
+      short value = 0x00;
       int bitOffset = 0x00;
       output = new short[count];
       for (int blockStart = 0x00; blockStart < count; blockStart += blockSize)
       {
         int lastIndex = (blockStart + blockSize) - 0x01 > (count - 0x01) ? count - 0x01 - blockStart : blockSize - 0x01;
         ReadBits(ref packed, ref header, 0x04, bitOffset);
-        int bitLength = ((int) header) + 0x01;
+        int bitLength = header + 0x01;
         bitOffset += 0x04;
         for (int i = 0x00; i <= lastIndex; ++i)
         {
@@ -305,20 +302,20 @@ namespace Acoustics
       {
         int lastIndex = (blockStart + blockSize) - 0x01 > (count - 0x01) ? count - 0x01 - blockStart : blockSize - 0x01;
         int headerBit = bitOffset % 0x10;
-        int headerWord = ((int) (bitOffset - headerBit)) / 0x10;
-        header = (short) 0x00;
+        int headerWord = (bitOffset - headerBit) / 0x10;
+        header = 0x00;
         for (int bit = 0x00; bit < 0x04; ++bit)
         {
           if (headerBit + bit > 0x0f)
           {
-            if (((int) (packed[headerWord + 0x01] & bitValues[headerBit + bit - 0x10])) != 0x00)
+            if ((packed[headerWord + 0x01] & bitValues[headerBit + bit - 0x10]) != 0x00)
             {
               header = (short) (header | bitValues[bit]);
             }
           }
           else
           {
-            if (((int) (packed[headerWord] & bitValues[headerBit + bit])) != 0x00)
+            if ((packed[headerWord] & bitValues[headerBit + bit]) != 0x00)
             {
               header = (short) (header | bitValues[bit]);
             }
@@ -329,20 +326,20 @@ namespace Acoustics
         for (int i = 0x00; i <= lastIndex; ++i)
         {
           int valueBit = bitOffset % 0x10;
-          int valueWord = ((int) (bitOffset - valueBit)) / 0x10;
-          value = (short) 0x00;
+          int valueWord = (bitOffset - valueBit) / 0x10;
+          value = 0x00;
           for (int bit = 0x00; bit < bitLength; ++bit)
           {
             if (valueBit + bit > 0x0f)
             {
-              if (((int) (packed[valueWord + 0x01] & bitValues[valueBit + bit - 0x10])) != 0x00)
+              if ((packed[valueWord + 0x01] & bitValues[valueBit + bit - 0x10]) != 0x00)
               {
                 value = (short) (value | bitValues[bit]);
               }
             }
             else
             {
-              if (((int) (packed[valueWord] & bitValues[valueBit + bit])) != 0x00)
+              if ((packed[valueWord] & bitValues[valueBit + bit]) != 0x00)
               {
                 value = (short) (value | bitValues[bit]);
               }
@@ -381,27 +378,27 @@ namespace Acoustics
       for (int blockStart = 0x00; blockStart < count; blockStart += blockSize)
       {
         int lastIndex = (blockStart + blockSize) - 0x01 > (count - 0x01) ? count - 0x01 - blockStart : blockSize - 0x01;
-        header = (short) 0x00;
+        header = 0x00;
         for (int bit = 0x00; bit < 0x04; ++bit)
         {
           int position = bitInByte + bit;
           if (position > 0x0f)
           {
-            if (((int) (bytes[byteIndex + 0x02] & bitValues[position - 0x10])) != 0x00)
+            if ((bytes[byteIndex + 0x02] & bitValues[position - 0x10]) != 0x00)
             {
               header = (short) (header | bitValues[bit]);
             }
           }
           else if (position > 0x07)
           {
-            if (((int) (bytes[byteIndex + 0x01] & bitValues[position - 0x08])) != 0x00)
+            if ((bytes[byteIndex + 0x01] & bitValues[position - 0x08]) != 0x00)
             {
               header = (short) (header | bitValues[bit]);
             }
           }
           else
           {
-            if (((int) (bytes[byteIndex] & bitValues[position])) != 0x00)
+            if ((bytes[byteIndex] & bitValues[position]) != 0x00)
             {
               header = (short) (header | bitValues[bit]);
             }
@@ -412,30 +409,30 @@ namespace Acoustics
         // The position is recomputed in bytes after the header, so the header and values share one
         // absolute bitOffset.
         bitInByte = bitOffset % 0x08;
-        byteIndex = ((int) (bitOffset - bitInByte)) / 0x08;
+        byteIndex = (bitOffset - bitInByte) / 0x08;
         for (int i = 0x00; i <= lastIndex; ++i)
         {
-          value = (short) 0x00;
+          value = 0x00;
           for (int bit = 0x00; bit < bitLength; ++bit)
           {
             int position = bitInByte + bit;
             if (position > 0x0f)
             {
-              if (((int) (bytes[byteIndex + 0x02] & bitValues[position - 0x10])) != 0x00)
+              if ((bytes[byteIndex + 0x02] & bitValues[position - 0x10]) != 0x00)
               {
                 value = (short) (value | bitValues[bit]);
               }
             }
             else if (position > 0x07)
             {
-              if (((int) (bytes[byteIndex + 0x01] & bitValues[position - 0x08])) != 0x00)
+              if ((bytes[byteIndex + 0x01] & bitValues[position - 0x08]) != 0x00)
               {
                 value = (short) (value | bitValues[bit]);
               }
             }
             else
             {
-              if (((int) (bytes[byteIndex] & bitValues[position])) != 0x00)
+              if ((bytes[byteIndex] & bitValues[position]) != 0x00)
               {
                 value = (short) (value | bitValues[bit]);
               }
@@ -443,7 +440,7 @@ namespace Acoustics
           }
           bitOffset += bitLength;
           bitInByte = bitOffset % 0x08;
-          byteIndex = ((int) (bitOffset - bitInByte)) / 0x08;
+          byteIndex = (bitOffset - bitInByte) / 0x08;
           if (bitLength < 0x10)
           {
             if (((value & bitValues[bitLength - 0x01])) == 0x00)
@@ -461,15 +458,15 @@ namespace Acoustics
     }
     public static void BenchmarkShorts()
     {
-      int count = 0x004c4b40;
+      int count = 5000000;
       short[] samples = new short[count];
       System.Random random = new System.Random();
       for (int i = 0x00; i < count; ++i)
       {
-        int amplitude = random.Next(0xffff) + -32768;
+        int amplitude = random.Next(0xffff) - 32768;
         // The (i/count)^2 scale makes amplitudes grow along the array, so later blocks need wider
         // bit lengths.
-        samples[i] = (short) ((double) i / (double) count * i / count * amplitude);
+        samples[i] = (short) ((double) i / count * i / count * amplitude);
       }
       short[] packed;
       short[] restored;
@@ -483,13 +480,13 @@ namespace Acoustics
     }
     public static void BenchmarkBytes()
     {
-      int count = 0x004c4b40;
+      int count = 5000000;
       short[] samples = new short[count];
       System.Random random = new System.Random();
       for (int i = 0x00; i < count; ++i)
       {
-        int amplitude = random.Next(0xffff) + -32768;
-        samples[i] = (short) ((double) i / (double) count * i / count * amplitude);
+        int amplitude = random.Next(0xffff) - 32768;
+        samples[i] = (short) ((double) i / count * i / count * amplitude);
       }
       short[] packed;
       Compress(samples, 0x08, out packed);
@@ -521,10 +518,7 @@ namespace Acoustics
       output = new short[input.Length];
       if (keepFirst)
       {
-        short[] target = output;
-        int firstIndex = 0x00;
-        short firstValue = input[0x00];
-        target[firstIndex] = firstValue;
+        output[0x00] = input[0x00];
       }
       // The input must be non-empty when keepFirst is set, because of the access to input[0].
       for (int i = input.Length - 0x01; i > 0x00; --i)
@@ -549,14 +543,10 @@ namespace Acoustics
       (short[] input, out short[] output)
     {
       output = new short[input.Length];
-      short[] target = output;
-      int firstIndex = 0x00;
-      short firstValue = input[0x00];
-      target[firstIndex] = firstValue;
+      output[0x00] = input[0x00];
       for (int i = 0x01; i < input.Length; ++i)
       {
-        int sum = input[i] + output[i - 0x01];
-        int value = sum;
+        int value = input[i] + output[i - 0x01];
         if (value > 0x7fff)
         {
           value -= 0x10000;
@@ -570,12 +560,12 @@ namespace Acoustics
     }
     public static void RunDeltaTest()
     {
-      int count = 0x0000c350;
+      int count = 50000;
       short[] samples = new short[count];
       System.Random random = new System.Random();
       for (int i = 0x00; i < count; ++i)
       {
-        samples[i] = (short) ((random.Next(0xffff)) - -32768);
+        samples[i] = (short) (random.Next(0xffff) + 32768);
       }
       bool encodeFirst = true;
       short[] restored;
@@ -613,10 +603,7 @@ namespace Acoustics
     public static void ProcessShorts
       (short[] packed, int count, bool useDelta, int blockSize, out short[] output)
     {
-      short[] source = packed;
-      int sampleCount = count;
-      int blockLength = blockSize;
-      Pack(source, sampleCount, blockLength, out output);
+      Pack(packed, count, blockSize, out output);
       if (useDelta)
       {
         short[] decoded;
@@ -627,10 +614,7 @@ namespace Acoustics
     public static void ProcessBytes
       (byte[] bytes, int count, bool useDelta, int blockSize, out short[] output)
     {
-      byte[] source = bytes;
-      int sampleCount = count;
-      int blockLength = blockSize;
-      PackBytes(source, sampleCount, blockLength, out output);
+      PackBytes(bytes, count, blockSize, out output);
       if (useDelta)
       {
         short[] decoded;
@@ -640,13 +624,13 @@ namespace Acoustics
     }
     public static void RunPaddedTest()
     {
-      int iterations = 0x000014c8;
-      int sampleCount = 0x000000f1;
+      int iterations = 5320;
+      int sampleCount = 241;
       short[] samples = new short[sampleCount];
       System.Random random = new System.Random();
       for (int i = 0x00; i < sampleCount; ++i)
       {
-        samples[i] = (short) ((random.Next(0xffff)) - -32768);
+        samples[i] = (short) (random.Next(0xffff) + 32768);
       }
       for (int iteration = 0x00; iteration < iterations; ++iteration)
       {
@@ -668,7 +652,6 @@ namespace Acoustics
         bool verify
       )
     {
-      double va;
       short[] packed;
       Transform(samples, useDelta, blockSize, out packed);
       if (verify)
@@ -677,8 +660,7 @@ namespace Acoustics
         short[] restored;
         ProcessShorts(packed, count, useDelta, blockSize, out restored);
       }
-      va = ((double) packed.Length) / samples.Length;
-      return va;
+      return ((double) packed.Length) / samples.Length;
     }
     private static int[] bitValues;
     private static short[] highBits;
