@@ -137,7 +137,7 @@ namespace Acoustics {
         }
 
 
-        public void ProcessBuffer( double[] source, double[] destination ) {
+        public void Copy( double[] source, double[] destination ) {
             // The count is destination.Length, so source must be at least as long.
             NspDbCopy( ref source[0], ref destination[0], destination.Length );
         }
@@ -148,38 +148,38 @@ namespace Acoustics {
         }
 
 
-        public void ClampSamples( double[] values ) {
+        public void Exp( double[] values ) {
             // Replaces each element with e^x in place.
             NspDbExp1( ref values[0], values.Length );
         }
 
 
-        public void RemoveDcOffset( double[] values ) {
+        public void Log( double[] values ) {
             // Natural logarithm in place. Native handling of zero or negative inputs is left to
             // the library.
             NspDbLn1( ref values[0], values.Length );
         }
 
 
-        public void ApplyWindow( double[] values ) {
+        public void Square( double[] values ) {
             // Squares each element in place.
             NspDbSqr1( ref values[0], values.Length );
         }
 
 
-        public void ReverseSamples( double[] values ) {
+        public void Sqrt( double[] values ) {
             // Square root of each element in place.
             NspDbSqrt1( ref values[0], values.Length );
         }
 
 
-        public void MixSamples( double[] source, double[] destination ) {
+        public void Subtract( double[] source, double[] destination ) {
             // Computes destination -= source element-wise.
             NspDbSub2( ref source[0], ref destination[0], destination.Length );
         }
 
 
-        public void SubtractSamples( double[] source, double[] destination ) {
+        public void Add( double[] source, double[] destination ) {
             // Computes destination += source element-wise.
             NspDbAdd2( ref source[0], ref destination[0], destination.Length );
         }
@@ -189,7 +189,7 @@ namespace Acoustics {
         /// Adds two polar vectors by going through Cartesian form. The sum overwrites
         /// resultMagnitude and resultPhase, and the magnitude and phase inputs are only read.
         /// </summary>
-        public void MultiplySamples( double[] magnitude, double[] phase, double[] resultMagnitude, double[] resultPhase ) {
+        public void AddPolar( double[] magnitude, double[] phase, double[] resultMagnitude, double[] resultPhase ) {
             FftEngine.ComplexPoint[] first;
             FftEngine.ComplexPoint[] second;
             first = new FftEngine.ComplexPoint[magnitude.Length];
@@ -202,14 +202,14 @@ namespace Acoustics {
         }
 
 
-        public void SplitChannels( double[] magnitude, double[] phase, out double[] real, out double[] imag ) {
+        public void PolarToCartesian( double[] magnitude, double[] phase, out double[] real, out double[] imag ) {
             real = new double[magnitude.Length];
             imag = new double[magnitude.Length];
             NspDbrPolarToCart( ref magnitude[0], ref phase[0], ref real[0], ref imag[0], magnitude.Length );
         }
 
 
-        public void CombineChannels( double[] real, double[] imag, double[] magnitude, double[] phase ) {
+        public void CartesianToPolar( double[] real, double[] imag, double[] magnitude, double[] phase ) {
             NspDbrCartToPolar( ref real[0], ref imag[0], ref magnitude[0], ref phase[0], real.Length );
         }
 

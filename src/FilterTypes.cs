@@ -61,17 +61,17 @@ namespace Acoustics {
 		void ProcessBlock(double[] input, double[] reference, bool flag, out double[] output); }
 	public interface IExtendedBlockProcessor: IBlockAnalyzer {
 		void ProcessSamples(short[] input, double[] output);
-		void ProcessBuffer(double[] input, double[] output);
+		void Copy(double[] input, double[] output);
 		void ApplyGain(double gain, double[] samples);
-		void ClampSamples(double[] samples);
-		void RemoveDcOffset(double[] samples);
-		void ApplyWindow(double[] samples);
-		void ReverseSamples(double[] samples);
-		void MixSamples(double[] target, double[] source);
-		void SubtractSamples(double[] target, double[] source);
-		void MultiplySamples(double[] inputA, double[] inputB, double[] inputC, double[] inputD);
-		void SplitChannels(double[] first, double[] second, out double[] firstOut, out double[] secondOut);
-		void CombineChannels(double[] inputA, double[] inputB, double[] inputC, double[] inputD); }
+		void Exp(double[] samples);
+		void Log(double[] samples);
+		void Square(double[] samples);
+		void Sqrt(double[] samples);
+		void Subtract(double[] target, double[] source);
+		void Add(double[] target, double[] source);
+		void AddPolar(double[] inputA, double[] inputB, double[] inputC, double[] inputD);
+		void PolarToCartesian(double[] first, double[] second, out double[] firstOut, out double[] secondOut);
+		void CartesianToPolar(double[] inputA, double[] inputB, double[] inputC, double[] inputD); }
 	/// <summary>
 	/// IIR filter channel whose response is computed by its FilterDesign over the grid's band
 	/// frequencies.

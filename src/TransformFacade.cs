@@ -8,17 +8,17 @@ public class TransformFacade: IBlockAnalyzer {
  public void ProcessBlock(double[] real, double[] imaginary, bool inverse, out double[] output) { engine.ProcessBlock(real,imaginary,inverse,out output); }
 
  public static void ConvertFromShorts(short[] source, double[] target) { engine.ProcessSamples(source,target); }
- public static void ApplyWindow(double[] source, double[] target) { engine.ProcessBuffer(source,target); }
+ public static void ApplyWindow(double[] source, double[] target) { engine.Copy(source,target); }
  public static void FillScalar(double value, double[] target) { engine.ApplyGain(value,target); }
- public static void NormalizeInPlace(double[] data) { engine.ClampSamples(data); }
- public static void ForwardTransform(double[] data) { engine.RemoveDcOffset(data); }
- public static void InverseTransform(double[] data) { engine.ApplyWindow(data); }
- public static void ZeroFill(double[] data) { engine.ReverseSamples(data); }
- public static void MultiplyInto(double[] source, double[] target) { engine.MixSamples(source,target); }
- public static void ScaleBy(double[] source, double[] target) { engine.SubtractSamples(source,target); }
- public static void AddSpectra(double[] realA, double[] imaginaryA, double[] realB, double[] imaginaryB) { engine.MultiplySamples(realA,imaginaryA,realB,imaginaryB); }
- public static void SplitEvenOdd(double[] real, double[] imaginary, out double[] first, out double[] second) { engine.SplitChannels(real,imaginary,out first,out second); }
- public static void MultiplySpectra(double[] realA, double[] imaginaryA, double[] realB, double[] imaginaryB) { engine.CombineChannels(realA,imaginaryA,realB,imaginaryB); }
+ public static void NormalizeInPlace(double[] data) { engine.Exp(data); }
+ public static void ForwardTransform(double[] data) { engine.Log(data); }
+ public static void InverseTransform(double[] data) { engine.Square(data); }
+ public static void ZeroFill(double[] data) { engine.Sqrt(data); }
+ public static void MultiplyInto(double[] source, double[] target) { engine.Subtract(source,target); }
+ public static void ScaleBy(double[] source, double[] target) { engine.Add(source,target); }
+ public static void AddSpectra(double[] realA, double[] imaginaryA, double[] realB, double[] imaginaryB) { engine.AddPolar(realA,imaginaryA,realB,imaginaryB); }
+ public static void SplitEvenOdd(double[] real, double[] imaginary, out double[] first, out double[] second) { engine.PolarToCartesian(real,imaginary,out first,out second); }
+ public static void MultiplySpectra(double[] realA, double[] imaginaryA, double[] realB, double[] imaginaryB) { engine.CartesianToPolar(realA,imaginaryA,realB,imaginaryB); }
  /// <summary>
  /// A single engine instance is shared by all instances and static calls, so any state it keeps is
  /// shared between threads.

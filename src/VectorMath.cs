@@ -23,7 +23,7 @@ namespace Acoustics {
         }
 
 
-        public void ProcessBuffer( double[] source, double[] destination ) {
+        public void Copy( double[] source, double[] destination ) {
             Array.Copy( source, destination, destination.Length );
         }
 
@@ -36,7 +36,7 @@ namespace Acoustics {
         }
 
 
-        public void ClampSamples( double[] values ) {
+        public void Exp( double[] values ) {
             int n;
             for (n = 0; n < values.Length; n++) {
                 // Large inputs overflow to positive infinity.
@@ -45,7 +45,7 @@ namespace Acoustics {
         }
 
 
-        public void RemoveDcOffset( double[] values ) {
+        public void Log( double[] values ) {
             int n;
             for (n = 0; n < values.Length; n++) {
                 // Zero gives negative infinity and negative inputs give NaN.
@@ -54,7 +54,7 @@ namespace Acoustics {
         }
 
 
-        public void ApplyWindow( double[] values ) {
+        public void Square( double[] values ) {
             int n;
             for (n = 0; n < values.Length; n++) {
                 values[n] = values[n] * values[n];
@@ -62,7 +62,7 @@ namespace Acoustics {
         }
 
 
-        public void ReverseSamples( double[] values ) {
+        public void Sqrt( double[] values ) {
             int n;
             for (n = 0; n < values.Length; n++) {
                 // Negative inputs give NaN.
@@ -71,7 +71,7 @@ namespace Acoustics {
         }
 
 
-        public void MixSamples( double[] source, double[] destination ) {
+        public void Subtract( double[] source, double[] destination ) {
             int n;
             for (n = 0; n < destination.Length; n++) {
                 // Subtracts, so destination ends up as destination minus source.
@@ -80,7 +80,7 @@ namespace Acoustics {
         }
 
 
-        public void SubtractSamples( double[] source, double[] destination ) {
+        public void Add( double[] source, double[] destination ) {
             int n;
             for (n = 0; n < destination.Length; n++) {
                 // Adds source into destination.
@@ -93,25 +93,25 @@ namespace Acoustics {
         /// Polar addition. The result replaces resultMagnitude and resultPhase, and the loop length
         /// follows the second vector.
         /// </summary>
-        public void MultiplySamples( double[] magnitude, double[] phase, double[] resultMagnitude, double[] resultPhase ) {
+        public void AddPolar( double[] magnitude, double[] phase, double[] resultMagnitude, double[] resultPhase ) {
             double[] firstReal;
             double[] firstImag;
             double[] secondReal;
             double[] secondImag;
             int n;
-            SplitChannels( magnitude, phase, out firstReal, out firstImag );
-            SplitChannels( resultMagnitude, resultPhase, out secondReal, out secondImag );
+            PolarToCartesian( magnitude, phase, out firstReal, out firstImag );
+            PolarToCartesian( resultMagnitude, resultPhase, out secondReal, out secondImag );
             for (n = 0; n < secondReal.Length; n++) {
                 // Cartesian components add directly, which is why the conversion is done before
                 // summing.
                 secondReal[n] += firstReal[n];
                 secondImag[n] += firstImag[n];
             }
-            CombineChannels( secondReal, secondImag, resultMagnitude, resultPhase );
+            CartesianToPolar( secondReal, secondImag, resultMagnitude, resultPhase );
         }
 
 
-        public void SplitChannels( double[] magnitude, double[] phase, out double[] real, out double[] imag ) {
+        public void PolarToCartesian( double[] magnitude, double[] phase, out double[] real, out double[] imag ) {
             double[] r;
             double[] i;
             int n;
@@ -131,7 +131,7 @@ namespace Acoustics {
         /// Output arrays must already be at least real.Length long, since they are written in
         /// place.
         /// </summary>
-        public void CombineChannels( double[] real, double[] imag, double[] magnitude, double[] phase ) {
+        public void CartesianToPolar( double[] real, double[] imag, double[] magnitude, double[] phase ) {
             int n;
             for (n = 0; n < real.Length; n++) {
                 magnitude[n] = Math.Sqrt( Math.Pow( real[n], 2 ) + Math.Pow( imag[n], 2 ) );
