@@ -337,7 +337,7 @@ namespace Acoustics
         {
             // The amplitude is 10^(dB/20), the inverse of PowerDb: 20 dB sets magnitude 10, and
             // PowerDb then returns 20.
-            SetPolar((double)(System.Math.Pow(10, levelDb / 20)), angle);
+            SetPolar(System.Math.Pow(10, levelDb / 20), angle);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Acoustics {
             n = samples.Length;
             // Largest order with 2^order <= n. For example, n = 1024 gives order 10, and n = 1000
             // gives order 9, which then fails the equality check below.
-            order = (int)Math.Floor( Math.Log10( (double)( n ) ) / Math.Log10( 2 ) );
+            order = (int)Math.Floor( Math.Log10( n ) / Math.Log10( 2 ) );
             // Only exact powers of two take the native FFT path. Every other length falls back to
             // the general DFT.
             if (n == (int)Math.Pow( 2, order )) {
@@ -58,7 +58,7 @@ namespace Acoustics {
                 if (n % 2 == 0)
                     order = n / 2 + 1;
                 else
-                    order = (int)( ( n + 1 ) / 2 );
+                    order = ( n + 1 ) / 2;
                 real = new double[order];
                 imag = new double[order];
                 for (index = 0; index < order; index++) {

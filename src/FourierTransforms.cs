@@ -82,8 +82,8 @@ namespace Acoustics
 				imaginary[i] = 0.0;
 				for (int j = 0; j < length; j++)
 				{
-					real[i] += input[j] * Math.Cos(6.2831853071795862 * (double)j * (double)i / (double)length);
-					imaginary[i] -= input[j] * Math.Sin(6.2831853071795862 * (double)j * (double)i / (double)length);
+					real[i] += input[j] * Math.Cos(6.2831853071795862 * j * i / length);
+					imaginary[i] -= input[j] * Math.Sin(6.2831853071795862 * j * i / length);
 				}
 			}
 		}
@@ -106,7 +106,7 @@ namespace Acoustics
 			int scale = length / 2;
 			for (int j = 0; j < buffer.Length; j++)
 			{
-				output[j] = buffer[j] / (double)scale;
+				output[j] = buffer[j] / scale;
 			}
 		}
 
@@ -122,15 +122,15 @@ namespace Acoustics
 				output[i] = 0.0;
 				for (int j = 0; j < bins; j++)
 				{
-					output[i] += real[j] * Math.Cos(6.2831853071795862 * (double)i * (double)j / (double)length) / (double)length;
-					output[i] -= imaginary[j] * Math.Sin(6.2831853071795862 * (double)i * (double)j / (double)length) / (double)length;
+					output[i] += real[j] * Math.Cos(6.2831853071795862 * i * j / length) / length;
+					output[i] -= imaginary[j] * Math.Sin(6.2831853071795862 * i * j / length) / length;
 					if (j > 0 && (j < bins - 1 || isEven == 0))
 					{
 						// The negative index only feeds cos and sin. Cos is even, so the real part
 						// is added again and the sine term changes sign, giving the conjugate bin.
 						int mirrored = -j % bins;
-						output[i] += real[j] * Math.Cos(6.2831853071795862 * (double)i * (double)mirrored / (double)length) / (double)length;
-						output[i] += imaginary[j] * Math.Sin(6.2831853071795862 * (double)i * (double)mirrored / (double)length) / (double)length;
+						output[i] += real[j] * Math.Cos(6.2831853071795862 * i * mirrored / length) / length;
+						output[i] += imaginary[j] * Math.Sin(6.2831853071795862 * i * mirrored / length) / length;
 					}
 				}
 			}

@@ -616,8 +616,7 @@ namespace Acoustics
         internal static void ConfigureModel()
         {
             SpeedAwareCache model = new SpeedAwareCache(new AirAbsorptionModel(), LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Medium));
-            SpeedAwareCache target = model;
-            target.Humidity = 60.0;
+            model.Humidity = 60.0;
         }
 
         internal static double ComputeWeightedTotal(double[] levels, LinkCalculator.ComputeMode mode)

@@ -234,8 +234,8 @@ namespace Acoustics
                 // Each new band spans bandwidth/2 octaves on either side of its centre. For
                 // example, with bandwidth 1 the band covers centre -0.5 to +0.5 octaves before
                 // conversion to frequency.
-                double magStart = OctaveScale.OctaveToFrequency(newGrid.PositionToOctave((double)ii) - 0.5 * bandwidth);
-                double magEnd = OctaveScale.OctaveToFrequency(newGrid.PositionToOctave((double)ii) + 0.5 * bandwidth);
+                double magStart = OctaveScale.OctaveToFrequency(newGrid.PositionToOctave(ii) - 0.5 * bandwidth);
+                double magEnd = OctaveScale.OctaveToFrequency(newGrid.PositionToOctave(ii) + 0.5 * bandwidth);
                 result[ii] = Integrator.IntegrateAverage(magCalc, dummy, magStart, magEnd);
             }
             // The averages are treated as power, so 10*log10 is applied.
@@ -263,8 +263,7 @@ namespace Acoustics
         }
         public static void ResampleNearest(SpectrumGrid grid, double[] values, SpectrumGrid newGrid, out double[] result)
         {
-            double[] res = new double[newGrid.BandCount];
-            result = res;
+            result = new double[newGrid.BandCount];
             int i;
             for (i = 0; i < newGrid.BandCount; i++)
             {

@@ -181,7 +181,7 @@ namespace Acoustics
                 {
                     value += values[i];
                 }
-                value /= (double)count;
+                value /= count;
             }
             return value;
         }
@@ -571,7 +571,7 @@ namespace Acoustics
                 {
                     value += values[i];
                 }
-                value /= (double)count;
+                value /= count;
             }
             return value;
         }

@@ -14,8 +14,7 @@ namespace Acoustics {
 			get {
 				// When the temperature differs from the one the speed was last computed for, the
 				// speed is recomputed and that temperature remembered.
-				double h0=referenceTemperature, h=Temperature;
-				if (h0!=h) speedOfSound=ComputeSpeedOfSound(referenceTemperature=Temperature);
+				if (referenceTemperature!=Temperature) speedOfSound=ComputeSpeedOfSound(referenceTemperature=Temperature);
 				return speedOfSound; } }
 		/// <summary>
 		/// Field order must match Serialize: temperature, pressure, humidity, then the stored
