@@ -216,18 +216,18 @@ namespace Acoustics
         public static void FitSpectrum(SpectrumGrid grid, double[] values, SpectrumGrid newGrid, double bandwidth, out double[] result)
         {
             // Spline knots are the octave positions of the source bands, one per band.
-            double[] prevAmp = new double[grid.BandCount];
-            for (int ii = 0; ii < grid.BandCount; ii++) { prevAmp[ii] = grid.PositionToOctave((double)ii); }
+            double[] octaves = new double[grid.BandCount];
+            for (int ii = 0; ii < grid.BandCount; ii++) { octaves[ii] = grid.PositionToOctave(ii); }
             // End slopes come from the first and last pairs of values, scaled by grid.fele. At
             // least two source bands are required, or the index -2 or 1 is out of range.
             double preSlope = (values[1] - values[0]) * grid.fele;
             double postSlope = (values[grid.BandCount - 1] - values[grid.BandCount - 2]) * grid.fele;
             // Arguments -200 and 200 are passed to the spline as bounds.
-            CubicSpline buffer = new CubicSpline(grid.BandCount, ref prevAmp, ref values, preSlope, postSlope, -200.0, 200.0);
+            CubicSpline spline = new CubicSpline(grid.BandCount, ref octaves, ref values, preSlope, postSlope, -200.0, 200.0);
             // ScaledSplineMap wraps the spline, and its integrals are averaged per band below.
-            ScaledSplineMap magCalc = new ScaledSplineMap(buffer, 10.0, 1.0 / 10.0, 1.0E-3, 2.0);
-            double[] dummy;
-            dummy = grid.GetCurve();
+            ScaledSplineMap magCalc = new ScaledSplineMap(spline, 10.0, 1.0 / 10.0, 1.0E-3, 2.0);
+            double[] frequencies;
+            frequencies = grid.GetCurve();
             result = new double[newGrid.BandCount];
             for (int ii = 0; ii < newGrid.BandCount; ii++)
             {
@@ -236,7 +236,7 @@ namespace Acoustics
                 // conversion to frequency.
                 double magStart = OctaveScale.OctaveToFrequency(newGrid.PositionToOctave(ii) - 0.5 * bandwidth);
                 double magEnd = OctaveScale.OctaveToFrequency(newGrid.PositionToOctave(ii) + 0.5 * bandwidth);
-                result[ii] = Integrator.IntegrateAverage(magCalc, dummy, magStart, magEnd);
+                result[ii] = Integrator.IntegrateAverage(magCalc, frequencies, magStart, magEnd);
             }
             // The averages are treated as power, so 10*log10 is applied.
             PowerToDb(result);
@@ -247,18 +247,18 @@ namespace Acoustics
         /// </summary>
         public static void FitCurve(SpectrumGrid grid, double[] values, SpectrumGrid newGrid, out double[] result)
         {
-            double[] prevAmp = new double[grid.BandCount];
-            for (int ii = 0; ii < grid.BandCount; ii++) { prevAmp[ii] = grid.PositionToOctave((double)ii); }
+            double[] octaves = new double[grid.BandCount];
+            for (int ii = 0; ii < grid.BandCount; ii++) { octaves[ii] = grid.PositionToOctave(ii); }
             double preSlope = (values[1] - values[0]) * grid.fele;
             double postSlope = (values[grid.BandCount - 1] - values[grid.BandCount - 2]) * grid.fele;
-            CubicSpline buffer = new CubicSpline(grid.BandCount, ref prevAmp, ref values, preSlope, postSlope, -200.0, 200.0);
-            ScaledSplineMap magCalc = new ScaledSplineMap(buffer, 10.0, 1.0 / 10.0, 1.0E-3, 2.0);
+            CubicSpline spline = new CubicSpline(grid.BandCount, ref octaves, ref values, preSlope, postSlope, -200.0, 200.0);
+            ScaledSplineMap magCalc = new ScaledSplineMap(spline, 10.0, 1.0 / 10.0, 1.0E-3, 2.0);
             double[] newFreq = newGrid.GetExtendedCurve();
-            double[] specOrder;
-            specOrder = grid.GetCurve();
+            double[] frequencies;
+            frequencies = grid.GetCurve();
             result = new double[newGrid.BandCount];
             // ComputeIntegrals writes one value per new band into result.
-            Integrator.ComputeIntegrals(magCalc, specOrder, newFreq, result);
+            Integrator.ComputeIntegrals(magCalc, frequencies, newFreq, result);
             PowerToDb(result);
         }
         public static void ResampleNearest(SpectrumGrid grid, double[] values, SpectrumGrid newGrid, out double[] result)
