@@ -160,7 +160,7 @@ namespace Acoustics
             }
         }
 
-        public static double SolveTransmitPower(double frequency, double absorption, double volume, double area, ISpeedSource atmosphere)
+        public static double EyringReverbTime(double frequency, double absorption, double volume, double area, ISpeedSource atmosphere)
         {
             // The air term grows with the square of frequency and divides by humidity, so humidity
             // must not be 0. At 1 kHz the term is 0.068096 / humidity.
@@ -170,7 +170,7 @@ namespace Acoustics
             return (0.163 * volume / (airAbsorption * volume - area * Math.Log(1.0 - absorption)));
         }
 
-        public static double ComputeOutageProbability(double frequency, double reverbTime, double volume, double area, ISpeedSource atmosphere)
+        public static double EyringAbsorption(double frequency, double reverbTime, double volume, double area, ISpeedSource atmosphere)
         {
             double airAbsorption = 0.068096 * Math.Pow(frequency / 1000.0, 2.0) / atmosphere.Humidity;
             // This solves the formula above for the absorption coefficient given a reverberation
@@ -178,27 +178,27 @@ namespace Acoustics
             return (1.0 - Math.Exp((airAbsorption * volume - 0.163 * volume / reverbTime) / area));
         }
 
-        public static double ComputeSignalToNoise(double frequency, double absorption, double volume, double area, ISpeedSource atmosphere)
+        public static double SabineReverbTimeWithAir(double frequency, double absorption, double volume, double area, ISpeedSource atmosphere)
         {
             double airAbsorption = 0.068096 * Math.Pow(frequency / 1000.0, 2.0) / atmosphere.Humidity;
             return (0.163 * volume / (area * absorption + airAbsorption * volume));
         }
 
-        public static double ComputeRangeLimit(double absorption, double volume, double area)
+        public static double SabineReverbTime(double absorption, double volume, double area)
         {
             // This takes the absorption coefficient without air absorption. Example: volume 60,
             // area 94 and coefficient 0.1 give 9.78 / 9.4, about 1.04 s.
             return (0.163 * volume / (area * absorption));
         }
 
-        public static double ComputeAttenuation(double reverbTime, double volume, double area)
+        public static double SabineAbsorption(double reverbTime, double volume, double area)
         {
             // The same relation solved for the coefficient. Volume 60, area 94 and time 1.04 give
             // about 0.100.
             return (0.163 * volume / (area * reverbTime));
         }
 
-        public static double ComputeBandwidthLimit(double maxDelay, double meanDelay, double volume)
+        public static double ComputeStartTime(double maxDelay, double meanDelay, double volume)
         {
             // The result is the smallest of the three limits: the last arrival plus 5 ms, the room
             // limit, and the energy-weighted mean delay plus 25 ms.
@@ -258,7 +258,7 @@ namespace Acoustics
             return (fraction);
         }
 
-        public static double ComputeOffsetRatio(double absorption, double power, double reverbTime, double volume)
+        public static double ComputeReverberantEnergy(double absorption, double power, double reverbTime, double volume)
         {
             double ratio = 0.0;
             // A coefficient of exactly 0 or 1, or any non-positive time, power or volume, gives 0
@@ -394,7 +394,7 @@ namespace Acoustics
 
             // The start time is the earliest of three limits, and the reverberant tail is counted
             // only from there on.
-            double startTime = ComputeBandwidthLimit(maxDelay, meanDelay, volume);
+            double startTime = ComputeStartTime(maxDelay, meanDelay, volume);
 
             double[] reverbEnergies = new double[reverbTimes.Length];
             for (int band = 0; band < reverbEnergies.Length; band++)
@@ -406,7 +406,7 @@ namespace Acoustics
                 }
                 // The summed reverberant power of all sources per band becomes a reverberant
                 // energy. Bands whose coefficient or time is out of range add nothing.
-                reverbEnergies[band] = ComputeOffsetRatio(absorption[band], power, reverbTimes[band], volume);
+                reverbEnergies[band] = ComputeReverberantEnergy(absorption[band], power, reverbTimes[band], volume);
             }
 
             double[,] modulation;
@@ -546,7 +546,7 @@ namespace Acoustics
             {
                 // Absorption is derived from the stated times, so the scenario's room matches
                 // those times.
-                absorption[band] = ComputeAttenuation(reverbTimes[band], volume, area);
+                absorption[band] = SabineAbsorption(reverbTimes[band], volume, area);
             }
 
             double result = ComputeCombinedMargin(delays, directLevels, reverbPowers, reverbTimes, absorption, volume, area, noiseLevels, LinkCalculator.ComputeMode.Extended);
@@ -605,7 +605,7 @@ namespace Acoustics
             {
                 // Each band's coefficient is solved from its time at the grid's band frequency,
                 // with air absorption taken from the model.
-                absorption[band] = ComputeOutageProbability(grid.BandFrequency(band), reverbTimes[band], volume, area, atmosphere);
+                absorption[band] = EyringAbsorption(grid.BandFrequency(band), reverbTimes[band], volume, area, atmosphere);
             }
 
             double result = ComputeCombinedMargin(delays, directLevels, reverbPowers, reverbTimes, absorption, volume, area, noiseLevels, LinkCalculator.ComputeMode.Extended);

@@ -164,13 +164,13 @@ public class AirAndSpeechTests
     {
         var atmosphere = new SpeedAwareCache(new AirAbsorptionModel(), LogResolutionFactory.Create()) { Humidity = 50 };
         double m = 0.068096 / 50;
-        double eyring = LinkCalculator.SolveTransmitPower(1000, 0.2, 60, 94, atmosphere);
+        double eyring = LinkCalculator.EyringReverbTime(1000, 0.2, 60, 94, atmosphere);
         Assert.Equal(0.163 * 60 / (m * 60 - 94 * Math.Log(0.8)), eyring, 12);
-        Assert.Equal(0.2, LinkCalculator.ComputeOutageProbability(1000, eyring, 60, 94, atmosphere), 12);
-        Assert.Equal(0.163 * 60 / (94 * 0.2 + 4 * m * 60), LinkCalculator.ComputeSignalToNoise(2000, 0.2, 60, 94, atmosphere), 12);
-        double sabine = LinkCalculator.ComputeRangeLimit(0.1, 60, 94);
+        Assert.Equal(0.2, LinkCalculator.EyringAbsorption(1000, eyring, 60, 94, atmosphere), 12);
+        Assert.Equal(0.163 * 60 / (94 * 0.2 + 4 * m * 60), LinkCalculator.SabineReverbTimeWithAir(2000, 0.2, 60, 94, atmosphere), 12);
+        double sabine = LinkCalculator.SabineReverbTime(0.1, 60, 94);
         Assert.Equal(9.78 / 9.4, sabine, 12);
-        Assert.Equal(0.1, LinkCalculator.ComputeAttenuation(sabine, 60, 94), 12);
+        Assert.Equal(0.1, LinkCalculator.SabineAbsorption(sabine, 60, 94), 12);
     }
 
     [Theory]
@@ -189,13 +189,13 @@ public class AirAndSpeechTests
     [Fact]
     public void StartTimeAndReverberantEnergyLimits()
     {
-        Assert.Equal(0.015, LinkCalculator.ComputeBandwidthLimit(0.010, 0.010, 60), 12);
-        Assert.Equal(0.002 * Math.Sqrt(60), LinkCalculator.ComputeBandwidthLimit(0.05, 0.010, 60), 12);
-        Assert.Equal(0.026, LinkCalculator.ComputeBandwidthLimit(0.05, 0.001, 0), 12);
-        Assert.Equal(0.9 * 2 * 1 * 4 / (0.163 * 60), LinkCalculator.ComputeOffsetRatio(0.1, 2, 1, 60), 12);
-        Assert.Equal(0.0, LinkCalculator.ComputeOffsetRatio(1.0, 2, 1, 60));
-        Assert.Equal(0.0, LinkCalculator.ComputeOffsetRatio(0.0, 2, 1, 60));
-        Assert.Equal(0.0, LinkCalculator.ComputeOffsetRatio(0.1, 2, 1, 0));
+        Assert.Equal(0.015, LinkCalculator.ComputeStartTime(0.010, 0.010, 60), 12);
+        Assert.Equal(0.002 * Math.Sqrt(60), LinkCalculator.ComputeStartTime(0.05, 0.010, 60), 12);
+        Assert.Equal(0.026, LinkCalculator.ComputeStartTime(0.05, 0.001, 0), 12);
+        Assert.Equal(0.9 * 2 * 1 * 4 / (0.163 * 60), LinkCalculator.ComputeReverberantEnergy(0.1, 2, 1, 60), 12);
+        Assert.Equal(0.0, LinkCalculator.ComputeReverberantEnergy(1.0, 2, 1, 60));
+        Assert.Equal(0.0, LinkCalculator.ComputeReverberantEnergy(0.0, 2, 1, 60));
+        Assert.Equal(0.0, LinkCalculator.ComputeReverberantEnergy(0.1, 2, 1, 0));
     }
 
     [Theory]
