@@ -112,18 +112,14 @@ namespace Acoustics {
 
 
         public void PolarToCartesian( double[] magnitude, double[] phase, out double[] real, out double[] imag ) {
-            double[] r;
-            double[] i;
             int n;
-            r = new double[magnitude.Length];
-            i = new double[magnitude.Length];
+            real = new double[magnitude.Length];
+            imag = new double[magnitude.Length];
             for (n = 0; n < magnitude.Length; n++) {
                 // For example, magnitude 2 with phase pi/2 gives roughly (0, 2).
-                r[n] = magnitude[n] * Math.Cos( phase[n] );
-                i[n] = magnitude[n] * Math.Sin( phase[n] );
+                real[n] = magnitude[n] * Math.Cos( phase[n] );
+                imag[n] = magnitude[n] * Math.Sin( phase[n] );
             }
-            real = r;
-            imag = i;
         }
 
 
