@@ -292,7 +292,7 @@ namespace Acoustics
     /// Inlined form of Expand: it reads the header and values with the same bit layout, then
     /// sign-extends each value.
     /// </summary>
-    public static void Pack(short[] packed, int count, int blockSize, out short[] output)
+    public static void ExpandInline(short[] packed, int count, int blockSize, out short[] output)
     {
       short header;
       short value;
@@ -362,11 +362,11 @@ namespace Acoustics
       }
     }
     /// <summary>
-    /// Reads the same stream as Pack from bytes where each 16-bit word is stored low byte first. A
+    /// Reads the same stream as ExpandInline from bytes where each 16-bit word is stored low byte first. A
     /// bit at position p past byteIndex is read from byte p/8, and up to 16+8 bit positions are
     /// covered, so a field may span three bytes.
     /// </summary>
-    public static void PackBytes
+    public static void ExpandBytes
       (byte[] bytes, int count, int blockSize, out short[] output)
     {
       short header;
@@ -471,7 +471,7 @@ namespace Acoustics
       short[] packed;
       short[] restored;
       Compress(samples, 0x08, out packed);
-      Pack(packed, count, 0x08, out restored);
+      ExpandInline(packed, count, 0x08, out restored);
       for (int i = 0x00; i < restored.Length; ++i)
       {
         short restoredValue = restored[i];
@@ -494,13 +494,13 @@ namespace Acoustics
       for (int i = 0x00; i < packed.Length; ++i)
       {
         // BitConverter uses machine byte order. On little-endian hardware this gives the
-        // low-byte-first layout that PackBytes expects.
+        // low-byte-first layout that ExpandBytes expects.
         byte[] wordBytes = System.BitConverter.GetBytes(packed[i]);
         bytes[0x02 * i] = wordBytes[0x00];
         bytes[0x02 * i + 0x01] = wordBytes[0x01];
       }
       short[] restored;
-      PackBytes(bytes, count, 0x08, out restored);
+      ExpandBytes(bytes, count, 0x08, out restored);
       for (int i = 0x00; i < restored.Length; ++i)
       {
         short restoredValue = restored[i];
@@ -603,7 +603,7 @@ namespace Acoustics
     public static void ProcessShorts
       (short[] packed, int count, bool useDelta, int blockSize, out short[] output)
     {
-      Pack(packed, count, blockSize, out output);
+      ExpandInline(packed, count, blockSize, out output);
       if (useDelta)
       {
         short[] decoded;
@@ -614,7 +614,7 @@ namespace Acoustics
     public static void ProcessBytes
       (byte[] bytes, int count, bool useDelta, int blockSize, out short[] output)
     {
-      PackBytes(bytes, count, blockSize, out output);
+      ExpandBytes(bytes, count, blockSize, out output);
       if (useDelta)
       {
         short[] decoded;
