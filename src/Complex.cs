@@ -45,7 +45,7 @@ namespace Acoustics
         /// <summary>
         /// Real part property.
         /// </summary>
-        public double Real2
+        public double Real
         {
             get { return m_real; }
             set { m_real = value; }
@@ -337,7 +337,7 @@ namespace Acoustics
         {
             // The amplitude is 10^(dB/20), the inverse of PowerDb: 20 dB sets magnitude 10, and
             // PowerDb then returns 20.
-            SetPolar((double)(System.Math.Pow(10, levelDb / 20)), angle);
+            SetPolar(System.Math.Pow(10, levelDb / 20), angle);
         }
     }
 }
