@@ -80,7 +80,7 @@ public class FilterDesign : IValueSource, IDeserializer, IFilterSettings, ISeria
         {
             get {return order;}
         }
-    public double SampleRate
+    public double Frequency
         {
             get {return sampleRate;}
             set {sampleRate=value;}

@@ -317,7 +317,7 @@ namespace Acoustics
 			stream.WriteLine (GetIndent (indentation) + str);
 
 			// FilterFrequency.
-			str = GetLabel (Label.Frequency) + ", " + FormatFixed (filter.SampleRate);
+			str = GetLabel (Label.Frequency) + ", " + FormatFixed (filter.Frequency);
 			stream.WriteLine (GetIndent (indentation) + str);
 
 			// Filter Aligment
@@ -791,7 +791,7 @@ namespace Acoustics
 			}
 			// Frequency and Q are clamped to [1e-6, 1e6] rather than rejected, so out-of-range
 			// files load with altered values.
-			filter.SampleRate = MathUtil.Clamp (reader.Fields.GetDouble (2), 1e-6, 1e6);
+			filter.Frequency = MathUtil.Clamp (reader.Fields.GetDouble (2), 1e-6, 1e6);
 
 			// Filter Aligment.
 			if (reader.ExpectKey (GetLabel (Label.Alignment, false), 2, out error) == false) {

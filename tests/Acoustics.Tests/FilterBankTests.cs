@@ -266,7 +266,7 @@ namespace Acoustics.Tests
             Assert.Equal(3, copy.Filters.Count);
             FilterDesign d = ((ShapedFilterChannel)copy.Filters[0]).Design;
             Assert.Equal(new object[] { FilterType.HighPass, FilterShape.Bessel, 3, 0.7, 1.5, FilterAlignment.PhaseMatched, 250.0 },
-                new object[] { d.Response, d.Family, d.Order, d.PassbandFrequency, d.Attenuation, d.Alignment, d.SampleRate });
+                new object[] { d.Response, d.Family, d.Order, d.PassbandFrequency, d.Attenuation, d.Alignment, d.Frequency });
             Assert.IsType<GraphicFilter>(copy.Filters[1]);
             Assert.Equal("G1", copy.Filters[1].Name);
             Assert.Equal("Graphic one", copy.Filters[1].Label);
@@ -298,7 +298,7 @@ namespace Acoustics.Tests
 
             clone.Level = 4;
             clone.Filters[1].Offset = 1;
-            ((ShapedFilterChannel)clone.Filters[0]).Design.SampleRate = 50;
+            ((ShapedFilterChannel)clone.Filters[0]).Design.Frequency = 50;
             ((GraphicFilter)clone.Filters[1]).Curve.SetLevel(10);
             clone.Filters[2].Level = 3;
             clone.Filters.AddItem(Bank.Iir());
@@ -352,7 +352,7 @@ namespace Acoustics.Tests
             if (expected == 0)
             {
                 Assert.Equal(16, buffer.GetPosition());
-                if (target is FilterDesign design) Assert.Equal(1000, design.SampleRate);
+                if (target is FilterDesign design) Assert.Equal(1000, design.Frequency);
             }
         }
     }
@@ -394,7 +394,7 @@ namespace Acoustics.Tests
             Assert.Equal(0, copy.Deserialize(buffer));
             Assert.Equal(2, copy.Count);
             Assert.Equal(1, copy.FindIndex("B"));
-            Assert.Equal(80, copy[1].Design.SampleRate);
+            Assert.Equal(80, copy[1].Design.Frequency);
             Assert.Equal(FilterShape.LinkwitzRiley, copy[1].Design.Family);
 
             // A count larger than the block holds stops at the block end.

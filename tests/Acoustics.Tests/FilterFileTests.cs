@@ -55,7 +55,7 @@ namespace Acoustics.Tests
             Assert.Equal(4, copy.Filters.Count);
             FilterDesign d = ((ShapedFilterChannel)copy.Filters[0]).Design;
             Assert.Equal(new object[] { FilterType.HighPass, FilterShape.Bessel, 3, 0.7, 1.5, FilterAlignment.PhaseMatched, 250.0 },
-                new object[] { d.Response, d.Family, d.Order, d.PassbandFrequency, d.Attenuation, d.Alignment, d.SampleRate });
+                new object[] { d.Response, d.Family, d.Order, d.PassbandFrequency, d.Attenuation, d.Alignment, d.Frequency });
             Assert.Equal("HP", copy.Filters[0].Name);
             Assert.Equal("High, pass", copy.Filters[0].Label);
             Assert.Equal(1.25, copy.Filters[1].Level);
