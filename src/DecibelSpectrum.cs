@@ -38,7 +38,7 @@ namespace Acoustics
 		{
 			base.CopyTo(target);
 		}
-		public  DecibelSpectrum Duplicate6()
+		public new DecibelSpectrum Duplicate()
 		{
 			DecibelSpectrum result = new DecibelSpectrum();
 			CopyTo(result);

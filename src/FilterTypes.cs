@@ -109,7 +109,7 @@ namespace Acoustics {
 				magnitudes[i]=response[i].PowerDb;
 				phases[i]=response[i].Angle; }
 			// The grid is cloned so the curve does not share this grid instance.
-			curve.ApplyData(grid.Clone2(), magnitudes, phases, 0);
+			curve.ApplyData(grid.Clone(), magnitudes, phases, 0);
 			return curve; }
 		/// <summary>
 		/// An explicit accept or reject from Classify decides; otherwise the design is asked

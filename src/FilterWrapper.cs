@@ -57,7 +57,7 @@ namespace Acoustics
                 // curve on a copy of the grid is subtracted instead.
                 if(FilterDesigner.BuildPhaseCurve(signal,1,0,out curve,out info)!=0)
                     {
-                        curve=new SplineCurve(grid.Clone2());
+                        curve=new SplineCurve(grid.Clone());
                     }
                     result.Subtract(curve);
                     return result;

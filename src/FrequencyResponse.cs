@@ -43,7 +43,7 @@ namespace Acoustics
         }
         public void Export(out SpectrumGrid frequencies, out double[] levels, out double[] angles, out double shift)
         {
-            SpectrumGrid copy = grid.Clone2();
+            SpectrumGrid copy = grid.Clone();
             double[] levelValues = new double[magnitudes.Length];
             double[] angleValues = new double[phases.Length];
             TransformFacade.ConvertFromShorts(magnitudes, levelValues);
@@ -268,7 +268,7 @@ namespace Acoustics
         public FrequencyResponse Clone()
         {
             FrequencyResponse copy = new FrequencyResponse();
-            copy.SetRaw(grid.Clone2(), (short[])magnitudes.Clone(), (short[])phases.Clone(), delay);
+            copy.SetRaw(grid.Clone(), (short[])magnitudes.Clone(), (short[])phases.Clone(), delay);
             return copy;
         }
         public double Delay
@@ -356,7 +356,7 @@ namespace Acoustics
             // the arrays line up element by element.
             if (!grid.HasSameShape(other.Frequencies))
             {
-                FrequencyResponse resampled = other.Resample(grid.Clone2());
+                FrequencyResponse resampled = other.Resample(grid.Clone());
                 other = resampled;
             }
             other.Export(out frequencies, out otherLevels, out otherAngles, out otherShift);
@@ -424,7 +424,7 @@ namespace Acoustics
         {
             if (target.HasSameShape(grid))
                 return Clone();
-            FrequencyResponse result = new FrequencyResponse(target.Clone2());
+            FrequencyResponse result = new FrequencyResponse(target.Clone());
             double[] levels, angles;
             double shift;
             SpectrumGrid source;
@@ -480,7 +480,7 @@ namespace Acoustics
 
         public void IntegrateNoise(double center, double width, out double level, out double angle)
         {
-            SpectrumGrid bands = grid.Clone2();
+            SpectrumGrid bands = grid.Clone();
             double start = bands.ToBandPosition(center - 0.5 * width);
             int first = (int)System.Math.Round(start);
             double end = bands.ToBandPosition(center + 0.5 * width);

@@ -55,7 +55,7 @@ namespace Acoustics
 			// instance; the mode travels with Data.
 			target.Data = this.Data.Duplicate();
 			target.delay = this.delay;
-			target.grid = grid.Clone2();
+			target.grid = grid.Clone();
 		}
 		public FrequencyResponse2 Duplicate()
 		{
@@ -131,7 +131,7 @@ namespace Acoustics
 		//
 		protected void ExtractData(out SpectrumGrid bands, out double[] lower, out double[] upper, out double offset)
 		{
-			bands = grid.Clone2();
+			bands = grid.Clone();
 			spectrum.Lower.ToScaledArray(out lower);
 			spectrum.Upper.ToScaledArray(out upper);
 			offset = delay;
@@ -867,7 +867,7 @@ namespace Acoustics
 			double[] magnitude, phase, fittedMagnitude, fittedPhase;
 			double offset;
 			bool sameShape;
-			targetBands = target.Bands.Clone2();
+			targetBands = target.Bands.Clone();
 			ExportData(out sourceBands, out magnitude, out phase, out offset);
 			sameShape = targetBands.HasSameShape(Bands);
 			if (sameShape)
@@ -1167,7 +1167,7 @@ namespace Acoustics
 			SpectrumGrid pathBands = null;
 			if (alignedSources.Length != 0)
 			{
-				pathBands = alignedSources[0].Bands.Clone2();
+				pathBands = alignedSources[0].Bands.Clone();
 				real = new double[alignedSources[0].Bands.BandCount];
 				imag = new double[alignedSources[0].Bands.BandCount];
 				childReal = new double[alignedSources[0].Bands.BandCount];
@@ -1220,7 +1220,7 @@ namespace Acoustics
 				sources[i + 1] = others[i];
 			}
             // This instance is both the first source and the result, so it is combined in place.
-            CombineCore(sources, null, null, operation, this.spectrum.Mode, this.grid.Clone2(), this);
+            CombineCore(sources, null, null, operation, this.spectrum.Mode, this.grid.Clone(), this);
 		}
 		//
 		public void Serialize(IDataWriter writer)

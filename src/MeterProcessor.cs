@@ -21,19 +21,19 @@ namespace Acoustics
         /// Builds a scratch spectrum with this meter's source, settings and data, lets the buffer
         /// write into it, then sums it in.
         /// </summary>
-        public void Apply(CombinableBuffer buffer) { SpectrumBase y = new SpectrumBase(Meter.Source, Meter.Values.GetSettings(), Data.Clone2()); buffer.WriteTo(y); Combine(y); }
+        public void Apply(CombinableBuffer buffer) { SpectrumBase y = new SpectrumBase(Meter.Source, Meter.Values.GetSettings(), Data.Clone()); buffer.WriteTo(y); Combine(y); }
         public void Combine(SpectrumBase item) { Combine(item, SpectrumCore.CombineOperation.Difference); }
         public void AccumulateInto(MeterProcessor target, SpectrumBase item)
         {
             // The copy is taken before item is changed, so target receives item's original values.
-            SpectrumBase copy = item.Duplicate4();
+            SpectrumBase copy = item.Duplicate();
             target.Accumulate(copy);
             Accumulate(item);
             item.Product(copy);
         }
         public void ApplyCombine(CombinableBuffer buffer)
         {
-            SpectrumBase y = new SpectrumBase(Meter.Source, Meter.Values.GetSettings(), Data.Clone2());
+            SpectrumBase y = new SpectrumBase(Meter.Source, Meter.Values.GetSettings(), Data.Clone());
             buffer.WriteTo(y);
             AppendResult(y);
         }

@@ -37,7 +37,7 @@ namespace Acoustics
 		{
 			base.CopyTo(target);
 		}
-		public  PowerSpectrum Duplicate5()
+		public new PowerSpectrum Duplicate()
 		{
 			PowerSpectrum result = new PowerSpectrum();
 			CopyTo(result);

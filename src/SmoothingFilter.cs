@@ -26,7 +26,7 @@ namespace Acoustics
 		{
 			base.CopyFrom(target);
 		}
-		public  SmoothingFilter Duplicate2()
+		public new SmoothingFilter Duplicate()
 		{
 			SmoothingFilter result = new SmoothingFilter();
 			CopyTo(result);
@@ -46,7 +46,7 @@ namespace Acoustics
 		/// </summary>
 		public SmoothingFilter Scaled(double factor)
 		{
-			SmoothingFilter result = new SmoothingFilter(Bands.Clone2());
+			SmoothingFilter result = new SmoothingFilter(Bands.Clone());
 			this.ResampleInto(FrequencyResponse2.ResampleMethod.Linear, factor, result);
 			return result;
 		}

@@ -23,7 +23,7 @@ namespace Acoustics
 		{
 			base.CopyFrom(target);
 		}
-		public  SmoothingFilterChecker Duplicate3()
+		public new SmoothingFilterChecker Duplicate()
 		{
 			SmoothingFilterChecker result = new SmoothingFilterChecker();
 			CopyTo(result);
@@ -39,7 +39,7 @@ namespace Acoustics
 		}
 		public SmoothingFilterChecker Scaled(double factor)
 		{
-			SmoothingFilterChecker result = new SmoothingFilterChecker(Bands.Clone2());
+			SmoothingFilterChecker result = new SmoothingFilterChecker(Bands.Clone());
 			this.ResampleInto(FrequencyResponse2.ResampleMethod.Linear, factor, result);
 			return result;
 		}
@@ -65,14 +65,14 @@ namespace Acoustics
 			double[] phases				= new double[1];
 
 			SmoothingFilterChecker first	= new SmoothingFilterChecker(grid);
-			first.ApplyData(grid.Clone2(), magnitudes, phases, offset);
+			first.ApplyData(grid.Clone(), magnitudes, phases, offset);
 
 			double otherOffset			= 0.0;
 			double[] otherMagnitudes	= new double[1];
 			double[] otherPhases		= new double[]{Math.PI};
 
 			SmoothingFilterChecker second	= new SmoothingFilterChecker(grid);
-			second.ApplyData(grid.Clone2(), otherMagnitudes, otherPhases, otherOffset);
+			second.ApplyData(grid.Clone(), otherMagnitudes, otherPhases, otherOffset);
 
 			first.Subtract(second);
 			// grid, magnitudes, phases and offset are replaced here by the exported results.

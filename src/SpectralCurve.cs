@@ -148,7 +148,7 @@ public class SpectralCurve : IDeserializer, ISerializer {
  /// is not averaged; it is taken at center alone.
  /// </summary>
  public void GetBandRms(double center, double width, out double rms, out double delay) {
-  SpectrumGrid axis = grid.Clone2();
+  SpectrumGrid axis = grid.Clone();
   double start = axis.ToBandPosition(center-0.5*width);
   double end = axis.ToBandPosition(center+0.5*width);
   int first = (int) Math.Round(start);

@@ -20,7 +20,7 @@ namespace Acoustics
 		{
 			base.CopyTo(target);
 		}
-		public  SpectrumBase Duplicate4()
+		public new SpectrumBase Duplicate()
 		{
 			SpectrumBase result = new SpectrumBase();
 			CopyTo(result);

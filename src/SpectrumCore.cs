@@ -41,7 +41,7 @@ namespace Acoustics
 		public  void 						CopyTo(SpectrumCore target)
 		{
 			target.Meter	= meter.Duplicate();
-			target.grid		= grid.Clone2();
+			target.grid		= grid.Clone();
 		}
 		public  SpectrumCore 				Duplicate()
 		{
@@ -69,7 +69,7 @@ namespace Acoustics
 		}
 		protected void 						Export(out SpectrumGrid bands, out double[] values)
 		{
-			bands = grid.Clone2();
+			bands = grid.Clone();
 			meter.Values.ToScaledArray(out values);
 		}
 		protected void 						Import(SpectrumGrid bands, double[] values)
@@ -272,7 +272,7 @@ namespace Acoustics
 		/// </summary>
 		protected void						Integrate(double center, double width, PageMeter.SourceKind kind, out double result)
 		{
-			SpectrumGrid bands = grid.Clone2();
+			SpectrumGrid bands = grid.Clone();
 			double lowerPosition = bands.ToBandPosition(center - 0.5 * width);
 			int first = (int)Math.Round(lowerPosition);
 			double upperPosition = bands.ToBandPosition(center + 0.5 * width);

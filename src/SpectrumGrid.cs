@@ -39,7 +39,7 @@ namespace Acoustics
         /// 复制实例.
         /// </summary>
         /// <returns>复制产生的实例.</returns>
-        public SpectrumGrid Clone2()
+        public new SpectrumGrid Clone()
         {
             // Builds a new instance from base frequency, divisions and band count, so its cache
             // lookups hit the same entries as this one.

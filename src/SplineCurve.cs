@@ -71,7 +71,7 @@ namespace Acoustics
         /// </summary>
         public SplineCurve Rescaled(double resolution)
         {
-            SplineCurve result = new SplineCurve(Bands.Clone2());
+            SplineCurve result = new SplineCurve(Bands.Clone());
             // Linear resampling driven by the given resolution.
             ResampleInto(FrequencyResponse2.ResampleMethod.Linear, resolution, result);
             return result;
@@ -117,11 +117,11 @@ namespace Acoustics
         /// </summary>
         public static void RunSelfTest()
         {
-            // Each object gets its own Clone2 of the grid, so no two objects share one grid
+            // Each object gets its own Clone of the grid, so no two objects share one grid
             // instance.
             SpectrumGrid resample_range = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine);
-            SplineCurve curve = new SplineCurve(resample_range.Clone2());
-            FrequencyResponse reference = new FrequencyResponse(resample_range.Clone2());
+            SplineCurve curve = new SplineCurve(resample_range.Clone());
+            FrequencyResponse reference = new FrequencyResponse(resample_range.Clone());
             double[] x = new double[resample_range.BandCount];
             double[] y = new double[resample_range.BandCount];
 
@@ -134,8 +134,8 @@ namespace Acoustics
             }
             double offset = 0.5;
 
-            curve.StoreData(resample_range.Clone2(), x, y, offset);
-            reference.Load(resample_range.Clone2(), x, y, offset);
+            curve.StoreData(resample_range.Clone(), x, y, offset);
+            reference.Load(resample_range.Clone(), x, y, offset);
 
             // Each curve step is mirrored by the matching step on the reference response, so both
             // should stay in step.
@@ -233,7 +233,7 @@ namespace Acoustics
             curve.ApplyDelay((double[])magnitude.Clone(),
                                   (double[])phase.Clone(), d);
 
-            SplineCurve transform = new SplineCurve(curve.Frequencies.Clone2());
+            SplineCurve transform = new SplineCurve(curve.Frequencies.Clone());
             // true selects the curve variant of the computation; the surface passes false.
             transform.ComputeResponse((double[])magnitude.Clone(),
                                          (double[])phase.Clone(), d, true, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
@@ -279,7 +279,7 @@ namespace Acoustics
                                   (double[])phase.Clone(), d);
 
             // The result uses a cloned copy of the response's grid so the two do not share it.
-            SplineCurve result = new SplineCurve(curve.Frequencies.Clone2());
+            SplineCurve result = new SplineCurve(curve.Frequencies.Clone());
             result.ComputeResponse((double[])magnitude.Clone(),
                                          (double[])phase.Clone(), d, true, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));
 

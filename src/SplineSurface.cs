@@ -80,8 +80,8 @@ namespace Acoustics
         public static void RunSelfTest()
         {
             SpectrumGrid resample_range = LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine);
-            SplineSurface surface = new SplineSurface(resample_range.Clone2());
-            SpectralCurve reference = new SpectralCurve(resample_range.Clone2());
+            SplineSurface surface = new SplineSurface(resample_range.Clone());
+            SpectralCurve reference = new SpectralCurve(resample_range.Clone());
             double[] x = new double[resample_range.BandCount];
             double[] y = new double[resample_range.BandCount];
 
@@ -93,8 +93,8 @@ namespace Acoustics
             // Offset 0 here, unlike 0.5 in the curve test.
             double offset = 0;
 
-            surface.StoreData(resample_range.Clone2(), x, y, offset);
-            reference.Load(resample_range.Clone2(), x, y, offset);
+            surface.StoreData(resample_range.Clone(), x, y, offset);
+            reference.Load(resample_range.Clone(), x, y, offset);
 
             SplineSurface surface_clone = surface.Clone();
             SpectralCurve reference_clone = reference.Clone();
@@ -156,7 +156,7 @@ namespace Acoustics
             curve.FitFromSignal((double[])magnitude.Clone(),
                                   (double[])phase.Clone(), d);
 
-            SplineSurface surface = new SplineSurface(curve.Axis.Clone2());
+            SplineSurface surface = new SplineSurface(curve.Axis.Clone());
             // false selects the surface variant of the computation.
             surface.ComputeResponse((double[])magnitude.Clone(),
                                          (double[])phase.Clone(), d, false, LogResolutionFactory.Create(LogResolutionFactory.LogResolutionPreset.Fine));

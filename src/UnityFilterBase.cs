@@ -35,7 +35,7 @@ namespace Acoustics
 
 		protected SplineCurve CreateCurveFromSource(SpectrumGrid source)
 		{
-			SplineCurve curve = new SplineCurve(source.Clone2());
+			SplineCurve curve = new SplineCurve(source.Clone());
 			curve.AddOffset(this.offset);
 			curve.SetLevel(this.level);
 			return curve;

@@ -81,16 +81,16 @@ namespace Acoustics
 			// A neutral chain gives a flat copy of the grid and skips the filters.
 			if (this.Accepts(true))
 			{
-				result = new SplineCurve(grid.Clone2());
+				result = new SplineCurve(grid.Clone());
 			}
 			else if (this.reverse)
 			{
-				result = new SplineCurve(grid.Clone2());
+				result = new SplineCurve(grid.Clone());
 				result.SetLevel(SilentLevel);
 			}
 			else
 			{
-				result = new SplineCurve(grid.Clone2());
+				result = new SplineCurve(grid.Clone());
 				for (int i = 0; i < this.filters.Count; i++)
 				{
 					// Each filter's curve is subtracted from the running result in list order.

@@ -183,10 +183,10 @@ namespace Acoustics.Tests
             int n = grid.BandCount;
             double[] x = new double[n], y = new double[n];
             for (int i = 0; i < n; i++) { x[i] = i; y[i] = i * 0.1; }
-            var curve = new SplineCurve(grid.Clone2());
-            var twin = new FrequencyResponse(grid.Clone2());
-            curve.ApplyData(grid.Clone2(), (double[])x.Clone(), (double[])y.Clone(), 0.5);
-            twin.Load(grid.Clone2(), (double[])x.Clone(), (double[])y.Clone(), 0.5);
+            var curve = new SplineCurve(grid.Clone());
+            var twin = new FrequencyResponse(grid.Clone());
+            curve.ApplyData(grid.Clone(), (double[])x.Clone(), (double[])y.Clone(), 0.5);
+            twin.Load(grid.Clone(), (double[])x.Clone(), (double[])y.Clone(), 0.5);
             curve.SetLevel(-95);
             twin.OffsetMagnitudes(-95);
             SplineCurve other = curve.Clone();

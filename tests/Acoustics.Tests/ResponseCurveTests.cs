@@ -33,7 +33,7 @@ namespace Acoustics.Tests
         static SplineCurve Curve(SpectrumGrid grid, double[] levels, double[] phases, double delay)
         {
             var c = new SplineCurve(grid);
-            c.ApplyData(grid.Clone2(), C(levels), C(phases), delay);
+            c.ApplyData(grid.Clone(), C(levels), C(phases), delay);
             return c;
         }
 
@@ -47,8 +47,8 @@ namespace Acoustics.Tests
             curve.ExportData(out SpectrumGrid bands, out double[] levels, out double[] phases, out double delay);
             Assert.True(bands.HasSameShape(grid));
             Assert.Equal(Tau, delay, 6);
-            var surface = new SplineSurface(grid.Clone2());
-            surface.ComputeResponse(magnitude, phase, 1.0, false, grid.Clone2());
+            var surface = new SplineSurface(grid.Clone());
+            surface.ComputeResponse(magnitude, phase, 1.0, false, grid.Clone());
             Assert.Equal(0.0, surface.Delay);
             surface.ExportDb(out _, out double[] amplitudes, out double[] kept, out _);
             for (int i = 0; i < 10; i++)
@@ -82,7 +82,7 @@ namespace Acoustics.Tests
             double[] ph = { 0.5, -1.0, 2.0 };
             double[] amp = Fill(3, i => Math.Pow(10, db[i] / 20));
             CombinableBuffer b = Make(kind, grid);
-            b.ApplyData(grid.Clone2(), C(db), C(ph), 0.25);
+            b.ApplyData(grid.Clone(), C(db), C(ph), 0.25);
 
             b.ExportDb(out _, out double[] a, out double[] p, out double d);
             b.ExportPhase(out _, out double[] pw, out _, out _);
@@ -98,11 +98,11 @@ namespace Acoustics.Tests
             }
 
             // Each Apply form takes its own units and gives back the same dB and phase.
-            b.ApplyDb(grid.Clone2(), C(amp), C(ph), 0.0);
+            b.ApplyDb(grid.Clone(), C(amp), C(ph), 0.0);
             AssertDb(b, db, ph);
-            b.ApplyPhase(grid.Clone2(), Fill(3, i => amp[i] * amp[i]), C(ph), 0.0);
+            b.ApplyPhase(grid.Clone(), Fill(3, i => amp[i] * amp[i]), C(ph), 0.0);
             AssertDb(b, db, ph);
-            b.ApplyMagnitude(grid.Clone2(), Fill(3, i => amp[i] * Math.Cos(ph[i])), Fill(3, i => amp[i] * Math.Sin(ph[i])), 0.0);
+            b.ApplyMagnitude(grid.Clone(), Fill(3, i => amp[i] * Math.Cos(ph[i])), Fill(3, i => amp[i] * Math.Sin(ph[i])), 0.0);
             AssertDb(b, db, ph);
         }
 
@@ -122,7 +122,7 @@ namespace Acoustics.Tests
         {
             var grid = new SpectrumGrid(250.0, 3, 3);
             CombinableBuffer b = Make(kind, grid);
-            b.ApplyData(grid.Clone2(), new double[] { 0.0, 20.0, 10.0 }, new double[] { 0.5, -1.0, 2.0 }, 0.0);
+            b.ApplyData(grid.Clone(), new double[] { 0.0, 20.0, 10.0 }, new double[] { 0.5, -1.0, 2.0 }, 0.0);
             b.SetLevel(-6.0);
             b.AddOffset(0.003);
             b.AddOffset(0.001);
@@ -175,15 +175,15 @@ namespace Acoustics.Tests
             Assert.Equal(new[] { 3.0, 4.0 }, l);
             Assert.Equal(0.5 - Math.PI, p[0], 2);
             Assert.Equal(Math.PI - 1.0, p[1], 2);
-            var s = new SplineSurface(grid.Clone2());
-            s.ApplyDb(grid.Clone2(), new double[] { 1.0, 1.0 }, new double[] { 0.5, -1.0 }, 0.0);
+            var s = new SplineSurface(grid.Clone());
+            s.ApplyDb(grid.Clone(), new double[] { 1.0, 1.0 }, new double[] { 0.5, -1.0 }, 0.0);
             s.Refresh();
             s.ExportMagnitude(out _, out double[] re, out double[] im, out _);
             Assert.Equal(-Math.Cos(0.5), re[0], 0.002);
             Assert.Equal(-Math.Sin(-1.0), im[1], 0.002);
             // Real/imaginary storage: both parts change sign.
-            var f = new SmoothingFilter(grid.Clone2());
-            f.ApplyData(grid.Clone2(), new double[] { 3.0, 4.0 }, new double[] { 0.5, -1.0 }, 0.0);
+            var f = new SmoothingFilter(grid.Clone());
+            f.ApplyData(grid.Clone(), new double[] { 3.0, 4.0 }, new double[] { 0.5, -1.0 }, 0.0);
             f.Refresh();
             f.ExportData(out _, out l, out p, out _);
             Assert.Equal(0.5 - Math.PI, p[0], 2);
@@ -197,12 +197,12 @@ namespace Acoustics.Tests
             var grid = new SpectrumGrid(250.0, 3, 6);
             double[] l1 = { 0, 3, 6, -3, 1, 2 }, p1 = { 0.1, 0.2, -0.3, 1.0, -2.0, 0.0 };
             double[] l2 = { -1, 0, 2, 4, 0, -6 }, p2 = { 0.5, -0.5, 1.5, 0.0, 3.0, -1.0 };
-            CombinableBuffer a = Make(kind, grid), a2 = Make(kind, grid.Clone2()), b = Make(kind, grid.Clone2());
-            a.ApplyData(grid.Clone2(), C(l1), C(p1), 0.001);
-            a2.ApplyData(grid.Clone2(), C(l1), C(p1), 0.001);
-            b.ApplyData(grid.Clone2(), C(l2), C(p2), 0.0015);
-            FrequencyResponse ra = Response(grid.Clone2(), l1, p1, 0.001);
-            FrequencyResponse rb = Response(grid.Clone2(), l2, p2, 0.0015);
+            CombinableBuffer a = Make(kind, grid), a2 = Make(kind, grid.Clone()), b = Make(kind, grid.Clone());
+            a.ApplyData(grid.Clone(), C(l1), C(p1), 0.001);
+            a2.ApplyData(grid.Clone(), C(l1), C(p1), 0.001);
+            b.ApplyData(grid.Clone(), C(l2), C(p2), 0.0015);
+            FrequencyResponse ra = Response(grid.Clone(), l1, p1, 0.001);
+            FrequencyResponse rb = Response(grid.Clone(), l2, p2, 0.0015);
 
             a.Add(b);
             a2.AddAll(new[] { b });
@@ -233,9 +233,9 @@ namespace Acoustics.Tests
             var grid = new SpectrumGrid(250.0, 3, 3);
             double[] db = { 0.0, 20.0, -6.0 }, ph = { 0.5, -1.0, 2.0 };
             SplineCurve curve = Curve(grid, db, ph, 0.003);
-            var smooth = new SmoothingFilter(grid.Clone2());
-            var surface = new SplineSurface(grid.Clone2());
-            var back = new SplineCurve(grid.Clone2());
+            var smooth = new SmoothingFilter(grid.Clone());
+            var surface = new SplineSurface(grid.Clone());
+            var back = new SplineCurve(grid.Clone());
             curve.SendTo(smooth);
             smooth.SendTo(surface);
             surface.SendTo(back);
@@ -260,8 +260,8 @@ namespace Acoustics.Tests
             Assert.Equal(db, l1);
             Assert.Equal(db, l2);
 
-            var spectral = new SpectralCurve(grid.Clone2());
-            spectral.Load(grid.Clone2(), new double[] { 1.0, 10.0, 0.5 }, new double[] { 0.5, -1.0, 2.0 }, 0.0);
+            var spectral = new SpectralCurve(grid.Clone());
+            spectral.Load(grid.Clone(), new double[] { 1.0, 10.0, 0.5 }, new double[] { 0.5, -1.0, 2.0 }, 0.0);
             new PowerSpectrum(spectral).ExportNormalized(out _, out double[] amplitudes);
             Assert.Equal(new[] { 1.0, 10.0, 0.5 }, amplitudes);
             new SplineSurface(spectral).ExportDb(out _, out double[] a, out double[] p, out _);
@@ -269,7 +269,7 @@ namespace Acoustics.Tests
             Assert.Equal(ph, p);
 
             // A spectrum hands its levels to a response curve with zero phase.
-            var target = new SplineCurve(grid.Clone2());
+            var target = new SplineCurve(grid.Clone());
             new DecibelSpectrum(response).Apply(target);
             AssertDb(target, db, new double[3]);
         }
@@ -326,14 +326,14 @@ namespace Acoustics.Tests
             if (kind == "smoothing")
             {
                 var s = new SmoothingFilter(third);
-                s.ApplyData(third.Clone2(), C(tilt), new double[16], 0.0);
+                s.ApplyData(third.Clone(), C(tilt), new double[16], 0.0);
                 scaled = s.Scaled(1.0);
                 resampled = s.Resampled(octave);
             }
             else
             {
                 var s = new SmoothingFilterChecker(third);
-                s.ApplyData(third.Clone2(), C(tilt), new double[16], 0.0);
+                s.ApplyData(third.Clone(), C(tilt), new double[16], 0.0);
                 scaled = s.Scaled(1.0);
                 resampled = s.Resampled(octave);
             }

@@ -124,7 +124,7 @@ namespace Acoustics.Tests
         public void ShapeCloneCopyAndSerialize()
         {
             var grid = new SpectrumGrid(250.0, 3, 10);
-            Assert.True(grid.HasSameShape(grid.Clone2()));
+            Assert.True(grid.HasSameShape(grid.Clone()));
             Assert.False(grid.HasSameShape(new SpectrumGrid(250.0, 3, 11)));
             Assert.False(grid.HasSameShape(new SpectrumGrid(250.1, 3, 10)));
             Assert.False(grid.HasSameShape(new SpectrumGrid(250.0, 1, 10)));
@@ -149,8 +149,8 @@ namespace Acoustics.Tests
             var grid = new SpectrumGrid(250.0, 3, 10);
             var db = new DecibelSpectrum(grid);
             db.Analyze(RampMagnitudes(20000), 1.0, grid);
-            var amp = new PowerSpectrum(grid.Clone2());
-            amp.Analyze(RampMagnitudes(20000), 1.0, grid.Clone2());
+            var amp = new PowerSpectrum(grid.Clone());
+            amp.Analyze(RampMagnitudes(20000), 1.0, grid.Clone());
 
             db.ExportLinear(out SpectrumGrid bands, out double[] levels);
             amp.ExportNormalized(out SpectrumGrid ampBands, out double[] amplitudes);
@@ -251,11 +251,11 @@ namespace Acoustics.Tests
             for (int i = 0; i < levels.Length; i++) levels[i] = 10 * Math.Log10(third.BandFrequency(i) / 1000.0);
             var db = new DecibelSpectrum(third);
             db.ImportLinear(third, C(levels));
-            var amp = new PowerSpectrum(third.Clone2());
-            amp.ImportLinear(third.Clone2(), C(levels));
+            var amp = new PowerSpectrum(third.Clone());
+            amp.ImportLinear(third.Clone(), C(levels));
 
             DecibelSpectrum dbOct = db.Resampled(octave);
-            PowerSpectrum ampOct = amp.Resampled(octave.Clone2());
+            PowerSpectrum ampOct = amp.Resampled(octave.Clone());
             dbOct.ExportLinear(out SpectrumGrid bands, out double[] r1);
             ampOct.ExportLinear(out _, out double[] r2);
             Assert.True(bands.HasSameShape(octave));
@@ -266,7 +266,7 @@ namespace Acoustics.Tests
                 Assert.Equal(expected, r2[j], 0.05);
             }
             // The same shape is a plain copy.
-            db.Resampled(third.Clone2()).ExportLinear(out _, out double[] same);
+            db.Resampled(third.Clone()).ExportLinear(out _, out double[] same);
             Assert.Equal(Round(levels, 2), Round(same, 2));
         }
 
@@ -278,12 +278,12 @@ namespace Acoustics.Tests
         {
             var grid = new SpectrumGrid(250.0, 3, 4);
             DecibelSpectrum a = Flat(grid, 6.0);
-            DecibelSpectrum b = Flat(grid.Clone2(), 3.0);
+            DecibelSpectrum b = Flat(grid.Clone(), 3.0);
             // The other operand on a grid of another shape is resampled first.
             DecibelSpectrum c = Flat(new SpectrumGrid(125.0, 1, 6), 3.0);
             foreach (SpectrumBase other in new SpectrumBase[] { b, c })
             {
-                DecibelSpectrum x = a.Duplicate6();
+                DecibelSpectrum x = a.Duplicate();
                 if (operation == 0) x.Sum(other);
                 else if (operation == 1) x.Difference(other);
                 else x.Product(other);
@@ -361,9 +361,9 @@ namespace Acoustics.Tests
 
             // A meter resampled into a spectrum loses its own bandwidths: 0 dB per 1/3 octave is a
             // density 1/(k f), whose Hz-mean over [lo, hi] is ln(hi/lo) / (k (hi - lo)).
-            var source = new PageMeterCalibrated(third.Clone2());
-            source.ImportLinear(third.Clone2(), new double[16]);
-            var density = new DecibelSpectrum(octave.Clone2());
+            var source = new PageMeterCalibrated(third.Clone());
+            source.ImportLinear(third.Clone(), new double[16]);
+            var density = new DecibelSpectrum(octave.Clone());
             source.Accumulate(density);
             density.ExportLinear(out _, out double[] d);
             double k = Math.Pow(2, 1.0 / 6) - Math.Pow(2, -1.0 / 6);
@@ -381,8 +381,8 @@ namespace Acoustics.Tests
             var meter = new PageMeterCalibrated(grid);
             meter.ImportLinear(grid, new double[] { 0.0, 0.0 });
             Assert.Equal(10 * Math.Log10(2), meter.TotalPowerDb(), 2);
-            var amplitudes = new MeterProcessor(PageMeter.SourceKind.Off, new QuantizedBuffer.QuantizationSettings(), grid.Clone2());
-            amplitudes.ImportLinear(grid.Clone2(), new double[] { 0.0, 0.0 });
+            var amplitudes = new MeterProcessor(PageMeter.SourceKind.Off, new QuantizedBuffer.QuantizationSettings(), grid.Clone());
+            amplitudes.ImportLinear(grid.Clone(), new double[] { 0.0, 0.0 });
             Assert.Equal(10 * Math.Log10(2), amplitudes.TotalPowerDb(), 2);
 
             PageMeterCalibrated clone = meter.Clone();
@@ -416,11 +416,11 @@ namespace Acoustics.Tests
             meter.ImportLinear(grid, new double[] { 6.0, 6.0, 6.0 });
             PageMeterCalibrated other = meter.Clone();
 
-            meter.Apply(FilterCurve(grid.Clone2(), -3.0));
+            meter.Apply(FilterCurve(grid.Clone(), -3.0));
             meter.ExportLinear(out _, out double[] applied);
             Assert.Equal(new[] { 3.0, 3.0, 3.0 }, Round(applied, 2));
 
-            other.ApplyCombine(FilterCurve(grid.Clone2(), -3.0));
+            other.ApplyCombine(FilterCurve(grid.Clone(), -3.0));
             other.ExportLinear(out _, out double[] combined);
             Assert.Equal(new[] { 9.0, 9.0, 9.0 }, Round(combined, 2));
         }
@@ -429,7 +429,7 @@ namespace Acoustics.Tests
         public void CurveAppliedToMeterAddsBandwidth()
         {
             var grid = new SpectrumGrid(250.0, 3, 3);
-            var meter = new PageMeterCalibrated(grid.Clone2());
+            var meter = new PageMeterCalibrated(grid.Clone());
             FilterCurve(grid, 0.0).ApplyTo(meter);
             meter.ExportLinear(out _, out double[] v);
             for (int i = 0; i < 3; i++) Assert.Equal(10 * Math.Log10(Bw(grid, i)), v[i], 1);
