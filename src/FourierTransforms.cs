@@ -55,7 +55,7 @@ namespace Acoustics
 			int length = input.Length;
 			int bins = real.Length;
 			double[] buffer = new double[length];
-			TransformFacade.ApplyWindow(input, buffer);
+			TransformFacade.Copy(input, buffer);
 			FastFourier.RealTransform(buffer, length, false);
 			real[0] = buffer[0];
 			imaginary[0] = 0.0;

@@ -47,11 +47,11 @@ namespace Acoustics
             double[] levelValues = new double[magnitudes.Length];
             double[] angleValues = new double[phases.Length];
             TransformFacade.ConvertFromShorts(magnitudes, levelValues);
-            TransformFacade.FillScalar(0.01, levelValues);
+            TransformFacade.ApplyGain(0.01, levelValues);
             levels = levelValues;
             angles = angleValues;
             TransformFacade.ConvertFromShorts(phases, angleValues);
-            TransformFacade.FillScalar(0.001, angleValues);
+            TransformFacade.ApplyGain(0.001, angleValues);
             frequencies = copy;
             shift = delay;
         }
@@ -379,30 +379,30 @@ namespace Acoustics
                     double[] ownCurve = grid.GetCurve();
                     double[] otherCurve = new double[ownCurve.Length];
                     ownCurve.CopyTo(otherCurve, 0);
-                    TransformFacade.FillScalar(2 * System.Math.PI * ownLag, ownCurve);
-                    TransformFacade.MultiplyInto(ownCurve, angles);
-                    TransformFacade.FillScalar(2 * System.Math.PI * otherLag, otherCurve);
-                    TransformFacade.MultiplyInto(otherCurve, otherAngles);
+                    TransformFacade.ApplyGain(2 * System.Math.PI * ownLag, ownCurve);
+                    TransformFacade.Subtract(ownCurve, angles);
+                    TransformFacade.ApplyGain(2 * System.Math.PI * otherLag, otherCurve);
+                    TransformFacade.Subtract(otherCurve, otherAngles);
                     // Multiplying dB by 0.05*ln10 gives the natural log of the amplitude (20 dB
                     // becomes ln 10); after the complex addition, 20/ln10 turns the result back
                     // into dB.
-                    TransformFacade.FillScalar(0.05 * System.Math.Log(10.0), levels);
-                    TransformFacade.NormalizeInPlace(levels);
-                    TransformFacade.FillScalar(0.05 * System.Math.Log(10.0), otherLevels);
-                    TransformFacade.NormalizeInPlace(otherLevels);
-                    TransformFacade.AddSpectra(otherLevels, otherAngles, levels, angles);
-                    TransformFacade.ForwardTransform(levels);
-                    TransformFacade.FillScalar(20 / System.Math.Log(10.0), levels);
+                    TransformFacade.ApplyGain(0.05 * System.Math.Log(10.0), levels);
+                    TransformFacade.Exp(levels);
+                    TransformFacade.ApplyGain(0.05 * System.Math.Log(10.0), otherLevels);
+                    TransformFacade.Exp(otherLevels);
+                    TransformFacade.AddPolar(otherLevels, otherAngles, levels, angles);
+                    TransformFacade.Log(levels);
+                    TransformFacade.ApplyGain(20 / System.Math.Log(10.0), levels);
                     shift = common;
                     break;
                 case ConnectMode.Parallel:
-                    TransformFacade.ScaleBy(otherLevels, levels);
-                    TransformFacade.ScaleBy(otherAngles, angles);
+                    TransformFacade.Add(otherLevels, levels);
+                    TransformFacade.Add(otherAngles, angles);
                     shift += otherShift;
                     break;
                 case ConnectMode.Series:
-                    TransformFacade.MultiplyInto(otherLevels, levels);
-                    TransformFacade.MultiplyInto(otherAngles, angles);
+                    TransformFacade.Subtract(otherLevels, levels);
+                    TransformFacade.Subtract(otherAngles, angles);
                     shift -= otherShift;
                     break;
             }

@@ -990,15 +990,15 @@ namespace Acoustics
 								ownCurve = grid.GetCurve();
 								double[] otherCurve = new double[ownCurve.Length];
 								ownCurve.CopyTo(otherCurve, 0);
-								TransformFacade.FillScalar(2 * Math.PI * ownLag, ownCurve);
-								TransformFacade.MultiplyInto(ownCurve, phase);
-								TransformFacade.FillScalar(2 * Math.PI * otherLag, otherCurve);
-								TransformFacade.MultiplyInto(otherCurve, otherPhase);
+								TransformFacade.ApplyGain(2 * Math.PI * ownLag, ownCurve);
+								TransformFacade.Subtract(ownCurve, phase);
+								TransformFacade.ApplyGain(2 * Math.PI * otherLag, otherCurve);
+								TransformFacade.Subtract(otherCurve, otherPhase);
 								// Addition is done on linear amplitudes and converted back to dB,
 								// because dB levels cannot simply be added.
 								SignalMath.DbToAmplitude(magnitude);
 								SignalMath.DbToAmplitude(otherMagnitude);
-								TransformFacade.AddSpectra(otherMagnitude, otherPhase, magnitude, phase);
+								TransformFacade.AddPolar(otherMagnitude, otherPhase, magnitude, phase);
 								SignalMath.AmplitudeToDb(magnitude);
 								offset = commonOffset;
 								break;
@@ -1006,13 +1006,13 @@ namespace Acoustics
 						case CombineOperation.Multiply:
 							// Multiply and Divide operate directly on the dB/phase values; the
 							// delays add or subtract to match.
-							TransformFacade.ScaleBy(otherMagnitude, magnitude);
-							TransformFacade.ScaleBy(otherPhase, phase);
+							TransformFacade.Add(otherMagnitude, magnitude);
+							TransformFacade.Add(otherPhase, phase);
 							offset += otherOffset;
 							break;
 						case CombineOperation.Divide:
-							TransformFacade.MultiplyInto(otherMagnitude, magnitude);
-							TransformFacade.MultiplyInto(otherPhase, phase);
+							TransformFacade.Subtract(otherMagnitude, magnitude);
+							TransformFacade.Subtract(otherPhase, phase);
 							offset -= otherOffset;
 							break;
 					}
@@ -1036,7 +1036,7 @@ namespace Acoustics
 						{
 							commonOffset = offset;
 							double lag = otherOffset - offset;
-							TransformFacade.FillScalar(-2 * Math.PI * lag, rotationImag);
+							TransformFacade.ApplyGain(-2 * Math.PI * lag, rotationImag);
 							SignalMath2.Add(rotationReal, 1.0);
 							SignalMath2.ModulateByTables(rotationReal, rotationImag);
 							SignalMath2.RotateComplex(otherMagnitude, otherPhase, rotationReal, rotationImag);
@@ -1045,7 +1045,7 @@ namespace Acoustics
 						{
 							commonOffset = otherOffset;
 							double lag = offset - otherOffset;
-							TransformFacade.FillScalar(-2 * Math.PI * lag, rotationImag);
+							TransformFacade.ApplyGain(-2 * Math.PI * lag, rotationImag);
 							SignalMath2.Add(rotationReal, 1.0);
 							SignalMath2.ModulateByTables(rotationReal, rotationImag);
 							SignalMath2.RotateComplex(magnitude, phase, rotationReal, rotationImag);

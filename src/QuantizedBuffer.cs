@@ -171,7 +171,7 @@ namespace Acoustics
 				// Scaling is skipped at 1.0 because multiplying by 1.0 would leave the clone
 				// unchanged.
 				if (mVectorInfo.ValueRange != 1.0) 
-					TransformFacade.FillScalar (mVectorInfo.ValueRange, vector);
+					TransformFacade.ApplyGain (mVectorInfo.ValueRange, vector);
 				return;
 			}
 
@@ -216,7 +216,7 @@ namespace Acoustics
 					mDoubles.CopyTo(vector, 0);
 
 					if (mVectorInfo.ValueRange != 1.0) 
-						TransformFacade.FillScalar (mVectorInfo.ValueRange, vector);
+						TransformFacade.ApplyGain (mVectorInfo.ValueRange, vector);
 					return;
 				}
 				default:

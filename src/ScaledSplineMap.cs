@@ -45,21 +45,21 @@ namespace Acoustics
             double[] arguments = new double[x.Length];
             x.CopyTo(arguments, 0);
             // The argument scaling is done on a copy so the caller's array stays unchanged.
-            TransformFacade.FillScalar(argumentScale, arguments);
+            TransformFacade.ApplyGain(argumentScale, arguments);
             if (logBase != 0.0)
             {
-                TransformFacade.ForwardTransform(arguments);
+                TransformFacade.Log(arguments);
                 // Multiplying by 1/ln(base) turns the natural logs into logs of the given base,
                 // matching Evaluate.
-                TransformFacade.FillScalar(1.0 / Math.Log(logBase), arguments);
+                TransformFacade.ApplyGain(1.0 / Math.Log(logBase), arguments);
             }
             double[] result = new double[x.Length];
             // SampleAt walks the knots forward, so the transformed arguments must be ascending.
             spline.SampleAt(arguments, ref result);
             // The values are scaled by valueScale * ln(valueBase) so that the exponential in the
             // next step gives valueBase^(value * valueScale), as Evaluate does.
-            TransformFacade.FillScalar(valueScale * Math.Log(valueBase), result);
-            TransformFacade.NormalizeInPlace(result);
+            TransformFacade.ApplyGain(valueScale * Math.Log(valueBase), result);
+            TransformFacade.Exp(result);
             return result;
         }
 

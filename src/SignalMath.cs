@@ -15,7 +15,7 @@ namespace Acoustics
         /// converts db to linear
         /// </summary>
         /// <param name="db">array of numbers in dB, converted in place</param>
-        public static void DbToAmplitude(double[] db) { TransformFacade.FillScalar(0.05 * Math.Log(10.0), db); TransformFacade.NormalizeInPlace(db); }
+        public static void DbToAmplitude(double[] db) { TransformFacade.ApplyGain(0.05 * Math.Log(10.0), db); TransformFacade.Exp(db); }
         /// <summary>
         /// converts db to linear power
         /// </summary>
@@ -26,7 +26,7 @@ namespace Acoustics
         /// converts db to linear power
         /// </summary>
         /// <param name="db">array of numbers in dB, converted in place</param>
-        public static void PowerDbToRatio(double[] db) { TransformFacade.FillScalar(0.1 * Math.Log(10.0), db); TransformFacade.NormalizeInPlace(db); }
+        public static void PowerDbToRatio(double[] db) { TransformFacade.ApplyGain(0.1 * Math.Log(10.0), db); TransformFacade.Exp(db); }
         /// <summary>
         /// linear amplitude to DB
         /// </summary>
@@ -37,7 +37,7 @@ namespace Acoustics
         /// linear amplitude to DB
         /// </summary>
         /// <param name="lin">array of linear amplitude values, converted in place</param>
-        public static void AmplitudeToDb(double[] lin) { TransformFacade.ForwardTransform(lin); TransformFacade.FillScalar(20.0 / Math.Log(10.0), lin); }
+        public static void AmplitudeToDb(double[] lin) { TransformFacade.Log(lin); TransformFacade.ApplyGain(20.0 / Math.Log(10.0), lin); }
         /// <summary>
         /// linear power to DB
         /// </summary>
@@ -48,7 +48,7 @@ namespace Acoustics
         /// linear power to DB
         /// </summary>
         /// <param name="lin">array of linear power values, converted in place</param>
-        public static void PowerToDb(double[] lin) { TransformFacade.ForwardTransform(lin); TransformFacade.FillScalar(10.0 / Math.Log(10.0), lin); }
+        public static void PowerToDb(double[] lin) { TransformFacade.Log(lin); TransformFacade.ApplyGain(10.0 / Math.Log(10.0), lin); }
         /// <summary>
         /// linear power to linear amplitude
         /// </summary>
@@ -59,7 +59,7 @@ namespace Acoustics
         /// linear power to linear amplitude
         /// </summary>
         /// <param name="linPow">array</param>
-        public static void SquareRoot(double[] linPow) { TransformFacade.ZeroFill(linPow); }
+        public static void SquareRoot(double[] linPow) { TransformFacade.Sqrt(linPow); }
         /// <summary>
         /// linear amplitude to linear power
         /// </summary>
@@ -70,7 +70,7 @@ namespace Acoustics
         /// linear amplitude to linear power
         /// </summary>
         /// <param name="lin">array</param>
-        public static void Square(double[] lin) { TransformFacade.InverseTransform(lin); }
+        public static void Square(double[] lin) { TransformFacade.Square(lin); }
         // ------------------------------
         public static void DbPolarToRectangular(double db, double phase, out double re, out double im)
         {
@@ -83,7 +83,7 @@ namespace Acoustics
         {
             // Works on a copy, so the caller's dB array is left unchanged.
             double[] gain; gain = SignalMath2.Clone(db); DbToAmplitude(gain);
-            TransformFacade.SplitEvenOdd(gain, phase, out re, out im);
+            TransformFacade.PolarToCartesian(gain, phase, out re, out im);
         }
         /// <summary>
         /// Overwrites db in place, first with linear amplitudes and then with the values from
@@ -101,7 +101,7 @@ namespace Acoustics
         {
             // Works on a copy, so the caller's power array is left unchanged.
             double[] gain; gain = SignalMath2.Clone(power); SquareRoot(gain);
-            TransformFacade.SplitEvenOdd(gain, phase, out re, out im);
+            TransformFacade.PolarToCartesian(gain, phase, out re, out im);
         }
         /// <summary>
         /// Overwrites power in place.
@@ -113,7 +113,7 @@ namespace Acoustics
             im = amp * Math.Sin(phase);
         }
         public static void PolarToRectangular(double[] amp, double[] phase, out double[] re, out double[] im)
-        { TransformFacade.SplitEvenOdd(amp, phase, out re, out im); }
+        { TransformFacade.PolarToCartesian(amp, phase, out re, out im); }
         public static void PolarToRectangularInPlace(double[] amp, double[] phase) { SignalMath2.ModulateByTables(amp, phase); }
         // ------------------------------
         /// <summary>
@@ -177,9 +177,9 @@ namespace Acoustics
         /// <param name="phase">receives the second result array</param>
         public static void RectangularToPolarDb(double[] re, double[] im, double[] amp, double[] phase)
         {
-            // MultiplySpectra fills amp before the in-place dB conversion, so the order of these
+            // CartesianToPolar fills amp before the in-place dB conversion, so the order of these
             // two calls matters.
-            TransformFacade.MultiplySpectra(re, im, amp, phase);
+            TransformFacade.CartesianToPolar(re, im, amp, phase);
             AmplitudeToDb(amp);
         }
         /// <summary>
@@ -191,8 +191,8 @@ namespace Acoustics
         /// <param name="phase">receives the second result array</param>
         public static void RectangularToPolarPower(double[] re, double[] im, double[] power, double[] phase)
         {
-            // MultiplySpectra fills power before Square runs on it in place.
-            TransformFacade.MultiplySpectra(re, im, power, phase);
+            // CartesianToPolar fills power before Square runs on it in place.
+            TransformFacade.CartesianToPolar(re, im, power, phase);
             Square(power);
         }
         /// <summary>
@@ -203,7 +203,7 @@ namespace Acoustics
         /// <param name="amp">receives the amplitudes</param>
         /// <param name="phase">receives the second result array</param>
         public static void RectangularToPolar(double[] re, double[] im, double[] amp, double[] phase)
-        { TransformFacade.MultiplySpectra(re, im, amp, phase); }
+        { TransformFacade.CartesianToPolar(re, im, amp, phase); }
         // ------------------------------
         /// <summary>
         /// maps values on one frequency grid onto another, averaging over the width of each new band

@@ -294,7 +294,7 @@ namespace Acoustics
             // in a plain loop.
             if (values.Length >= 100)
             {
-                TransformFacade.ApplyWindow(values, value);
+                TransformFacade.Copy(values, value);
             }
             else
             {
@@ -430,8 +430,8 @@ namespace Acoustics
             // part is summed in place and the add arrays must be at least as long as real.
             if (real.Length >= 100)
             {
-                TransformFacade.ScaleBy(addReal, real);
-                TransformFacade.ScaleBy(addImag, imag);
+                TransformFacade.Add(addReal, real);
+                TransformFacade.Add(addImag, imag);
                 return;
             }
 

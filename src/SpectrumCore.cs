@@ -418,7 +418,7 @@ namespace Acoustics
 			response.ApplyData(bands, values, phases, offset);
 		}
 		/// <summary>
-		/// Both value arrays come from ExportLinear. Sum converts them to amplitudes before ScaleBy
+		/// Both value arrays come from ExportLinear. Sum converts them to amplitudes before Add
 		/// and back to dB after it; Difference and Product work on the exported values directly.
 		/// The result is written into values and imported back onto this grid.
 		/// </summary>
@@ -445,16 +445,16 @@ namespace Acoustics
 				case CombineOperation.Sum:
 					SignalMath.DbToAmplitude(values);
 					SignalMath.DbToAmplitude(otherValues);
-					TransformFacade.ScaleBy(otherValues, values);
+					TransformFacade.Add(otherValues, values);
 					SignalMath.AmplitudeToDb(values);
 					break;
 
 				case CombineOperation.Difference:
-					TransformFacade.ScaleBy(otherValues, values);
+					TransformFacade.Add(otherValues, values);
 					break;
 
 				case CombineOperation.Product:
-					TransformFacade.MultiplyInto(otherValues, values);
+					TransformFacade.Subtract(otherValues, values);
 					break;
 			}
 
