@@ -306,18 +306,18 @@ namespace Acoustics {
         /// <summary>
         /// Вычисляет среднее значение на каждом интервале
         /// </summary>
-        public static void ComputeIntegrals(IResampler resampler, Double[] marks, Double[] bounds, Double[] results) {
+        public static void ComputeMeans(IResampler resampler, Double[] marks, Double[] bounds, Double[] results) {
             // false here divides each integral by its interval length, so results hold means.
             ComputeIntegralsCore(resampler, marks, bounds, false, results);
-        } // public void ComputeIntegrals(...)
+        } // public void ComputeMeans(...)
 
         /// <summary>
         /// Вычисляет интеграл на каждом интервале без деления на его длину
         /// </summary>
-        public static void ComputeNormalizedIntegrals(IResampler resampler, Double[] marks, Double[] bounds, Double[] results) {
+        public static void ComputeIntegrals(IResampler resampler, Double[] marks, Double[] bounds, Double[] results) {
             // true here keeps the raw integrals, so results are not divided by interval length.
             ComputeIntegralsCore(resampler, marks, bounds, true, results);
-        } // public void ComputeNormalizedIntegrals(...)
+        } // public void ComputeIntegrals(...)
     }
 
     /// <summary>
@@ -355,7 +355,7 @@ namespace Acoustics {
         /// <summary>
         /// Квадратурные узлы на отрезке
         /// </summary>
-        public Double[] Numerator {
+        public Double[] Nodes {
             get {
                 // This returns the stored static array, so every caller shares it.
                 return nodes;
@@ -365,7 +365,7 @@ namespace Acoustics {
         /// <summary>
         /// Весовые коэффициенты
         /// </summary>
-        public Double[] Denominator {
+        public Double[] Weights {
             get {
                 return weights;
             }
@@ -404,7 +404,7 @@ namespace Acoustics {
         /// <summary>
         /// Квадратурные узлы на отрезке
         /// </summary>
-        public Double[] Numerator {
+        public Double[] Nodes {
             get {
                 return nodes;
             }
@@ -413,7 +413,7 @@ namespace Acoustics {
         /// <summary>
         /// Весовые коэффициенты
         /// </summary>
-        public Double[] Denominator {
+        public Double[] Weights {
             get {
                 return weights;
             }
@@ -452,7 +452,7 @@ namespace Acoustics {
         /// <summary>
         /// Квадратурные узлы на отрезке
         /// </summary>
-        public Double[] Numerator {
+        public Double[] Nodes {
             get {
                 return nodes;
             }
@@ -461,7 +461,7 @@ namespace Acoustics {
         /// <summary>
         /// Весовые коэффициенты
         /// </summary>
-        public Double[] Denominator {
+        public Double[] Weights {
             get {
                 return weights;
             }
@@ -504,7 +504,7 @@ namespace Acoustics {
         /// <summary>
         /// Квадратурные узлы на отрезке
         /// </summary>
-        public Double[] Numerator {
+        public Double[] Nodes {
             get {
                 return nodes;
             }
@@ -513,7 +513,7 @@ namespace Acoustics {
         /// <summary>
         /// Весовые коэффициенты
         /// </summary>
-        public Double[] Denominator {
+        public Double[] Weights {
             get {
                 return weights;
             }
@@ -558,7 +558,7 @@ namespace Acoustics {
         /// <summary>
         /// Квадратурные узлы на отрезке
         /// </summary>
-        public Double[] Numerator {
+        public Double[] Nodes {
             get {
                 return nodes;
             }
@@ -567,7 +567,7 @@ namespace Acoustics {
         /// <summary>
         /// Весовые коэффициенты
         /// </summary>
-        public Double[] Denominator {
+        public Double[] Weights {
             get {
                 return weights;
             }
@@ -586,7 +586,7 @@ namespace Acoustics {
         /// </summary>
         public static Double[] Nodes3 {
             get {
-                return rule3.Numerator;
+                return rule3.Nodes;
             }
         }
 
@@ -595,7 +595,7 @@ namespace Acoustics {
         /// </summary>
         public static Double[] Weights3 {
             get {
-                return rule3.Denominator;
+                return rule3.Weights;
             }
         }
 
@@ -604,7 +604,7 @@ namespace Acoustics {
         /// </summary>
         public static Double[] Nodes4 {
             get {
-                return rule4.Numerator;
+                return rule4.Nodes;
             }
         }
 
@@ -613,7 +613,7 @@ namespace Acoustics {
         /// </summary>
         public static Double[] Weights4 {
             get {
-                return rule4.Denominator;
+                return rule4.Weights;
             }
         }
 
@@ -622,7 +622,7 @@ namespace Acoustics {
         /// </summary>
         public static Double[] Nodes5 {
             get {
-                return rule5.Numerator;
+                return rule5.Nodes;
             }
         }
 
@@ -631,7 +631,7 @@ namespace Acoustics {
         /// </summary>
         public static Double[] Weights5 {
             get {
-                return rule5.Denominator;
+                return rule5.Weights;
             }
         }
 
@@ -640,7 +640,7 @@ namespace Acoustics {
         /// </summary>
         public static Double[] Nodes6 {
             get {
-                return rule6.Numerator;
+                return rule6.Nodes;
             }
         }
 
@@ -649,7 +649,7 @@ namespace Acoustics {
         /// </summary>
         public static Double[] Weights6 {
             get {
-                return rule6.Denominator;
+                return rule6.Weights;
             }
         }
 
@@ -658,7 +658,7 @@ namespace Acoustics {
         /// </summary>
         public static Double[] Nodes8 {
             get {
-                return rule8.Numerator;
+                return rule8.Nodes;
             }
         }
 
@@ -667,7 +667,7 @@ namespace Acoustics {
         /// </summary>
         public static Double[] Weights8 {
             get {
-                return rule8.Denominator;
+                return rule8.Weights;
             }
         }
 

@@ -47,8 +47,8 @@ namespace Acoustics {
 		double Evaluate(double frequency); }
 	public interface ICoefficientSet {
 		int Order { get; }
-		double[] Numerator { get; }
-		double[] Denominator { get; } }
+		double[] Nodes { get; }
+		double[] Weights { get; } }
 	public interface IGraphicsContext {
 		void SetLineStyle(LineStyle style);
 		void Flush();

@@ -8,8 +8,8 @@ namespace Acoustics
         private readonly ICoefficientSet coefficients;
 
         /// <summary>
-        /// Applies a fixed rule: points placed at Numerator fractions of the interval, weighted by
-        /// Denominator.
+        /// Applies a fixed rule: points placed at Nodes fractions of the interval, weighted by
+        /// Weights.
         /// </summary>
         public QuadratureIntegrator(IResponseCurve function, ICoefficientSet coefficientSet)
         {
@@ -58,10 +58,10 @@ namespace Acoustics
             int i;
             for (i = 0; i < coefficients.Order; i++)
             {
-                // Numerator gives the fractional position in [lower, upper] and Denominator the
+                // Nodes gives the fractional position in [lower, upper] and Weights the
                 // weight; both must have at least Order entries.
-                sum = sum + coefficients.Denominator[i] * 
-                    curve.Evaluate(lower + width * coefficients.Numerator[i]);
+                sum = sum + coefficients.Weights[i] * 
+                    curve.Evaluate(lower + width * coefficients.Nodes[i]);
             }
             return sum;
         }

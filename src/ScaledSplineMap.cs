@@ -108,7 +108,7 @@ namespace Acoustics
                 edges[k] = start + k * bandWidth;
             }
             double[] integrals = new double[bandCount];
-            Integrator.ComputeIntegrals(map, xs, edges, integrals);
+            Integrator.ComputeMeans(map, xs, edges, integrals);
             int r;
             for (r = 0; r < bandCount; r++)
             {
@@ -147,7 +147,7 @@ namespace Acoustics
             double[] intervalIntegrals = new double[bandCount];
             Integrator.IntegrateIntervals(map, xs, edges, intervalIntegrals);
             double[] resampledIntegrals = new double[bandCount];
-            Integrator.ComputeIntegrals(map, xs, edges, resampledIntegrals);
+            Integrator.ComputeMeans(map, xs, edges, resampledIntegrals);
             int m;
             for (m = 0; m < bandCount; m++)
             {

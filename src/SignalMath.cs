@@ -257,8 +257,8 @@ namespace Acoustics
             double[] frequencies;
             frequencies = grid.GetCurve();
             result = new double[newGrid.BandCount];
-            // ComputeIntegrals writes one value per new band into result.
-            Integrator.ComputeIntegrals(magCalc, frequencies, newFreq, result);
+            // ComputeMeans writes one value per new band into result.
+            Integrator.ComputeMeans(magCalc, frequencies, newFreq, result);
             PowerToDb(result);
         }
         public static void ResampleNearest(SpectrumGrid grid, double[] values, SpectrumGrid newGrid, out double[] result)

@@ -163,9 +163,9 @@ namespace Acoustics.Tests
             double[] intervals = new double[4];
             Integrator.IntegrateIntervals(p, marks, bounds, intervals);
             double[] means = new double[4];
-            Integrator.ComputeIntegrals(p, marks, bounds, means);
+            Integrator.ComputeMeans(p, marks, bounds, means);
             double[] totals = new double[4];
-            Integrator.ComputeNormalizedIntegrals(p, marks, bounds, totals);
+            Integrator.ComputeIntegrals(p, marks, bounds, totals);
             for (int i = 0; i < 4; i++)
             {
                 double integral = p.Integral(bounds[i], bounds[i + 1]);
@@ -176,7 +176,7 @@ namespace Acoustics.Tests
             }
             // Marks outside the bounds leave one piece per interval.
             double[] outside = new double[2];
-            Integrator.ComputeNormalizedIntegrals(p, new[] { 10.0, 11.0 }, new[] { 0.0, 1.0, 2.0 }, outside);
+            Integrator.ComputeIntegrals(p, new[] { 10.0, 11.0 }, new[] { 0.0, 1.0, 2.0 }, outside);
             Near(p.Integral(0, 1), outside[0]);
             Near(p.Integral(1, 2), outside[1]);
         }
