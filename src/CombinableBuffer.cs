@@ -15,17 +15,11 @@ namespace Acoustics
 		{
 		}
 
-		public void CopyFrom (CombinableBuffer target)
-		{
-			// Despite its name, this copies this instance into the argument.
-			CopyTo(target);
-		}
-
 		public CombinableBuffer Clone ()
 		{
 			CombinableBuffer newobj = new CombinableBuffer();
 			// Fills newobj from this instance, so the result is a copy of this.
-			CopyFrom (newobj);
+			CopyTo (newobj);
 			return newobj;
 		}
 

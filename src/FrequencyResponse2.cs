@@ -311,7 +311,7 @@ namespace Acoustics
 			// data.
 			LoadData(magnitude, phase);
 			offset = this.Delay;
-			this.Bands.CopyFrom(bands);
+			this.Bands.CopyTo(bands);
 			switch (spectrum.Mode)
 			{
 				case SpectrumPhasePair.PhaseMode.Identity:
@@ -441,7 +441,7 @@ namespace Acoustics
 		{
 			LoadData(magnitude, phase);
 			offset = this.Delay;
-			this.Bands.CopyFrom(bands);
+			this.Bands.CopyTo(bands);
 			switch (spectrum.Mode)
 			{
 				case SpectrumPhasePair.PhaseMode.Identity:

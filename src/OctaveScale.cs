@@ -203,7 +203,7 @@ namespace Acoustics
         /// 将本对象复制到目标.
         /// </summary>
         /// <param name="target">复制目标.</param>
-        public void CopyFrom(OctaveScale target)
+        public void CopyTo(OctaveScale target)
         {
             target.baseFrequency = this.baseFrequency;
             target.baseOctave = this.baseOctave;

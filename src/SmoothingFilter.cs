@@ -20,11 +20,11 @@ namespace Acoustics
 		{
 		}
 		/// <summary>
-		/// This passes the target into base.CopyFrom, which copies this instance into the target.
+		/// This passes the target into base.CopyTo, which copies this instance into the target.
 		/// </summary>
 		public  void CopyTo(SmoothingFilter target)
 		{
-			base.CopyFrom(target);
+			base.CopyTo(target);
 		}
 		public new SmoothingFilter Duplicate()
 		{

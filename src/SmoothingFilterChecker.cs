@@ -21,7 +21,7 @@ namespace Acoustics
 		}
 		public  void CopyTo(SmoothingFilterChecker target)
 		{
-			base.CopyFrom(target);
+			base.CopyTo(target);
 		}
 		public new SmoothingFilterChecker Duplicate()
 		{

@@ -29,9 +29,9 @@ namespace Acoustics
         /// 将本实例复制到目标.
         /// </summary>
         /// <param name="target">复制目标.</param>
-        public void CopyFrom(SpectrumGrid target)
+        public void CopyTo(SpectrumGrid target)
         {
-            this.CopyFrom((OctaveScale)target);
+            this.CopyTo((OctaveScale)target);
             target.bandCount = this.bandCount;
         }
 

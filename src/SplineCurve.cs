@@ -43,7 +43,7 @@ namespace Acoustics
         {
             // The base type's shared buffer copy is used for both
             // magnitude and phase.
-            CopyFrom(target);
+            base.CopyTo(target);
         }
 
         /// <summary>

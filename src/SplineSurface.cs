@@ -40,7 +40,7 @@ namespace Acoustics
         /// </summary>
         public void CopyTo(SplineSurface target)
         {
-            CopyFrom(target);
+            base.CopyTo(target);
         }
 
         /// <summary>

@@ -130,7 +130,7 @@ namespace Acoustics.Tests
             Assert.False(grid.HasSameShape(new SpectrumGrid(250.0, 1, 10)));
 
             var target = new SpectrumGrid(31.25, 1, 4);
-            grid.CopyFrom(target);
+            grid.CopyTo(target);
             Assert.True(target.HasSameShape(grid));
             Assert.Equal(1000.0, target.BandCenter(6), 9);
 
